@@ -13,14 +13,7 @@ namespace CSDetectWindowsSessionState
 
         public WindowsSession()
         {
-            try
-            {
-                SystemEvents.SessionSwitch += OnSessionSwitch;
-            }
-            catch (Exception)
-            {
-                // No session events on this platform: the session stays unlocked.
-            }
+            SystemEvents.SessionSwitch += OnSessionSwitch;
         }
 
         public bool IsLocked()
