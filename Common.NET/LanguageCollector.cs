@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Reflection;
 
 namespace Common.NET
 {
@@ -21,10 +20,9 @@ namespace Common.NET
         {
             List<CultureInfoDisplayItem> items = new List<CultureInfoDisplayItem>();
             string baseDir = AppDomain.CurrentDomain.BaseDirectory;
-            string satellite = Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly().Location) + ".resources.dll";
             foreach (string dir in Directory.GetDirectories(baseDir))
             {
-                if (!File.Exists(Path.Combine(dir, satellite)))
+                if (Directory.GetFiles(dir, "*.resources.dll").Length == 0)
                     continue;
                 try
                 {
