@@ -212,7 +212,7 @@ namespace SyncServicesGateway
             SidexisDatabaseReaderBase dbReader = databaseReader as SidexisDatabaseReaderBase;
             // Init is called on the cast result without a null check, so databaseReader must be a
             // SidexisDatabaseReaderBase.
-            if (false == dbReader.Init(this.SourceFolder))
+            if (false == dbReader.Init(this.SourceFolder, false, null))
             {
                 m_slNet.Warning(SyncServicesGateway.Properties.Resources.IDS_ERR_NGDBMAN);
                 return;
@@ -236,7 +236,7 @@ namespace SyncServicesGateway
             {
                 dbReader.DateOfItems2IncludeOlderThan = DatabaseReaderLastReadTime;
             }
-            if (dbReader.CopyToSlidaFolder())
+            if (dbReader.CopyToSlidaFolder(null, null, null))
             {
                 // The read time is stored as yyyyMMddHHmmss, for example 20240131154500, and is
                 // saved only after a successful copy. A failed read is therefore retried from the
@@ -893,7 +893,7 @@ namespace SyncServicesGateway
 
                     string strGatewayGUID = "GW";
 
-                    WriteSlidaTaskFile(strSlidaFolder, PasswordCipher.Encrypt(strSlidaUID, strGatewayGUID));
+                    WriteSlidaTaskFile(strSlidaFolder, Crypt.EncryptString(strSlidaUID, strGatewayGUID));
 
                     this.m_slNet.Information("Write task.dat file with the following line: " + strSlidaTaskDat.ToString());
                     this.m_slNet.Information("Delete Folder: " + strCommand);

@@ -90,6 +90,22 @@ public class LicenseManager
         set { m_Message = value; }
     }
 
+    // Licensed modules are the licence's keys.
+    public uint m_nCountItems
+    {
+        get { return (uint)m_sourceParameters.Count; }
+    }
+
+    public NameValueCollection m_pModules
+    {
+        get { return m_sourceParameters; }
+    }
+
+    public string GetModuleLicenseNames()
+    {
+        return string.Join(", ", m_sourceParameters.AllKeys);
+    }
+
     public bool StoredFlag
     {
         get { return LoadDemoMachineLock(); }

@@ -9,6 +9,7 @@ using PMSConnector.Properties;
 using PMSConnector.Server;
 using System.Globalization;
 using System.Diagnostics.Contracts;
+using SyncServicesControl;
 
 namespace PMSConnector
 {
@@ -37,7 +38,7 @@ namespace PMSConnector
 
         private Reporter m_oReporter;
 
-        private Licensing m_oLicensing;
+        private LicenseManager m_oLicensing;
 
         /// <summary>
         /// Toggled only by the start/stop button. It does not reflect the mode chosen at load, so
@@ -88,7 +89,7 @@ namespace PMSConnector
             m_oReporter = Reporter.getInstance();
             m_oReporter.AddForm(richTextStatus);
 
-            m_oLicensing = new Licensing("SSG", 5);
+            m_oLicensing = new LicenseManager("SSG", 5);
             // getSettings returns null if reading the config throws. Every later use of m_Settings
             // would then fail with a null reference.
             m_Settings = getSettings();
@@ -123,15 +124,18 @@ namespace PMSConnector
 
         /// <summary>
         /// The license dialog can be shown up to three times here: twice through checkLicense(true)
-        /// and once more inside it. If the license is still invalid, closeService closes the form,
-        /// but the remaining steps of this handler still run.
+        /// and once more inside it. If the license is still invalid, closeService closes the form
+        /// and the handler stops there.
         /// </summary>
         private void onFormLoad(object sender, EventArgs e)
         {
             if (!checkLicense(true))
             {
                 if (!checkLicense(true))
+                {
                     closeService();
+                    return;
+                }
             }
 
             // write system information to status window
@@ -214,7 +218,7 @@ namespace PMSConnector
         /// </summary>
         private bool checkLicense(bool iShowLicensingDialogForm)
         {
-            bool bRet = m_oLicensing.IsValid();
+            bool bRet = m_oLicensing.Validate();
 
             // we don't have a valid license for the reporter instance...
             if (!bRet)
@@ -225,7 +229,7 @@ namespace PMSConnector
                     LicenseForm f = new LicenseForm(m_oLicensing);
                     f.ShowDialog();
 
-                    if (!m_oLicensing.IsValid())
+                    if (!m_oLicensing.Validate())
                     {
                         m_oReporter.Warning("Invalid, missing license.");
                         return false;
@@ -239,7 +243,7 @@ namespace PMSConnector
             }
 
             // log some diagnosis for futher debugging purposes
-            m_oReporter.Diagnose(m_oLicensing.GetLicenseInfoString());
+            m_oReporter.Diagnose(m_oLicensing.GetReport());
 
             return true;
         }
@@ -452,7 +456,7 @@ namespace PMSConnector
             StringBuilder s = new StringBuilder();
 
             s.AppendFormat("SyncServices PMS Connector by NORMEBEX Version:{0}.{1}.{2}.{3} - {4}",
-                ver.Major, ver.Minor, ver.Build, ver.Revision, m_oLicensing.rgMeta.Get("pmstype"));
+                ver.Major, ver.Minor, ver.Build, ver.Revision, m_oLicensing.Values.Get("pmstype"));
 
             return s.ToString();
         }

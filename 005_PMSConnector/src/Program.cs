@@ -1,10 +1,12 @@
 using System;
 using System.Windows.Forms;
 using System.Threading;
+using System.IO;
 using PMSConnector.Server;
 using System.Configuration;
 using System.Globalization;
 using Ude;
+using PMSProxy;
 
 namespace PMSConnector
 {
@@ -17,6 +19,8 @@ namespace PMSConnector
         /// lifetime.
         /// </summary>
         private static Mutex instance;
+
+        private static FileStream instanceLock;
 
         public static MainForm mainForm;
 
@@ -96,7 +100,21 @@ namespace PMSConnector
             instance = new Mutex(false, "SSGPMSConnectorApp");
             // The call waits 1 ms. It returns false when another process owns the mutex. An
             // abandoned mutex is acquired as a success.
-            return !instance.WaitOne(1, true);
+            if (!instance.WaitOne(1, true))
+                return true;
+
+            // Mono shares no named mutex between processes. There a lock on a file in the temp
+            // folder, held like the mutex for the process lifetime, marks the running instance.
+            instanceLock = new FileStream(Path.Combine(Path.GetTempPath(), "SSGPMSConnectorApp.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            try
+            {
+                instanceLock.Lock(0, 1);
+            }
+            catch (IOException)
+            {
+                return true;
+            }
+            return false;
         }
 
         static int GetLanguage()

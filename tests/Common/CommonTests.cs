@@ -4,7 +4,7 @@ using System.IO;
 using Common.NET;
 using Xunit;
 
-namespace Tests.Common
+namespace Tests.CommonLibrary
 {
     public class CommonTests : IDisposable
     {

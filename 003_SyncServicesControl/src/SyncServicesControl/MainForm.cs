@@ -13,7 +13,6 @@ using System.Media;
 using Common.NET;
 using CSDetectWindowsSessionState;
 using Microsoft.Win32;
-using CSDetectWindowsSessionState.Properties;
 using System.Configuration;
 using System.Globalization;
 using System.Xml.Serialization;
@@ -187,7 +186,10 @@ namespace SyncServicesControl
             // invalid, the application exits.
             if (!CheckLicenseStatus(true))
             {
+                // Returns at once: the status line below runs DoEvents, which under Mono takes
+                // the quit message that Shutdown posted, and the program would not end.
                 Shutdown();
+                return;
             }
             if (!InitializeSidexisDatabase())
             {
@@ -776,7 +778,10 @@ namespace SyncServicesControl
         /// <param name="e"></param>
         private void Form1_FormClosing(object sender, FormClosingEventArgs e)
         {
-            this.Shutdown();
+            // Shutdown's own Application.Exit closes the form again; Mono, unlike .NET, does not
+            // ignore that nested call, so it would start Shutdown once more, without end.
+            if (e.CloseReason != CloseReason.ApplicationExitCall)
+                this.Shutdown();
         }
 
 

@@ -164,7 +164,10 @@ namespace SyncServicesControl
 
         private void SetProcessStartupConfig(Process proc)
         {
-            
+            // The importer is a console program: it runs hidden, without a shell.
+            proc.StartInfo.UseShellExecute = false;
+            proc.StartInfo.CreateNoWindow = true;
+            proc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
         }
 
         public override bool IsSidexisIdle(bool DoUnregisterPatient)

@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The tests call the exchange file parser (InputFile) directly.
+[assembly: InternalsVisibleTo("Tests")]
