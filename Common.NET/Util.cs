@@ -7,6 +7,27 @@ namespace Common.NET
 {
     public class Util
     {
+        private static FileStream m_instanceLock;
+
+        /// <summary>
+        /// Mono shares no named mutex between processes. There a lock on a file of this name in
+        /// the temp folder, held like the mutex for the process lifetime, marks the running
+        /// instance; true when another process holds it.
+        /// </summary>
+        public static bool IsInstanceLocked(string strName)
+        {
+            m_instanceLock = new FileStream(Path.Combine(Path.GetTempPath(), strName + ".lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            try
+            {
+                m_instanceLock.Lock(0, 1);
+            }
+            catch (IOException)
+            {
+                return true;
+            }
+            return false;
+        }
+
         /// <summary>
         /// A missing file counts as locked. An exclusive open is retried every 100 ms until
         /// nTimeoutmsec has elapsed; only then is the file reported as locked.

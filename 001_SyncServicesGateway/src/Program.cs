@@ -18,6 +18,8 @@ namespace SyncServicesGateway
         };
 
         static Mutex mutex;
+        // Held for the whole run, so that its demo timer is not collected.
+        static License license;
         public static MainForm mainForm;
 
         /// <summary>
@@ -42,7 +44,7 @@ namespace SyncServicesGateway
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
-            License license = new License("SSG", 5);
+            license = new License("SSG", 5);
             if (!license.IsValid())
             {
                 MessageBox.Show(license.Description, Resources.IDS_TITLE, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -66,7 +68,7 @@ namespace SyncServicesGateway
         static bool IsInstanceAlreadyRunning()
         {
             mutex = new Mutex(false, "SSGGatewayApp");
-            return !mutex.WaitOne(1, true);
+            return !mutex.WaitOne(1, true) || Common.NET.Util.IsInstanceLocked("SSGGatewayApp");
         }
 
         static int GetLanguage()

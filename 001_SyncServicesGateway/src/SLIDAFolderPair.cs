@@ -841,7 +841,7 @@ namespace SyncServicesGateway
 
                     //bitmap token has no image path and is not ready for SLIDA command, so lets build one here
                     //If the folder for the multidownload data does not exist, create it.
-                    string strSlidaTargetPath = Path.Combine(this.m_strTargetFolderName, "Sidexis\\MultiImages");
+                    string strSlidaTargetPath = Path.Combine(this.m_strTargetFolderName, "Sidexis", "MultiImages");
                     if (!Directory.Exists(strSlidaTargetPath))
                     {
                         Directory.CreateDirectory(strSlidaTargetPath);

@@ -11,7 +11,8 @@ namespace PMSConnector
     {
         /// <summary>
         /// Detects the encoding of a text file from its content. When the detector finds no
-        /// charset, or one the system does not know, the system's default encoding is returned.
+        /// charset, or one the system does not know, the current culture's ANSI code page (the
+        /// system's default on Windows) is returned.
         /// </summary>
         public static Encoding GetFileEncoding(string path)
         {
@@ -32,7 +33,7 @@ namespace PMSConnector
                 {
                 }
             }
-            return Encoding.Default;
+            return Encoding.GetEncoding(System.Globalization.CultureInfo.CurrentCulture.TextInfo.ANSICodePage);
         }
     }
 }

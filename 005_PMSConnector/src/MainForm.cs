@@ -41,16 +41,16 @@ namespace PMSConnector
         private LicenseManager m_oLicensing;
 
         /// <summary>
-        /// Toggled only by the start/stop button. It does not reflect the mode chosen at load, so
-        /// the first click after a load in server mode calls doServerMode again instead of pausing.
+        /// True in server mode, false in edit mode, so that the start/stop button switches to the
+        /// other mode.
         /// </summary>
         private bool m_bOK = false;
 
         private Settings m_Settings = null;
 
         /// <summary>
-        /// Combo index of the language chosen at startup. A selection change persists the language
-        /// only when the new index differs from this one.
+        /// Combo index of the saved language. A selection change persists the language only when
+        /// the new index differs from this one.
         /// </summary>
         private int mi_Language = 0;
 
@@ -158,6 +158,7 @@ namespace PMSConnector
         private void onShowSettings(object sender, EventArgs e)
         {
             Show();
+            WindowState = FormWindowState.Normal;
         }
 
         private void onExitServiceCommand(object sender, EventArgs e)
@@ -270,6 +271,7 @@ namespace PMSConnector
         // from exam legacy file exchange to connector
         private void doServerMode()
         {
+            m_bOK = true;
             liveTimer.Start();
             btnStartStop.Image = Resources.media_playback_pause;
             labelStatus.Text = Resources.IDS_MSG_RUNNINGMODE;
@@ -280,6 +282,7 @@ namespace PMSConnector
         // this is just for setup and testing purposes
         private void doEditMode()
         {
+            m_bOK = false;
             liveTimer.Stop();
             btnStartStop.Image = Resources.media_playback_start;
             labelStatus.Text = Resources.IDS_MSG_EDITMODE;
@@ -624,6 +627,7 @@ namespace PMSConnector
                         str = cc.TextInfo.LCID.ToString();
 
                     ConfigSettings.WriteSetting("Language", str);
+                    mi_Language = comboBoxLanguage.SelectedIndex;
                     refreshSystemInformation();
                 }
             }

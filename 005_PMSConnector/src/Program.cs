@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Threading;
-using System.IO;
 using PMSConnector.Server;
 using System.Configuration;
 using System.Globalization;
@@ -19,8 +18,6 @@ namespace PMSConnector
         /// lifetime.
         /// </summary>
         private static Mutex instance;
-
-        private static FileStream instanceLock;
 
         public static MainForm mainForm;
 
@@ -100,21 +97,7 @@ namespace PMSConnector
             instance = new Mutex(false, "SSGPMSConnectorApp");
             // The call waits 1 ms. It returns false when another process owns the mutex. An
             // abandoned mutex is acquired as a success.
-            if (!instance.WaitOne(1, true))
-                return true;
-
-            // Mono shares no named mutex between processes. There a lock on a file in the temp
-            // folder, held like the mutex for the process lifetime, marks the running instance.
-            instanceLock = new FileStream(Path.Combine(Path.GetTempPath(), "SSGPMSConnectorApp.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
-            try
-            {
-                instanceLock.Lock(0, 1);
-            }
-            catch (IOException)
-            {
-                return true;
-            }
-            return false;
+            return !instance.WaitOne(1, true) || Common.NET.Util.IsInstanceLocked("SSGPMSConnectorApp");
         }
 
         static int GetLanguage()

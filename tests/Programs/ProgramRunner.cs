@@ -35,9 +35,10 @@ namespace Tests
             {
                 process.StandardInput.Write(input);
                 process.StandardInput.Close();
-                output = process.StandardOutput.ReadToEnd();
+                System.Threading.Tasks.Task<string> read = process.StandardOutput.ReadToEndAsync();
                 if (!process.WaitForExit(60000))
                     process.Kill();
+                output = read.Result;
                 return process.ExitCode;
             }
         }

@@ -8,7 +8,8 @@ using Xunit;
 namespace Tests.SyncServicesControl
 {
     /// <summary>
-    /// The importers as MainForm sets them up: SidexisXG with SidexisXGImport, and Sidexis4Import.
+    /// The importers' own rules, as MainForm sets them up: SidexisXG with SidexisXGImport, and
+    /// Sidexis4Import (whose application needs COM, which Mono lacks).
     /// Each job runs in an AppDomain whose configuration file the test writes, since the importers
     /// read their settings from the program's configuration.
     /// </summary>
@@ -35,12 +36,9 @@ namespace Tests.SyncServicesControl
                 get { return Path.Combine(Dir, "PDATA", "SSGData"); }
             }
 
-            public void MakeSet(string folder, string patient, string namedFolder = null)
+            public void MakeSet(string folder, string patient)
             {
-                string dir = Path.Combine(SSGData, folder);
-                Directory.CreateDirectory(dir);
-                File.WriteAllText(Path.Combine(dir, "DICOMDIR"), "");
-                File.WriteAllText(Path.Combine(dir, "update.dat"), StringCipher.Encrypt((namedFolder ?? folder) + "#" + patient, "Chlor") + "\r\n");
+                ProgramTests.MakeSet(SSGData, folder, patient);
             }
 
             private SidexisXGImport StartXG()
@@ -55,30 +53,6 @@ namespace Tests.SyncServicesControl
                 if (!app.IsTargetMailslotAccessible(2000) || !app.IsIdleForSlidaImportJobs(ref nJobCount))
                     throw new InvalidOperationException("mailslot not ready");
                 return import;
-            }
-
-            /// <summary>Imports as the running MainForm does; returns the patients shown.</summary>
-            public string ImportXG()
-            {
-                SidexisXGImport import = StartXG();
-                StringBuilder patients = new StringBuilder();
-                if (import.ReadExistingdataSets() && import.IsSidexisIdle(true))
-                {
-                    for (string name = import.GetNextDataSetName(); name.Length > 0; name = import.GetNextDataSetName())
-                    {
-                        patients.Append(import.GetNextDataSetInfos() + ";");
-                        if (import.ImportNextDataSet(name, false) <= 0)
-                            break;
-                    }
-                }
-                return patients.ToString();
-            }
-
-            /// <summary>What the paused MainForm announces.</summary>
-            public string PatientList()
-            {
-                SidexisXGImport import = StartXG();
-                return import.ReadExistingdataSets() ? import.Count + ":" + import.GetPatientList(import.Count) : "";
             }
 
             /// <summary>One import that outlasts MaxImportTime: result, new timeout, sets left.</summary>
@@ -106,12 +80,6 @@ namespace Tests.SyncServicesControl
                 import.ReadExistingdataSets();
                 return import.ImportNextDataSet(string.Empty, false);
             }
-
-            public string ValidateLicense()
-            {
-                LicenseManager license = new LicenseManager("SSG", 5);
-                return license.Validate() + " " + license.Message;
-            }
         }
 
         /// <summary>Settings are key, value pairs; "{dir}" in a value stands for the test's folder.</summary>
@@ -136,38 +104,6 @@ namespace Tests.SyncServicesControl
             return Start("DB", "XG", "Sidexis", Path.Combine("{dir}", "Sidexis4"), "MaxImportTime", maxImportTime);
         }
 
-        private static string ImporterLog()
-        {
-            string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DDRMImporter.log");
-            return File.Exists(log) ? File.ReadAllText(log) : "";
-        }
-
-        [Fact]
-        public void TestXGImportsSetsNamedByTheirUpdateDatAndLeavesOthers()
-        {
-            Jobs jobs = StartXG();
-            jobs.MakeSet("setA", "Doe,John,19800101,123,M");
-            jobs.MakeSet("setB", "Roe,Jane,19900202,456,F", "setA");
-            string ssgData = Path.Combine(jobs.Dir, "PDATA", "SSGData");
-
-            Assert.Equal("Doe,John,19800101,123,M;", jobs.ImportXG());
-            Assert.False(Directory.Exists(Path.Combine(ssgData, "setA")));
-            Assert.True(Directory.Exists(Path.Combine(ssgData, "setB")));
-            Assert.Contains("import: " + Path.Combine(ssgData, "setA", "DICOMDIR") + "\n", ImporterLog());
-        }
-
-        [Fact]
-        public void TestPausedListsTheWaitingPatients()
-        {
-            Jobs jobs = StartXG();
-            jobs.MakeSet("setA", "Doe,John,19800101,123,M");
-            jobs.MakeSet("setB", "Roe,Jane,19900202,456,F");
-
-            string[] list = jobs.PatientList().Split(':');
-            Assert.Equal("2", list[0]);
-            Assert.Equal(new[] { "Doe John 19800101 123", "Roe Jane 19900202 456" }, list[1].Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).OrderBy(s => s));
-        }
-
         [Fact]
         public void TestXGImportOverMaxImportTimeKeepsTheSetAndWaitsLonger()
         {
@@ -188,7 +124,7 @@ namespace Tests.SyncServicesControl
 
             Assert.Equal(0, jobs.ImportCustomDicomdir(Path.Combine(jobs.Dir, "custom")));
             Assert.False(Directory.Exists(set));
-            Assert.Contains("import: " + Path.Combine(set, "DICOMDIR") + " -NOCLOSE\n", ImporterLog());
+            Assert.Contains("import: " + Path.Combine(set, "DICOMDIR") + " -NOCLOSE\n", ProgramTests.ImporterLog());
         }
 
         [Theory]
@@ -212,12 +148,5 @@ namespace Tests.SyncServicesControl
             Assert.Equal(backup == "True" ? 2 : 0, Directory.GetDirectories(Path.Combine(ssgData, "Backup")).Length);
         }
 
-        [Fact]
-        public void TestNoLicenceIsRefused()
-        {
-            Jobs jobs = Start();
-
-            Assert.Equal("False " + global::SyncServicesControl.Properties.Resources.IDS_ERR_NO_LIC, jobs.ValidateLicense());
-        }
     }
 }

@@ -77,9 +77,9 @@ namespace SyncServicesGateway.Controls
 			// items; otherwise the selection is left as it was.
 			comboBoxBandwith.SelectedItem = SelectedGateway.BytesPerSecond;
 
-			// Only SLIDA gateways show filter and database reader buttons; the database reader
-			// button stays disabled unless HasDatabaseReader is set.
-			if (SelectedGateway.Type == Gateway.TYPE.SLIDA)
+			// Only SLIDA and broadcast gateways show filter and database reader buttons; the
+			// database reader button stays disabled unless HasDatabaseReader is set.
+			if (SelectedGateway.Type == Gateway.TYPE.SLIDA || SelectedGateway.Type == Gateway.TYPE.BROADCAST)
 			{
 				textBoxHelpGateway.Text = Resources.IDS_HELP_SLIDA_GW;
 				btnFilter.Visible = true;
@@ -179,8 +179,9 @@ namespace SyncServicesGateway.Controls
 					textSource.Text = folderBrowserDialog1.SelectedPath;
 					break;
 				}
-				// SLIDA sources are single files, STANDARD sources are folders.
+				// SLIDA and broadcast sources are single files, STANDARD sources are folders.
 				case Gateway.TYPE.SLIDA:
+				case Gateway.TYPE.BROADCAST:
 				{
 					if (openFileDialog1.ShowDialog() != DialogResult.OK)
 						return;
@@ -208,6 +209,7 @@ namespace SyncServicesGateway.Controls
 					break;
 				}
 				case Gateway.TYPE.SLIDA:
+				case Gateway.TYPE.BROADCAST:
 				{
 					if (openFileDialog1.ShowDialog() != DialogResult.OK)
 						return;

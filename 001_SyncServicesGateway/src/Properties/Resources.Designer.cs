@@ -49,6 +49,12 @@ namespace SyncServicesGateway.Properties {
             }
         }
         
+        internal static string IDS_OK {
+            get {
+                return ResourceManager.GetString("IDS_OK", resourceCulture);
+            }
+        }
+        
         internal static string IDS_ERR_ONLYONEINSTANCE {
             get {
                 return ResourceManager.GetString("IDS_ERR_ONLYONEINSTANCE", resourceCulture);

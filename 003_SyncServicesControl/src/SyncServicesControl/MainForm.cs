@@ -186,6 +186,7 @@ namespace SyncServicesControl
             // invalid, the application exits.
             if (!CheckLicenseStatus(true))
             {
+                m_nRet = (int)ERROR_CODE.E_IMVALID_LICENSE;
                 // Returns at once: the status line below runs DoEvents, which under Mono takes
                 // the quit message that Shutdown posted, and the program would not end.
                 Shutdown();
@@ -195,6 +196,12 @@ namespace SyncServicesControl
             {
                 this.SetStatusMessage(Properties.Resources.ERR_WRONG_CONFIGURATION, APPSTATE.ERROR);
                 m_reporter.Error(Properties.Resources.ERR_WRONG_CONFIGURATION);
+                // A single run ends here, with the exit code InitializeSidexisDatabase set.
+                if (m_IsSingleRun)
+                {
+                    Shutdown();
+                    return;
+                }
             }
             // The session handler is added after the licence and database checks, and it only logs
             // lock and unlock. Whether polling continues is decided by IsValidState on each tick.
@@ -229,8 +236,13 @@ namespace SyncServicesControl
                 }
             }
 
-            // Single-run mode arms only the one-shot start timer. In normal mode the polling timer
-            // is armed, whether or not initialization succeeded.
+            // Without a valid configuration no timer is armed, and a single run fails.
+            if (!init)
+            {
+                m_nRet = (int)ERROR_CODE.E_INVALID_SIDEXIS_CONFIGURATION;
+                return false;
+            }
+            // Single-run mode arms only the one-shot start timer, normal mode the polling timer.
             if (m_IsSingleRun)
             {
                 this.timerStart.Enabled = true;
@@ -946,9 +958,18 @@ namespace SyncServicesControl
                 }
 
             }
+            ShowLicensedModules();
+            return true;
+        }
+
+        /// <summary>
+        /// shows the controls of the valid license's modules
+        /// </summary>
+        private void ShowLicensedModules()
+        {
             // The custom DICOMDIR controls are shown only when the license has that module.
-            // Without it they are hidden and unchecked, and the checkbox handler then clears
-            // m_useCustomDicomdir.
+            // Without it they are hidden and unchecked, and m_useCustomDicomdir is cleared, since
+            // the checkbox handler runs only when the box was checked.
             uint nCount = this.m_License.m_nCountItems;
             if (this.m_License.m_pModules["custom dicomdir"] != null)
             {
@@ -977,10 +998,10 @@ namespace SyncServicesControl
                 btnBrowseDICOMDIR.Visible = false;
                 textBoxDICOMDIR.Visible = false;
                 checkBoxDICOMDIR.Checked = false;
+                m_useCustomDicomdir = false;
                 textBoxDICOMDIR.Text = string.Empty;
             }
             m_reporter.Diagnose(this.m_License.GetModuleLicenseNames());
-            return true;
         }
 
         /// <summary>

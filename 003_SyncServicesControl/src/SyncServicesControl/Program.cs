@@ -61,7 +61,7 @@ namespace SyncServicesControl
 			// Create the mutex object using a unique string.
 			mutex = new Mutex(false, "SSGControlApp");
             // waits 1ms, if mutex is in use, it lets the other thread to complete
-            return !mutex.WaitOne(1, true);
+            return !mutex.WaitOne(1, true) || Util.IsInstanceLocked("SSGControlApp");
         }
 
         /// <summary>

@@ -63,7 +63,10 @@ namespace SyncServicesControl
                 // The FromStation0 file is the mailslot that this class watches and locks.
                 _strSlidaMailslot = ini.IniReadValue("FromStation0", "File");
                 if (_strSlidaMailslot.Length == 0)
+                {
                     _Reporter.Error("Invalid Sidexis configuration. Missing FrromStation0.");
+                    return false;
+                }
 
                 _Reporter.Diagnose("SIDEXIS: " + _SidexisPath + " FromStation0: " + _strSlidaMailslot);
                 return true;
