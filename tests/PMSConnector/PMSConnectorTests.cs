@@ -12,75 +12,190 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using PMSConnectorExe::PMSConnector;
+using PMSConnectorExe::PMSConnector.Properties;
 using PMSConnectorExe::PMSConnector.Server;
 using Xunit;
 
 namespace Tests.PMSConnector
 {
     /// <summary>
-    /// PMSConnector (005). Its main window checks the licence in its Load handler, so the tests
-    /// begin behind that check: they build the form and drive its handlers, or take the steps its
-    /// server timer takes.
+    /// PMSConnector (005) started as a user starts it, without a licence, in an AppDomain of its
+    /// own (its configuration written by the test): its Load handler shows the licence dialog
+    /// and ends. Its instance lock allows one start per test run, so the tests share it; after
+    /// it, MainForm runs in that domain behind the licence, driven through its handlers.
     /// </summary>
-    public class PMSConnectorTests
+    public class PMSConnectorProgramTests : IClassFixture<PMSConnectorProgramTests.Started>
     {
-        private static readonly string BinFolder = Path.Combine(ProgramRunner.RepositoryRoot, "005_PMSConnector", "bin", "Debug");
-        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-
-        [Fact]
-        public void SecondInstanceExitsWith2()
+        public class Host : MarshalByRefObject
         {
-            string exe = Path.Combine(BinFolder, "PMSConnector.exe");
-            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false, WorkingDirectory = BinFolder };
-            info.EnvironmentVariables["MONO_IOMAP"] = "all";
-            using (Process first = Process.Start(info))
+            private static object Call(MainForm form, string method, params object[] args)
             {
-                try
-                {
-                    // The first instance holds its lock while its licence dialog waits.
-                    for (int i = 0; i < 300 && !File.ReadAllText("/proc/locks").Contains(" " + first.Id + " "); i++)
-                        Thread.Sleep(100);
+                return typeof(MainForm).GetMethod(method, PMSConnectorTests.Private).Invoke(form, args);
+            }
 
-                    Assert.Equal(2, ProgramRunner.Run(exe, "/min", "", out string output));
-                }
-                finally
+            private static string Saved(string key)
+            {
+                return System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None).AppSettings.Settings[key].Value;
+            }
+
+            /// <summary>Runs Main while a timer closes each licence dialog it shows; returns the number closed.</summary>
+            public int StartWithoutLicence()
+            {
+                int closed = 0;
+                System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 500 };
+                timer.Tick += (s, e) =>
                 {
-                    first.Kill();
+                    foreach (Form form in Application.OpenForms.OfType<PMSConnectorExe::SyncServicesControl.LicenseForm>().ToArray())
+                    {
+                        form.Close();
+                        closed++;
+                    }
+                };
+                timer.Start();
+                AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PMSConnector.exe"));
+                timer.Dispose();
+                return closed;
+            }
+
+            /// <summary>One tick of the server timer.</summary>
+            public void ServerTick()
+            {
+                using (MainForm form = new MainForm())
+                    Call(form, "liveTimer_Tick", null, EventArgs.Empty);
+            }
+
+            /// <summary>A /server start, as the Load handler leaves it, then a click on start/stop; returns the status line.</summary>
+            public string StartStopAfterServerModeStart()
+            {
+                using (MainForm form = new MainForm())
+                {
+                    Call(form, "doServerMode");
+                    Call(form, "onStartStop", null, EventArgs.Empty);
+                    return PMSConnectorTests.Field<Label>(form, "labelStatus").Text;
+                }
+            }
+
+            /// <summary>Edits the settings, leaving the birthdate box; returns the saved values.</summary>
+            public string EditSettings()
+            {
+                using (MainForm form = new MainForm())
+                {
+                    PMSConnectorTests.Field<TextBox>(form, "textBoxSiominFile").Text = "other.dat";
+                    PMSConnectorTests.Field<CheckBox>(form, "checkBoxInsertSpaces").Checked = false;
+                    PMSConnectorTests.Field<TextBox>(form, "txtBirthdateFormat").Text = "ddMMyyyy";
+                    Call(form, "onBirthdateFormatChanged", null, EventArgs.Empty);
+                    return Saved("SiominFile") + " " + Saved("InsertSpacesBeforeCardId") + " " + Saved("BirthdateFormat");
+                }
+            }
+
+            /// <summary>
+            /// In edit mode, as the Load handler leaves it, chooses Deutsch and then English from
+            /// the language list; returns the saved language, a label and the status line after
+            /// the first choice, and the saved language after the second.
+            /// </summary>
+            public string ChooseGermanThenEnglish()
+            {
+                CultureInfo culture = Thread.CurrentThread.CurrentUICulture;
+                using (MainForm form = new MainForm())
+                {
+                    Call(form, "doEditMode");
+                    ComboBox languages = PMSConnectorTests.Field<ComboBox>(form, "comboBoxLanguage");
+                    languages.SelectedItem = languages.Items.OfType<Common.NET.CultureInfoDisplayItem>().First(item => item.CultureInfo.Name == "de");
+                    string german = Saved("Language") + "|" + PMSConnectorTests.Field<GroupBox>(form, "groupBox1").Text + "|" + PMSConnectorTests.Field<Label>(form, "labelStatus").Text;
+                    languages.SelectedIndex = 0;
+                    Thread.CurrentThread.CurrentUICulture = culture;
+                    return german + "|" + Saved("Language");
                 }
             }
         }
 
-        [Fact]
-        public void ServerModeHandsThePatientToTheImagingApplication()
+        public class Started : IDisposable
         {
-            string dir = TempFolder();
-            string input = Path.Combine(dir, "patient.csv"), siomin = Path.Combine(dir, "siomin.dat");
-            File.WriteAllText(input, "Müller;Jane;19800101;123;Dr. Who;F\r\n", Encoding.UTF8);
-            // a copy of the imaging-application stand-in, which logs its start beside itself
-            string sidexis = Path.Combine(dir, "Sidexis4");
-            File.Copy(Path.Combine(ProgramRunner.RepositoryRoot, "stubs", "Sidexis4", "bin", "Sidexis4"), sidexis);
+            public readonly string Dir = Path.Combine(Path.GetTempPath(), "pmsconnector-" + Guid.NewGuid().ToString("N"));
+            public readonly Host Program;
+            public readonly int LicenceDialogs;
 
-            // the steps of MainForm.processInputFile, with CreateXrayImageOrder and InsertSpacesBeforeCardId
-            PatientData patient = InputFile.Parse(input, Helper.GetFileEncoding(input), true, true, "yyyyMMdd");
-            Assert.True(Util.IsTargetMailslotAccessible(siomin, 1000));
-            SLIDAFile slida = new SLIDAFile { FileName = siomin };
-            slida.InsertNToken(patient);
-            slida.InsertAToken(patient);
-            slida.InsertXToken(patient);
-            Util.TaskSwitch(sidexis);
+            public Started()
+            {
+                Directory.CreateDirectory(Dir);
+                // a copy of the imaging-application stand-in, which logs its start beside itself
+                File.Copy(Path.Combine(ProgramRunner.RepositoryRoot, "stubs", "Sidexis4", "bin", "Sidexis4"), Path.Combine(Dir, "Sidexis4"));
+                string config = Path.Combine(Dir, "PMSConnector.exe.config");
+                File.WriteAllText(config, "<configuration><appSettings file=\"PMSConnector.user.config\">"
+                    + "<add key=\"InputFile\" value=\"" + Path.Combine(Dir, "patient.csv") + "\" /><add key=\"ServerMode\" value=\"False\" />"
+                    + "<add key=\"SidexisApplicationPath\" value=\"" + Path.Combine(Dir, "Sidexis4") + "\" /><add key=\"SiominFile\" value=\"" + Path.Combine(Dir, "siomin.dat") + "\" />"
+                    + "<add key=\"InsertSpacesBeforeCardId\" value=\"True\" /><add key=\"CreateXrayImageOrder\" value=\"True\" />"
+                    + "<add key=\"BirthdateFormat\" value=\"yyyyMMdd\" /><add key=\"Language\" value=\"0\" /></appSettings></configuration>");
+                AppDomain domain = AppDomain.CreateDomain(Dir, null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+                Program = (Host)domain.CreateInstanceAndUnwrap(typeof(Host).Assembly.FullName, typeof(Host).FullName);
+                LicenceDialogs = Program.StartWithoutLicence();
+            }
+
+            public void Dispose()
+            {
+                Directory.Delete(Dir, true);
+            }
+        }
+
+        private readonly Started started;
+
+        public PMSConnectorProgramTests(Started started)
+        {
+            this.started = started;
+        }
+
+        [Fact]
+        public void StartWithoutLicenceEndsAfterTheLicenceDialog_ASecondStartExitsWith2()
+        {
+            Assert.Equal(2, started.LicenceDialogs);
+            // The program started above holds the instance lock of this process.
+            Assert.Equal(2, ProgramRunner.Run(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PMSConnector.exe"), "/min", "", out string output));
+        }
+
+        [Fact]
+        public void ServerTickHandsAWindows1252PatientToTheImagingApplication()
+        {
+            string input = Path.Combine(started.Dir, "patient.csv"), siomin = Path.Combine(started.Dir, "siomin.dat");
+            File.WriteAllText(input, "Weiß;Björn;19700101;123;Dr. Who;M\r\n", Encoding.GetEncoding(1252));
+
+            started.Program.ServerTick();
 
             Assert.False(File.Exists(input));
-            List<string[]> records = ReadRecords(siomin);
+            List<string[]> records = PMSConnectorTests.ReadRecords(siomin);
             Assert.Equal(new[] { "N", "A", "X" }, records.ConvertAll(r => r[0]));
-            Assert.Equal(new[] { "N", "Müller", "Jane", "01.01.1980", "  123", "F", "Dr. Who" }, records[0].Take(7));
-            Assert.Equal(new[] { "Müller", "Jane", "01.01.1980", "  123", Environment.MachineName }, records[1].Skip(1).Take(5));
+            Assert.Equal(new[] { "N", "Weiß", "Björn", "01.01.1970", "  123", "M", "Dr. Who" }, records[0].Take(7));
+            Assert.Equal(new[] { "Weiß", "Björn", "01.01.1970", "  123", Environment.MachineName }, records[1].Skip(1).Take(5));
             Assert.Equal("0", records[1][10]);
-            Assert.Equal(new[] { "Müller", "Jane", "01.01.1980", "  123", "F" }, records[2].Skip(2).Take(5));
-            string log = Path.Combine(dir, "Sidexis4.log");
+            Assert.Equal(new[] { "Weiß", "Björn", "01.01.1970", "  123", "M" }, records[2].Skip(2).Take(5));
+            string log = Path.Combine(started.Dir, "Sidexis4.log");
             for (int i = 0; i < 50 && !File.Exists(log); i++)
                 Thread.Sleep(100);
             Assert.Equal("start:", File.ReadAllText(log).Trim());
         }
+
+        [Fact]
+        public void StartStopAfterAServerModeStartPauses()
+        {
+            Assert.Equal(Resources.IDS_MSG_EDITMODE, started.Program.StartStopAfterServerModeStart());
+        }
+
+        [Fact]
+        public void EditedSettingsAreSaved()
+        {
+            Assert.Equal("other.dat False ddMMyyyy", started.Program.EditSettings());
+        }
+
+        [Fact]
+        public void LanguageChoiceIsSavedAndShown_AndEnglishAgainIsSaved()
+        {
+            Assert.Equal("7|Einstellungen|" + Resources.IDS_MSG_EDITMODE + "|1033", started.Program.ChooseGermanThenEnglish());
+        }
+    }
+
+    /// <summary>PMSConnector's exchange file, mailslot and tray, in the test's own domain.</summary>
+    public class PMSConnectorTests
+    {
+        internal const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
 
         [Fact]
         public void RowWithFewerThanThreeFieldsLeavesTheFile()
@@ -120,44 +235,7 @@ namespace Tests.PMSConnector
         }
 
         [Fact]
-        public void EditModeAndLanguageChoiceSaveTheSettings()
-        {
-            string config = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None).FilePath;
-            string saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            CultureInfo culture = Thread.CurrentThread.CurrentUICulture;
-            try
-            {
-                MainForm form = new MainForm();
-                Field<TextBox>(form, "textBoxSiominFile").Text = "siomin.dat";
-                Field<CheckBox>(form, "checkBoxInsertSpaces").Checked = true;
-                Field<TextBox>(form, "txtBirthdateFormat").Text = "yyyyMMdd";
-                // the save that every edit handler makes
-                typeof(MainForm).GetMethod("updateSettings", Private).Invoke(form, null);
-                ComboBox languages = Field<ComboBox>(form, "comboBoxLanguage");
-                // The handler saves, then shows the version of the entry assembly, which a test host lacks.
-                Record.Exception(() => languages.SelectedIndex = languages.Items.Add(
-                    new Common.NET.CultureInfoDisplayItem(new CultureInfo("de"), Common.NET.LanguageCollector.LanguageNameDisplay.LocalName)));
-
-                XmlDocument doc = new XmlDocument();
-                doc.Load(config);
-                Func<string, string> setting = key => ((XmlElement)doc.SelectSingleNode("/configuration/appSettings/add[@key='" + key + "']"))?.GetAttribute("value");
-                Assert.Equal("siomin.dat", setting("SiominFile"));
-                Assert.Equal("True", setting("InsertSpacesBeforeCardId"));
-                Assert.Equal("yyyyMMdd", setting("BirthdateFormat"));
-                Assert.Equal("7", setting("Language")); // German
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentUICulture = culture;
-                if (saved == null)
-                    File.Delete(config);
-                else
-                    File.WriteAllText(config, saved);
-            }
-        }
-
-        [Fact]
-        public void TrayMenuShowsTheWindowAndOkHidesIt()
+        public void TrayMenuShowsTheWindowRestoredAndOkHidesIt()
         {
             MainForm form = new MainForm();
             // The licence check of the Load handler is passed over.
@@ -170,12 +248,28 @@ namespace Tests.PMSConnector
 
             menu.Items[0].PerformClick();
             Assert.True(form.Visible);
+            // as the Load handler leaves a start with /min; the display's window manager minimises it
+            form.WindowState = FormWindowState.Minimized;
+            Pump();
+            Assert.Equal(FormWindowState.Minimized, form.WindowState);
+            menu.Items[0].PerformClick();
+            Pump();
+            Assert.Equal(FormWindowState.Normal, form.WindowState);
             Field<Button>(form, "buttonOK").PerformClick();
             Assert.False(form.Visible);
             form.Dispose();
         }
 
-        private static T Field<T>(MainForm form, string name)
+        private static void Pump()
+        {
+            for (int i = 0; i < 10; i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(50);
+            }
+        }
+
+        internal static T Field<T>(MainForm form, string name)
         {
             return (T)typeof(MainForm).GetField(name, Private).GetValue(form);
         }
@@ -191,7 +285,7 @@ namespace Tests.PMSConnector
         /// Splits a SLIDA file into its records by the length each declares; every record must
         /// end with CR LF there. Gives the token and then the zero-separated fields.
         /// </summary>
-        private static List<string[]> ReadRecords(string file)
+        internal static List<string[]> ReadRecords(string file)
         {
             int codePage = Encoding.Default.CodePage;
             Encoding encoding = codePage == 949 || codePage == 932 || codePage == 950

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Resources;
@@ -14,8 +15,10 @@ namespace Tests.SyncServicesGateway
     public class WindowTests
     {
         static readonly string File_ = Path.Combine(Slida.NewFolder(), GatewayEngine.DefaultFileName);
+        static readonly string Member = Slida.NewFolder("member");
         static readonly GatewayEngine Engine = MakeEngine();
-        static readonly MainForm Window = Shown(new MainForm(Engine, new SidexisDatabaseReader(null), "ALL"));
+        // The imaging database lies beside the gateways' file, as it lies beside the program.
+        static readonly MainForm Window = Shown(new MainForm(Engine, new SidexisDatabaseReader(Database()), "ALL"));
         static readonly ResourceManager Resources = new ResourceManager("SyncServicesGateway.Properties.Resources", typeof(Gateway).Assembly);
 
         static GatewayEngine MakeEngine()
@@ -23,8 +26,19 @@ namespace Tests.SyncServicesGateway
             GatewayEngine engine = GatewayEngine.Load(File_);
             engine.Gateways.Add(Slida.Gateway<StandardFolderPair>("Folders", "in", "out"));
             engine.Gateways.Add(Slida.Gateway<SLIDAFolderPair>("Mailslot", "in.dat", "out.dat"));
+            engine.Gateways.Add(Slida.Gateway<SLIDABroadcaster>("Broadcast", Path.Combine(Slida.NewFolder("broadcast"), "slot.dat"), ""));
+            SLIDAFolderPair member = Slida.Gateway<SLIDAFolderPair>("Member", Path.Combine(Member, "slot.dat"), Path.Combine(Slida.NewFolder("out"), "slot.dat"));
+            member.AddBroadcastMembership("Broadcast");
+            engine.Gateways.Add(member);
             engine.Save();
             return GatewayEngine.Load(File_);
+        }
+
+        static string Database()
+        {
+            string database = Path.Combine(Path.GetDirectoryName(File_), "ngdb.xml");
+            new XElement("Database", new XAttribute("Version", "1.0")).Save(database);
+            return database;
         }
 
         static MainForm Shown(MainForm window)
@@ -50,7 +64,7 @@ namespace Tests.SyncServicesGateway
             Assert.Equal(Resources.GetString("IDS_ERR_NO_LIC"), licence.Description);
 
             ListBox list = Window.Controls.OfType<ListBox>().Single();
-            Assert.Equal(new[] { "Folders", "Mailslot" }, list.Items.Cast<Gateway>().Select(gw => gw.Name));
+            Assert.Equal(new[] { "Folders", "Mailslot", "Broadcast", "Member" }, list.Items.Cast<Gateway>().Select(gw => gw.Name));
             Assert.All(Engine.Gateways, gw => Assert.Equal("ALL", gw.ImageFilter));
         }
 
@@ -87,14 +101,65 @@ namespace Tests.SyncServicesGateway
         {
             Select("Mailslot");
             Slida.WithDialog(dialog => dialog.Controls["FilterDentist"].Text = "Dr*", Find<Button>("btnFilter").PerformClick);
-            Slida.WithDialog(dialog => ((CheckBox)dialog.Controls["IncludeDatabaseReaderData"]).Checked = true, () =>
-            {
-                Find<Button>("btnDBReader").Enabled = true;
-                Find<Button>("btnDBReader").PerformClick();
-            });
+            Slida.WithDialog(dialog => ((CheckBox)dialog.Controls["IncludeDatabaseReaderData"]).Checked = true, Find<Button>("btnDBReader").PerformClick);
             Gateway saved = GatewayEngine.Load(File_).Get("Mailslot");
             Assert.Equal("Dr*", saved.FilterDentist);
             Assert.True(saved.IncludeDatabaseReaderData);
+        }
+
+        [Fact]
+        public void BroadcastGateway_ShowsItsPanel_SyncNowSendsItsRecordsToTheMembers()
+        {
+            Select("Broadcast");
+            Assert.Equal(Resources.GetString("IDS_HELP_SLIDA_GW"), Find<TextBox>("textBoxHelpGateway").Text);
+            Assert.True(Find<Button>("btnFilter").Visible && Find<Button>("btnDBReader").Enabled);
+            Slida.WithDialog(dialog => dialog.DialogResult = DialogResult.Cancel, Find<Button>("btnBrowseSource").PerformClick);
+            string slot = Engine.Get("Broadcast").SourceFolder;
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(slot), "img.jpg"), "image");
+            Slida.N(slot, "100");
+            Slida.M(slot, "100", "img.jpg");
+
+            Find<Button>("btnSyncNow").PerformClick();
+            for (int i = 0; i < 300 && new FileInfo(slot).Length > 0; i++)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+
+            Assert.Equal(new[] { "N", "M" }, Slida.Records(Path.Combine(Member, "slot.dat")).Select(r => r[0]));
+            Assert.Equal("image", File.ReadAllText(Path.Combine(Member, "img.jpg")));
+        }
+    }
+
+    /// <summary>The program started as a user starts it; its message boxes are answered on the display.</summary>
+    [Collection("SyncServicesGateway window")]
+    public class StartTests
+    {
+        [Fact]
+        public void Start_WithoutLicenceExits3_ASecondStartExits2()
+        {
+            string exe = Path.Combine(ProgramRunner.RepositoryRoot, "001_SyncServicesGateway", "bin", "Debug", "SyncServicesGateway.exe");
+            string title = new ResourceManager("SyncServicesGateway.Properties.Resources", typeof(Gateway).Assembly).GetString("IDS_TITLE");
+            string[] known = ProgramRunner.Windows(title);
+            Process first = ProgramRunner.Start(exe), second = null;
+            try
+            {
+                string licence = ProgramRunner.NewWindow(title, known);
+                second = ProgramRunner.Start(exe);
+                ProgramRunner.PressEnter(ProgramRunner.NewWindow(title, known.Concat(new[] { licence }).ToArray()));
+                Assert.True(second.WaitForExit(30000));
+                Assert.Equal(2, second.ExitCode);
+                ProgramRunner.PressEnter(licence);
+                Assert.True(first.WaitForExit(30000));
+                Assert.Equal(3, first.ExitCode);
+            }
+            finally
+            {
+                // A program left waiting would hold the test run's output open.
+                foreach (Process program in new[] { first, second })
+                    if (program != null && !program.HasExited)
+                        program.Kill();
+            }
         }
     }
 
@@ -148,28 +213,39 @@ namespace Tests.SyncServicesGateway
         }
 
         [Fact]
-        public void Slida_MovesRecordsWithImageAndMultiImageFolder_AfterABackup()
+        public void Slida_MovesRecordsWithImageAndMultiImageFolder_AfterABackup_WithRelativeFolders()
         {
-            string source = Slida.NewFolder("src"), target = Slida.NewFolder("dst");
-            string inSlot = Path.Combine(source, "slot.dat"), outSlot = Path.Combine(target, "slot.dat");
-            File.WriteAllText(Path.Combine(source, "img.jpg"), "image");
-            Directory.CreateDirectory(Path.Combine(source, "multi"));
-            File.WriteAllText(Path.Combine(source, "multi", "1.dcm"), "one");
-            Slida.N(inSlot, "100");
-            Slida.M(inSlot, "100", "img.jpg");
-            Slida.M(inSlot, "100", "multi");
+            // relative folders, as in the shipped gateways' file
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Slida.NewFolder();
+            try
+            {
+                string source = "src", target = "dst";
+                string inSlot = Path.Combine(source, "slot.dat"), outSlot = Path.Combine(target, "slot.dat");
+                Directory.CreateDirectory(Path.Combine(source, "multi"));
+                Directory.CreateDirectory(target);
+                File.WriteAllText(Path.Combine(source, "img.jpg"), "image");
+                File.WriteAllText(Path.Combine(source, "multi", "1.dcm"), "one");
+                Slida.N(inSlot, "100");
+                Slida.M(inSlot, "100", "img.jpg");
+                Slida.M(inSlot, "100", "multi");
 
-            Slida.Gateway<SLIDAFolderPair>("S", inSlot, outSlot).Contribute(true);
+                Slida.Gateway<SLIDAFolderPair>("S", inSlot, outSlot).Contribute(true);
 
-            Assert.Equal(new[] { "N", "M" }, Slida.Records(outSlot).Select(r => r[0]));
-            Assert.Equal("img.jpg", Slida.Records(outSlot)[1][9]);
-            Assert.Equal(0, new FileInfo(inSlot).Length);
-            Assert.Equal("image", File.ReadAllText(Path.Combine(target, "img.jpg")));
-            string multi = Path.Combine(Path.Combine(target, "Sidexis\\MultiImages"), "multi");
-            Assert.Equal("one", File.ReadAllText(Path.Combine(multi, "1.dcm")));
-            Assert.True(File.Exists(Path.Combine(multi, "task.dat")));
-            Assert.False(Directory.Exists(Path.Combine(source, "multi")) || File.Exists(Path.Combine(source, "img.jpg")));
-            Assert.Single(Directory.GetFiles(Path.Combine(source, "Backup")));
+                Assert.Equal(new[] { "N", "M" }, Slida.Records(outSlot).Select(r => r[0]));
+                Assert.Equal("img.jpg", Slida.Records(outSlot)[1][9]);
+                Assert.Equal(0, new FileInfo(inSlot).Length);
+                Assert.Equal("image", File.ReadAllText(Path.Combine(target, "img.jpg")));
+                string multi = Path.Combine(target, "Sidexis", "MultiImages", "multi");
+                Assert.Equal("one", File.ReadAllText(Path.Combine(multi, "1.dcm")));
+                Assert.True(File.Exists(Path.Combine(multi, "task.dat")));
+                Assert.False(Directory.Exists(Path.Combine(source, "multi")) || File.Exists(Path.Combine(source, "img.jpg")));
+                Assert.Single(Directory.GetFiles(Path.Combine(source, "Backup")));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+            }
         }
 
         [Fact]
