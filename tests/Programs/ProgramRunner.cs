@@ -55,11 +55,16 @@ namespace Tests
             throw new TimeoutException("no new window " + title);
         }
 
-        /// <summary>Presses Enter in the window, as a user answers a message box.</summary>
+        /// <summary>
+        /// Presses Enter in the window, as a user answers a message box, then lets the key go on
+        /// the display: when the window closes on the press, xdotool cannot send the release to
+        /// it, and a key left down repeats into whatever window comes next.
+        /// </summary>
         public static void PressEnter(string window)
         {
             Thread.Sleep(500);
             Process.Start("xdotool", "key --window " + window + " Return").WaitForExit();
+            Process.Start("xdotool", "keyup Return").WaitForExit();
         }
 
         public static int Run(string exe, string arguments, string input, out string output, Action<ProcessStartInfo> setup = null)
