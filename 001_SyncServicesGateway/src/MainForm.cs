@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 
 using Common.NET;
@@ -11,8 +10,9 @@ using SyncServicesGateway.Properties;
 namespace SyncServicesGateway
 {
 	/// <summary>
-	/// Lists the gateways: the selected one shows in the settings panel, runs on a worker thread
-	/// with the progress window, and has its filter and database reader settings edited.
+	/// Lists the gateways: the selected one shows in the settings panel, runs with the progress
+	/// window on the window's thread, whose messages the gateways' waiting loops pump, and has its
+	/// filter and database reader settings edited.
 	/// </summary>
 	public class MainForm : Form
 	{
@@ -37,7 +37,7 @@ namespace SyncServicesGateway
 			panelGateway.GatewayEngine = engine;
 			panelGateway.HasDatabaseReader = databaseReader.HasDatabaseSupport();
 
-			// The handle must exist before a worker thread marshals onto it.
+			// The progress window's Invoke calls need its handle, on this thread too.
 			IntPtr handle = m_progressForm.Handle;
 			Reporter.getInstance().AddForm(richTextStatus);
 			RefreshList(null, null);
@@ -66,14 +66,7 @@ namespace SyncServicesGateway
 		private void OnSyncNow(object sender, EventArgs e)
 		{
 			panelGateway.SelectedGateway.SetProgressForm(m_progressForm);
-			Thread thread = new Thread(new ParameterizedThreadStart(Contribute));
-			thread.IsBackground = true;
-			thread.Start(panelGateway.SelectedGateway);
-		}
-
-		private void Contribute(object gateway)
-		{
-			((Gateway)gateway).Contribute(true, m_engine, m_databaseReader);
+			panelGateway.SelectedGateway.Contribute(true, m_engine, m_databaseReader);
 		}
 
 		private void OnFilter(object sender, EventArgs e)

@@ -120,11 +120,6 @@ namespace Tests.SyncServicesGateway
             Slida.M(slot, "100", "img.jpg");
 
             Find<Button>("btnSyncNow").PerformClick();
-            for (int i = 0; i < 300 && new FileInfo(slot).Length > 0; i++)
-            {
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(20);
-            }
 
             Assert.Equal(new[] { "N", "M" }, Slida.Records(Path.Combine(Member, "slot.dat")).Select(r => r[0]));
             Assert.Equal("image", File.ReadAllText(Path.Combine(Member, "img.jpg")));
@@ -204,7 +199,7 @@ namespace Tests.SyncServicesGateway
             progress.VisibleChanged += (s, e) => shown += progress.Visible ? "+" : "-";
             gateway.SetProgressForm(progress);
 
-            Slida.RunPumping(() => gateway.Contribute(true));
+            gateway.Contribute(true);
 
             Assert.Equal("alpha", File.ReadAllText(Path.Combine(target, "a.txt")));
             Assert.Equal("beta", File.ReadAllText(Path.Combine(target, "sub", "b.txt")));

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using SyncServicesGateway;
@@ -44,16 +43,6 @@ namespace Tests.SyncServicesGateway
         public static T Gateway<T>(string name, string source, string target) where T : Gateway, new() =>
             new T { Name = name, SourceFolder = source, TargetFolder = target, ImageFilter = "ALL",
                     FilterDentist = "", FilterCardNoMatch = "", FilterCardNoGreaterThan = "", FilterCardNoLessThan = "" };
-
-        /// <summary>Pumps the window messages while work runs on a worker thread, as the program's Sync now does.</summary>
-        public static void RunPumping(ThreadStart work)
-        {
-            Thread thread = new Thread(work);
-            thread.Start();
-            while (!thread.Join(20))
-                Application.DoEvents();
-            Application.DoEvents();
-        }
 
         /// <summary>Runs the action while a timer closes the first modal dialog it sees, after handing it to onDialog.</summary>
         public static void WithDialog(Action<Form> onDialog, Action action)
