@@ -135,7 +135,7 @@ namespace SyncServicesGateway
             reclen += 1 + creation_day.Length;
             reclen += 1 + creation_sec.Length;
             reclen += 1 + ownerid.Length;
-            reclen += 1 + filename.Length;
+            reclen += 1 + enc.GetByteCount(filename);
             reclen += 2;
             reclen += 1 + IntID.Length;
             reclen += 2;
@@ -188,9 +188,6 @@ namespace SyncServicesGateway
         /// </summary>
         public void InsertNToken(XElement patient)
         {
-            FileStream stream = new FileStream(FileName, FileMode.Append, FileAccess.Write, FileShare.None);
-            BinaryWriter writer = new BinaryWriter(stream, this.enc);
-
             String name = patient.Attribute("Lastname").Value;
             String firstname = patient.Attribute("Firstname").Value;
 
@@ -214,6 +211,9 @@ namespace SyncServicesGateway
             {
                 ownerid = patient.Attribute("PermanentDentist").Value;
             }
+
+            FileStream stream = new FileStream(FileName, FileMode.Append, FileAccess.Write, FileShare.None);
+            BinaryWriter writer = new BinaryWriter(stream, this.enc);
 
             // Example: "Muller", "Anna", birthday 10 chars, empty ID, sex "M", empty owner gives
             // 4+7+5+11+1+2+1+2 = 33.
@@ -255,9 +255,6 @@ namespace SyncServicesGateway
         /// </summary>
         public void InsertUToken(Data.SlidaUpdateDto updateDto)
         {
-               FileStream stream = new FileStream(FileName, FileMode.Append, FileAccess.Write, FileShare.None);
-               BinaryWriter writer = new BinaryWriter(stream, this.enc);
-
                 String name = updateDto.Name;
                 String firstname = updateDto.FirstName;
                 // DateOfBirth is written as given, with no reformatting, unlike the XML-based
@@ -275,7 +272,7 @@ namespace SyncServicesGateway
                 String updatedBirthday = updateDto.NewDateOfBirth;
 
                 // Only ExternalCardId is defaulted to empty; every other string on the DTO must be
-                // non-null or the length calculation throws.
+                // non-null or the length calculation throws, before the file is opened.
                 String updatedID = updateDto.NewExternalCardId;
 
                 String updatedSex = updateDto.NewSex;
@@ -297,6 +294,8 @@ namespace SyncServicesGateway
                 reclen += 2;
                 reclen += 2;
 
+                FileStream stream = new FileStream(FileName, FileMode.Append, FileAccess.Write, FileShare.None);
+                BinaryWriter writer = new BinaryWriter(stream, this.enc);
                 writer.Write((Int16)reclen);
                 writer.Write('U');
 
