@@ -243,9 +243,9 @@ namespace SyncServicesGateway
         }
 
         /// <summary>
-        /// Returns the number of bytes written. Any exception is reported and swallowed, so the
-        /// result can be smaller than the source length, and a partly written destination file
-        /// stays behind. FileMode.Create truncates an existing destination.
+        /// Returns the number of bytes written. Any exception is reported and thrown again, so the
+        /// callers keep the source of a failed copy; a partly written destination file stays
+        /// behind. FileMode.Create truncates an existing destination.
         /// </summary>
         protected Int64 CopyFile(string strSourceFile, string strDestinationFile, Int64 lMaxBytesPerSecond)
         {
@@ -275,6 +275,7 @@ namespace SyncServicesGateway
             catch (Exception exc)
             {
                 reporter.Exception("File copy exception.", exc);
+                throw;
             }
             finally
             {
