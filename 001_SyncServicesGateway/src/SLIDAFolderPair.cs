@@ -146,9 +146,9 @@ namespace SyncServicesGateway
                                     this.Name + "...", "");
                 //save backup of input mailslot
                 createBackupMailslot();
-                // Every path through the loop has to delete the head token or end in an exception.
-                // A token that fails to send and returns false is read again on the next pass, so
-                // the loop keeps retrying it.
+                // Every path through the loop has to delete the head token or leave the loop. A
+                // token that fails to send stays at the head and ends the run, so the next run
+                // retries it.
                 while (GetNextToken())
                 {
                     if (FilterDoApply)
@@ -168,11 +168,11 @@ namespace SyncServicesGateway
                             continue;
                         }
                     }
-                    // Send failures only log here. The token stays at the head and the while loop
-                    // picks it up again.
+                    // A send failure ends the run. The token stays at the head for the next run.
                     if (!this.CheckIfOutputMailslotAccessIsPossible(this.m_strTargetMailslotName, 15000)) //waits 15 sec or exits
                     {
-                        this.m_slNet.Information("Could not access target mailslot. Retransmission will be triggered now....");
+                        this.m_slNet.Information("Could not access target mailslot. Retransmission will be triggered by the next run....");
+                        break;
                     }
                     else
                     {
@@ -180,11 +180,15 @@ namespace SyncServicesGateway
                         {
                             if (ContributeImageBitmap())
                                 DeleteFirstToken();
+                            else
+                                break;
                         }
                         else
                         {
                             if (this.ContributeStandardToken())
                                 DeleteFirstToken();
+                            else
+                                break;
                         }
                     }
                 }
@@ -636,6 +640,7 @@ namespace SyncServicesGateway
                 FileInfo fi1 = new FileInfo(tempFileName);
 
                 BinaryReader binReader = new BinaryReader(File.OpenRead(tempFileName), System.Text.Encoding.Default);
+                FileStream fs = null;
                 try
                 {
                     //find first token if any available
@@ -644,7 +649,7 @@ namespace SyncServicesGateway
                         tokenLength = binReader.ReadUInt16();
                         // Skips the rest of the token, the length minus the 2 bytes already read.
                         binReader.ReadBytes(tokenLength - 2);
-                        FileStream fs = new FileStream(m_strSourceMailslotName, FileMode.Create);
+                        fs = new FileStream(m_strSourceMailslotName, FileMode.Create);
                         BinaryWriter newFile = new BinaryWriter(fs);
                         //write data to newly created file
                         long bytesToRead = fi1.Length - tokenLength;
@@ -660,6 +665,18 @@ namespace SyncServicesGateway
                 catch (EndOfStreamException exc)
                 {
                     this.m_slNet.Exception(exc);
+                }
+                finally
+                {
+                    binReader.Close();
+                    if (fs != null)
+                        fs.Close();
+                    // A rewrite that did not complete puts the tokens back under the mailslot name.
+                    if (File.Exists(tempFileName))
+                    {
+                        File.Delete(this.m_strSourceMailslotName);
+                        File.Move(tempFileName, this.m_strSourceMailslotName);
+                    }
                 }
             }
         }
@@ -711,21 +728,20 @@ namespace SyncServicesGateway
                         // The length counts the 2-byte length field, the type byte and the
                         // trailing 0 that is written before the CR LF. Each field adds its
                         // separator plus its characters, two more bytes cover the empty pair
-                        // before the code field, and CR LF adds 2. This assumes one byte per
-                        // character, so a double-byte encoding would make the real size larger
-                        // than the stored length.
+                        // before the code field, and CR LF adds 2. The fields count in bytes of
+                        // m_encoding, as they are written.
                         int iTokenLength = 4;
-                        iTokenLength += 1 + strIteroId.Length;//S/n. von somatom
-                        iTokenLength += 1 + strSerialNo.Length;//S/n. von Unit
-                        iTokenLength += 1 + strMyCardNo.Length;//Card-Nr Eigengerät
-                        iTokenLength += 1 + strCardNoA.Length; //Card-Nr Untersucher
-                        iTokenLength += 1 + strCardNoB.Length; //Card-Nr Patient
-                        iTokenLength += 1 + strCommand.Length;//Command
-                        iTokenLength += 1 + strImageOrder.Length;//Image order
-                        iTokenLength += 1 + strTarget.Length;//Target
-                        iTokenLength += 1 + strGuid.Length;//Data
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strIteroId);//S/n. von somatom
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strSerialNo);//S/n. von Unit
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strMyCardNo);//Card-Nr Eigengerät
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strCardNoA); //Card-Nr Untersucher
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strCardNoB); //Card-Nr Patient
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strCommand);//Command
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strImageOrder);//Image order
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strTarget);//Target
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strGuid);//Data
                         iTokenLength += 2;
-                        iTokenLength += 1 + strCode.Length;//Data
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strCode);//Data
                         iTokenLength += 2; //cr lf
 
                         // Written as Int16, while the reader expects UInt16, so a token above
@@ -1068,9 +1084,9 @@ namespace SyncServicesGateway
                     string strTargetFilename = Path.Combine(target.FullName, fileInfo.Name);
                     try
                     {
-                        if (File.Exists(target.FullName))
+                        if (File.Exists(strTargetFilename))
                         {
-                            File.Delete(target.FullName);
+                            File.Delete(strTargetFilename);
                         }
 
                         if ((fileInfo.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
@@ -1113,9 +1129,9 @@ namespace SyncServicesGateway
                     }
 
                     this.m_slNet.Diagnose("Copy " + nextSourceDir.FullName + " to " + strTargetDirectoryName);
-                    // A subfolder is removed only after its own copy succeeded. Directory.Delete
-                    // without recursion throws when files are still in it, and that ends the copy
-                    // of the whole parent folder.
+                    // A subfolder is removed only after its own copy succeeded; a failed one fails
+                    // the parent. Directory.Delete without recursion throws when files are still
+                    // in it, and that ends the copy of the whole parent folder.
                     if(CopyDirectories(nextSourceDir, new DirectoryInfo(strTargetDirectoryName)))
                     {
                         this.m_slNet.Information("Delete folder: " + nextSourceDir.FullName);
@@ -1127,6 +1143,7 @@ namespace SyncServicesGateway
                     else
                     {
                         this.m_slNet.Diagnose("CopyDirectories was not successful in source folder:" + nextSourceDir.FullName);
+                        return false;
                     }
                 }
             }
