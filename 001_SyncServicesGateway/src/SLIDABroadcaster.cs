@@ -179,7 +179,8 @@ namespace SyncServicesGateway
                         }
                     }
 
-                    // Call our callback function for all recognised data
+                    // Call our callback function for all recognised data. A token that did not
+                    // reach every member stays at the head and ends the run.
                     if (this._ChType.CompareTo('M') == 0)
                     {
                         // If data was transferred, delete all temporary token files, and 
@@ -189,9 +190,13 @@ namespace SyncServicesGateway
                             TrashCollection();
                             RemoveFromSlidaQueue();
                         }
+                        else
+                            break;
                     }
                     else if (OnBroadcastRegularToken(gatewaylist))
                         RemoveFromSlidaQueue();
+                    else
+                        break;
                 }
                 gatewaylist=null;
             }
@@ -748,6 +753,7 @@ namespace SyncServicesGateway
 
                 BinaryReader brSource = new BinaryReader(File.OpenRead(strOldFilename),
                                                System.Text.Encoding.Default);
+                FileStream fs = null;
 
                 try
                 {
@@ -760,7 +766,7 @@ namespace SyncServicesGateway
                         msgLength = brSource.ReadUInt16();
                         brSource.ReadBytes(msgLength - 2);
 
-                        FileStream fs = new FileStream(m_strSourceMailslotName, FileMode.Create);
+                        fs = new FileStream(m_strSourceMailslotName, FileMode.Create);
                         BinaryWriter bw = new BinaryWriter(fs);
 
                         // Remaining is the backup size minus the head record. For example, a
@@ -781,6 +787,18 @@ namespace SyncServicesGateway
                 catch (EndOfStreamException EOFExc)
                 {
                     _Trace.Exception(EOFExc);
+                }
+                finally
+                {
+                    brSource.Close();
+                    if (fs != null)
+                        fs.Close();
+                    // A rewrite that did not complete puts the queue back under the mailslot name.
+                    if (File.Exists(strOldFilename))
+                    {
+                        File.Delete(m_strSourceMailslotName);
+                        File.Move(strOldFilename, m_strSourceMailslotName);
+                    }
                 }
             }
         }
@@ -808,12 +826,11 @@ namespace SyncServicesGateway
 
             _Trace.Information("Transmit: [" + this._ChType + "] " + strTokenBody);
 
-            // On a locked or read-only target, the token is not written but true is still
-            // returned.
+            // On a locked or read-only target, the token is not written and false is returned.
             if (!PrepareTargetMailSlot(mailslotFilePath, 15000))
             {
                 _Trace.Error("Could not append target mailslot " + mailslotFilePath);
-                return true;
+                return false;
             }
 
             FileStream os = new FileStream(mailslotFilePath, FileMode.Append);
@@ -842,9 +859,9 @@ namespace SyncServicesGateway
                 //
                 int tokenLength = 4;
                 foreach (var field in fields)
-                    tokenLength += 1 + field.Length;
+                    tokenLength += 1 + _tmpEncoding.GetByteCount(field);
                 tokenLength += 2;
-                tokenLength += 1 + trailer.Length;
+                tokenLength += 1 + _tmpEncoding.GetByteCount(trailer);
                 tokenLength += 2;
 
                 bw.Write((short)tokenLength);
@@ -895,6 +912,7 @@ namespace SyncServicesGateway
          */
         private bool OnBroadcastRegularToken(List<Gateway> targetGateways)
         {
+            bool bSent = true;
             string strTokenBody = _tmpEncoding.GetString(_Data);
             var tokenItems = strTokenBody.Split('\x0');
 
@@ -935,17 +953,17 @@ namespace SyncServicesGateway
                         // The same length rule as in AppendTokenToMailslot applies: the value must
                         // equal every byte written below, including the 2-byte length itself.
                         int iTElen = 4;                    // Length of CRLF and CRLF and Typechar.
-                        iTElen += 1 + strPracnr.Length;    // Length of Name + CharNull
-                        iTElen += 1 + strName1.Length;
-                        iTElen += 1 + strName2.Length;
-                        iTElen += 1 + strGebdat.Length;
-                        iTElen += 1 + strFilename.Length;
-                        iTElen += 1 + strType.Length;
-                        iTElen += 1 + strToken.Length;
-                        iTElen += 1 + strCardNo.Length;
-                        iTElen += 1 + strIndication.Length;
+                        iTElen += 1 + _tmpEncoding.GetByteCount(strPracnr);    // Length of Name + CharNull
+                        iTElen += 1 + _tmpEncoding.GetByteCount(strName1);
+                        iTElen += 1 + _tmpEncoding.GetByteCount(strName2);
+                        iTElen += 1 + _tmpEncoding.GetByteCount(strGebdat);
+                        iTElen += 1 + _tmpEncoding.GetByteCount(strFilename);
+                        iTElen += 1 + _tmpEncoding.GetByteCount(strType);
+                        iTElen += 1 + _tmpEncoding.GetByteCount(strToken);
+                        iTElen += 1 + _tmpEncoding.GetByteCount(strCardNo);
+                        iTElen += 1 + _tmpEncoding.GetByteCount(strIndication);
                         iTElen += 2;
-                        iTElen += 1 + strTrailer.Length;
+                        iTElen += 1 + _tmpEncoding.GetByteCount(strTrailer);
                         // The final 2 bytes stand for the CR LF written at the end, so the length
                         // covers the whole record.
                         iTElen += 2;  // add 2 bytes as thats what the NtHdrTo_uiLength will subtract!
@@ -1003,10 +1021,11 @@ namespace SyncServicesGateway
                 else
                 {
                     _Trace.Error("Could not append target mailslot " + tg.SourceFolder);
+                    bSent = false;
                 }
 
             }
-            return true;
+            return bSent;
         }
 
         /*************************************************************************
@@ -1036,6 +1055,7 @@ namespace SyncServicesGateway
             string strPracnr = data[5];
 
             string destTokenID_mod = destTokenID;
+            bool bSent = true;
 
             // Add virtual gateway prefix to DestTokenID
             if (FilterDoApply && (!string.IsNullOrEmpty(this.GatewayPrexix)))
@@ -1102,6 +1122,7 @@ namespace SyncServicesGateway
                         if (!ContributeSlidaDirectory(new DirectoryInfo(sourceFileNameWithPath), new DirectoryInfo(cdFolder)))
                         {
                             _Trace.Diagnose("... Foldercontribution failed.");
+                            bSent = false;
                             continue;
                         }
                         _Trace.Information("...finished " + destTokenID);
@@ -1121,7 +1142,8 @@ namespace SyncServicesGateway
                         // closed in between appendings in order to present progress on the Nucleus
                         // side.
                         
-                        AppendTokenToMailslot(tg.SourceFolder);
+                        if (!AppendTokenToMailslot(tg.SourceFolder))
+                            bSent = false;
                         continue;
                     }
 
@@ -1165,15 +1187,17 @@ namespace SyncServicesGateway
                     // closed in between appendings in order to present progress on the Nucleus
                     // side.
 
-                    AppendTokenToMailslot(tg.SourceFolder);
+                    if (!AppendTokenToMailslot(tg.SourceFolder))
+                        bSent = false;
                 }
                 catch (Exception exc)
                 {
                     _Trace.Exception(exc);
+                    bSent = false;
                 }
             }
 
-            return true;
+            return bSent;
         }
 
         /*************************************************************************
@@ -1251,10 +1275,9 @@ namespace SyncServicesGateway
 
                     try
                     {
-                        // This deletes a file only if the destination directory path itself exists
-                        // as a file.
-                        if (File.Exists(ddi.FullName))
-                            File.Delete(ddi.FullName);
+                        // A file already at the destination path is deleted first.
+                        if (File.Exists(destMailslotPath))
+                            File.Delete(destMailslotPath);
 
                         // Reset readonly attribute as it may slow down the process.
                         if ((slidaFilenfo.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
@@ -1303,9 +1326,9 @@ namespace SyncServicesGateway
                         Directory.CreateDirectory(destMailslotPath);
 
                     _Trace.Diagnose("Transmit folder: " + childslidaFolderInfo.FullName + " to: " + destMailslotPath);
-                    // The subfolder result is ignored, so a failure below this level does not fail
-                    // the parent.
-                    ContributeSlidaDirectory(childslidaFolderInfo, new DirectoryInfo(destMailslotPath));
+                    // A failure below this level fails the parent.
+                    if (!ContributeSlidaDirectory(childslidaFolderInfo, new DirectoryInfo(destMailslotPath)))
+                        return false;
                 }
             }
             catch (Exception excD)
