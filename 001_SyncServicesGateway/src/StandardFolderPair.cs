@@ -87,9 +87,9 @@ namespace SyncServicesGateway
                     try
                     {
                         this.m_slNet.Information("Transmit: " + fileInfo.FullName + " to: " + target.FullName);
-                        if (File.Exists(target.FullName))
+                        if (File.Exists(strTargetFilename))
                         {
-                            File.Delete(target.FullName);
+                            File.Delete(strTargetFilename);
                         }
 
                         if ((fileInfo.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)

@@ -95,6 +95,7 @@ namespace SyncServicesGateway.Controls
 				textBoxHelpGateway.Text = Resources.IDS_HELP_STANDARD_GW;
 				btnFilter.Visible = false;
 				btnDBReader.Visible = false;
+				pictureBoxDbReaderState.Visible = false;
 			}
 
 			String strDescription = String.Format(Resources.IDS_DESCRIPTION_FOR, SelectedGateway.Name);
