@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Resources;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using SyncServicesGateway;
@@ -314,6 +316,146 @@ namespace Tests.SyncServicesGateway
             }
             Assert.Equal(0, new FileInfo(inSlot).Length);
             Assert.False(File.Exists(Path.Combine(source, "img.jpg")));
+        }
+
+        [Fact]
+        public void Slida_FolderThatCannotBeCopied_EndsTheRun_AndKeepsTheFolderAndItsRecord()
+        {
+            string source = Slida.NewFolder("src"), target = Slida.NewFolder("dst");
+            string inSlot = Path.Combine(source, "slot.dat"), outSlot = Path.Combine(target, "slot.dat");
+            Directory.CreateDirectory(Path.Combine(source, "multi", "sub"));
+            File.WriteAllText(Path.Combine(source, "multi", "sub", "1.dcm"), "one");
+            Slida.M(inSlot, "100", "multi");
+            // a folder where the nested file would go
+            string blocker = Path.Combine(target, "Sidexis", "MultiImages", "multi", "sub", "1.dcm");
+            Directory.CreateDirectory(blocker);
+            bool retried = false;
+
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 15000 })
+            {
+                // A run that keeps retrying is let go by removing the blocker.
+                timer.Tick += (s, e) => { timer.Stop(); retried = true; Directory.Delete(blocker); };
+                timer.Start();
+                Slida.Gateway<SLIDAFolderPair>("S", inSlot, outSlot).Contribute(true);
+            }
+
+            Assert.False(retried);
+            Assert.Single(Slida.Records(inSlot));
+            Assert.Empty(Slida.Records(outSlot));
+            Assert.Equal("one", File.ReadAllText(Path.Combine(source, "multi", "sub", "1.dcm")));
+        }
+
+        [Fact]
+        public void Slida_CutShortLastRecord_StaysInTheMailslot()
+        {
+            string source = Slida.NewFolder("src"), target = Slida.NewFolder("dst");
+            string inSlot = Path.Combine(source, "slot.dat"), outSlot = Path.Combine(target, "slot.dat");
+            Slida.N(inSlot, "100");
+            Slida.N(inSlot, "200");
+            byte[] written = File.ReadAllBytes(inSlot);
+            int first = BitConverter.ToUInt16(written, 0);
+            File.WriteAllBytes(inSlot, written.Take(written.Length - 5).ToArray());
+
+            Slida.Gateway<SLIDAFolderPair>("S", inSlot, outSlot).Contribute(true);
+
+            Assert.Equal(written.Skip(first).Take(written.Length - 5 - first), File.ReadAllBytes(inSlot));
+            Assert.False(File.Exists(Path.ChangeExtension(inSlot, ".temp")));
+        }
+
+        [Fact]
+        public void Broadcast_KeepsTheRecordAndItsData_WhenAMemberDidNotGetThem()
+        {
+            // a file record for a member whose mailslot is read-only
+            string source = Slida.NewFolder("src"), member = Slida.NewFolder("m");
+            string inSlot = Path.Combine(source, "slot.dat"), memberSlot = Path.Combine(member, "slot.dat");
+            File.WriteAllText(Path.Combine(source, "img.jpg"), "image");
+            Slida.M(inSlot, "100", "img.jpg");
+            File.WriteAllBytes(memberSlot, new byte[0]);
+            File.SetAttributes(memberSlot, FileAttributes.ReadOnly);
+            Broadcast(inSlot, memberSlot);
+
+            Assert.Single(Slida.Records(inSlot));
+            Assert.Equal("image", File.ReadAllText(Path.Combine(source, "img.jpg")));
+
+            // a folder record whose nested file cannot be copied to the member
+            source = Slida.NewFolder("src");
+            member = Slida.NewFolder("m");
+            inSlot = Path.Combine(source, "slot.dat");
+            Directory.CreateDirectory(Path.Combine(source, "multi", "sub"));
+            File.WriteAllText(Path.Combine(source, "multi", "sub", "1.dcm"), "one");
+            Slida.M(inSlot, "100", "multi");
+            Directory.CreateDirectory(Path.Combine(member, "multi", "sub", "1.dcm"));
+            Broadcast(inSlot, Path.Combine(member, "slot.dat"));
+
+            Assert.Single(Slida.Records(inSlot));
+            Assert.Equal("one", File.ReadAllText(Path.Combine(source, "multi", "sub", "1.dcm")));
+        }
+
+        static void Broadcast(string slot, string memberSlot)
+        {
+            GatewayEngine engine = new GatewayEngine();
+            engine.Gateways.Add(Slida.Gateway<SLIDABroadcaster>("B", slot, ""));
+            SLIDAFolderPair member = Slida.Gateway<SLIDAFolderPair>("M", memberSlot, "");
+            member.AddBroadcastMembership("B");
+            engine.Gateways.Add(member);
+            engine.Get("B").Contribute(true, engine);
+        }
+
+        [Fact]
+        public void MultiByteFileName_IsCountedInBytes_WhenWrittenAndWhenForwardedWithAPrefix()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("ja-JP");
+            try
+            {
+                string source = Slida.NewFolder("src"), target = Slida.NewFolder("dst"), member = Slida.NewFolder("m");
+                string inSlot = Path.Combine(source, "slot.dat"), outSlot = Path.Combine(target, "slot.dat");
+                File.WriteAllText(Path.Combine(source, "\u753b\u50cf.jpg"), "image");
+                Slida.M(inSlot, "100", "\u753b\u50cf.jpg");
+                Assert.Equal(new FileInfo(inSlot).Length, BitConverter.ToUInt16(File.ReadAllBytes(inSlot), 0));
+
+                SLIDAFolderPair gateway = Slida.Gateway<SLIDAFolderPair>("S", inSlot, outSlot);
+                gateway.FilterDoApply = true;
+                gateway.GatewayPrexix = "GW1";
+                gateway.Contribute(true);
+                Assert.Equal(new FileInfo(outSlot).Length, BitConverter.ToUInt16(File.ReadAllBytes(outSlot), 0));
+
+                GatewayEngine engine = new GatewayEngine();
+                SLIDABroadcaster broadcast = Slida.Gateway<SLIDABroadcaster>("B", outSlot, "");
+                broadcast.FilterDoApply = true;
+                broadcast.GatewayPrexix = "GW2";
+                engine.Gateways.Add(broadcast);
+                SLIDAFolderPair next = Slida.Gateway<SLIDAFolderPair>("M", Path.Combine(member, "slot.dat"), "");
+                next.AddBroadcastMembership("B");
+                engine.Gateways.Add(next);
+                broadcast.Contribute(true, engine);
+                Assert.Equal(new FileInfo(next.SourceFolder).Length, BitConverter.ToUInt16(File.ReadAllBytes(next.SourceFolder), 0));
+                Assert.Equal("image", File.ReadAllText(Path.Combine(member, "GW2_GW1_\u753b\u50cf.jpg")));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void DatabaseReader_PatientWithAShortBirthDate_LeavesTheMailslotFreeForTheOthers()
+        {
+            string db = Slida.NewFolder("db"), source = Slida.NewFolder("src"), target = Slida.NewFolder("dst");
+            File.WriteAllText(Path.Combine(db, "a.jpg"), "a");
+            XElement good = Slida.Patient("100"), bad = Slida.Patient("200");
+            bad.SetAttributeValue("DateOfBirth", "1980");
+            good.Add(new XAttribute("IntID", "1"), new XElement("Image", new XAttribute("IntID", "11"), new XAttribute("Type", "XP"), new XAttribute("CreationTime", "20240301120000"), new XAttribute("File", "a.jpg")));
+            bad.Add(new XAttribute("IntID", "2"), new XElement("Image", new XAttribute("IntID", "21"), new XAttribute("Type", "XP"), new XAttribute("CreationTime", "20240301120000"), new XAttribute("File", "a.jpg")));
+            new XElement("Database", new XAttribute("Version", "1.0"), good, bad).Save(Path.Combine(db, "ngdb.xml"));
+            GatewayEngine engine = GatewayEngine.Load(Path.Combine(db, "gw.xml"));
+            SLIDAFolderPair gateway = Slida.Gateway<SLIDAFolderPair>("S", Path.Combine(source, "slot.dat"), Path.Combine(target, "slot.dat"));
+            gateway.IncludeDatabaseReaderData = gateway.IncludeDatabase2DImageData = true;
+            engine.Gateways.Add(gateway);
+
+            gateway.Contribute(true, engine, new SidexisDatabaseReader(Path.Combine(db, "ngdb.xml")));
+
+            Assert.Equal(new[] { "N100", "M100" }, Slida.Records(Path.Combine(target, "slot.dat")).Select(r => r[0] + r[4]));
         }
 
         [Fact]
