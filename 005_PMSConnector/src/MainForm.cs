@@ -91,7 +91,8 @@ namespace PMSConnector
 
             m_oLicensing = new LicenseManager("SSG", 5);
             // getSettings returns null if reading the config throws. Every later use of m_Settings
-            // would then fail with a null reference.
+            // would then fail with a null reference. A boolean value it cannot read is no such
+            // failure: it reads as false.
             m_Settings = getSettings();
 
             this.notifyIconServer.ContextMenuStrip = this.contextMenuServer;
@@ -348,18 +349,22 @@ namespace PMSConnector
         // read info
         private Settings getSettings()
         {
-            // Missing boolean keys read as null, and Convert.ToBoolean(null) gives false. A value
-            // that is not "True" or "False" throws, and the method then returns null.
+            // A boolean key that is missing, or whose value is not "True" or "False", reads as
+            // false.
             try
             {
                 Settings s = new Settings();
+                bool bValue;
 
                 s.InputFile = System.Configuration.ConfigurationManager.AppSettings.Get("InputFile");
-                s.ServerMode = Convert.ToBoolean(System.Configuration.ConfigurationManager.AppSettings.Get("ServerMode"));
+                bool.TryParse(System.Configuration.ConfigurationManager.AppSettings.Get("ServerMode"), out bValue);
+                s.ServerMode = bValue;
                 s.SidexisApplicationPath = System.Configuration.ConfigurationManager.AppSettings.Get("SidexisApplicationPath");
                 s.SiominFile = System.Configuration.ConfigurationManager.AppSettings.Get("SiominFile");
-                s.InsertSpaceBeforeCardId = Convert.ToBoolean(System.Configuration.ConfigurationManager.AppSettings.Get("InsertSpacesBeforeCardId"));
-                s.InsertXToken = Convert.ToBoolean(System.Configuration.ConfigurationManager.AppSettings.Get("CreateXrayImageOrder"));
+                bool.TryParse(System.Configuration.ConfigurationManager.AppSettings.Get("InsertSpacesBeforeCardId"), out bValue);
+                s.InsertSpaceBeforeCardId = bValue;
+                bool.TryParse(System.Configuration.ConfigurationManager.AppSettings.Get("CreateXrayImageOrder"), out bValue);
+                s.InsertXToken = bValue;
                 s.BirthdateFormat = System.Configuration.ConfigurationManager.AppSettings.Get("BirthdateFormat");
 
                 // An empty birthdate format falls back to day.month.year, for example 24.12.1980.

@@ -118,15 +118,21 @@ namespace Tests.PMSConnector
                 Directory.CreateDirectory(Dir);
                 // a copy of the imaging-application stand-in, which logs its start beside itself
                 File.Copy(Path.Combine(ProgramRunner.RepositoryRoot, "stubs", "Sidexis4", "bin", "Sidexis4"), Path.Combine(Dir, "Sidexis4"));
+                Program = Domain(Dir, "False");
+                LicenceDialogs = Program.StartWithoutLicence();
+            }
+
+            /// <summary>A domain of its own for the program, its configuration (with the given ServerMode) in Dir.</summary>
+            public static Host Domain(string Dir, string serverMode)
+            {
                 string config = Path.Combine(Dir, "PMSConnector.exe.config");
                 File.WriteAllText(config, "<configuration><appSettings file=\"PMSConnector.user.config\">"
-                    + "<add key=\"InputFile\" value=\"" + Path.Combine(Dir, "patient.csv") + "\" /><add key=\"ServerMode\" value=\"False\" />"
+                    + "<add key=\"InputFile\" value=\"" + Path.Combine(Dir, "patient.csv") + "\" /><add key=\"ServerMode\" value=\"" + serverMode + "\" />"
                     + "<add key=\"SidexisApplicationPath\" value=\"" + Path.Combine(Dir, "Sidexis4") + "\" /><add key=\"SiominFile\" value=\"" + Path.Combine(Dir, "siomin.dat") + "\" />"
                     + "<add key=\"InsertSpacesBeforeCardId\" value=\"True\" /><add key=\"CreateXrayImageOrder\" value=\"True\" />"
                     + "<add key=\"BirthdateFormat\" value=\"yyyyMMdd\" /><add key=\"Language\" value=\"0\" /></appSettings></configuration>");
                 AppDomain domain = AppDomain.CreateDomain(Dir, null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
-                Program = (Host)domain.CreateInstanceAndUnwrap(typeof(Host).Assembly.FullName, typeof(Host).FullName);
-                LicenceDialogs = Program.StartWithoutLicence();
+                return (Host)domain.CreateInstanceAndUnwrap(typeof(Host).Assembly.FullName, typeof(Host).FullName);
             }
 
             public void Dispose()
@@ -175,6 +181,22 @@ namespace Tests.PMSConnector
         public void StartStopAfterAServerModeStartPauses()
         {
             Assert.Equal(Resources.IDS_MSG_EDITMODE, started.Program.StartStopAfterServerModeStart());
+        }
+
+        [Fact]
+        public void ServerTickWithAServerModeSettingNeitherTrueNorFalse()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "pmsconnector-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                // no exchange file yet: the tick only looks for it
+                Started.Domain(dir, "yes").ServerTick();
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
         }
 
         [Fact]
