@@ -471,8 +471,8 @@ namespace PMSConnector
 
         /// <summary>
         /// The timer is disabled while a tick runs, so a slow file or mailbox wait (up to 5 s plus
-        /// 15 s) cannot cause overlapping ticks. It is always re-enabled at the end, even in edit
-        /// mode, although edit mode stopped it.
+        /// 15 s) cannot cause overlapping ticks. It is re-enabled at the end only while the form is
+        /// still open and in server mode, as a pause or exit during the tick leaves it stopped.
         /// </summary>
         private void liveTimer_Tick(object sender, EventArgs e)
         {
@@ -509,7 +509,7 @@ namespace PMSConnector
             }
 
             // restart
-            liveTimer.Enabled = true;
+            liveTimer.Enabled = m_bOK && !IsDisposed;
         }
 
         /// <summary>
