@@ -76,68 +76,74 @@ namespace PMSConnector.Server
             // Strings and the token char are encoded with m_target_encoding, so the byte counts in
             // len must use the same encoding.
             BinaryWriter slidaWriter = new BinaryWriter(slidaStream,m_target_encoding);
+            try
+            {
 
-            //calc length of byte length of each value plus length of 0-Byte
-            int len = 4;
-            len = len + 1 + m_target_encoding.GetByteCount(data.Name);
-            len = len + 1 + m_target_encoding.GetByteCount(data.FirstName);
-            // Date and card index are counted by char count, which equals their byte count only
-            // while they contain single-byte characters.
-            len = len + 1 + data.DateOfBirth.Length;
-            len = len + 1 + data.ExtCardIndex.Length;
-            len = len + 1 + m_target_encoding.GetByteCount(machineName);
-            len = len + 1 + dateString.Length;
-            len = len + 1 + timeString.Length;
-            // These two bytes are the two zero token-data bytes written after the time.
-            len = len + 2;
-            len = len + 1 + sessionNumber.Length;
-            // These two bytes are the CR LF that ends the record, so the length covers the whole
-            // record as written.
-            len = len + 2;
+                //calc length of byte length of each value plus length of 0-Byte
+                int len = 4;
+                len = len + 1 + m_target_encoding.GetByteCount(data.Name);
+                len = len + 1 + m_target_encoding.GetByteCount(data.FirstName);
+                // Date and card index are counted by char count, which equals their byte count only
+                // while they contain single-byte characters.
+                len = len + 1 + data.DateOfBirth.Length;
+                len = len + 1 + data.ExtCardIndex.Length;
+                len = len + 1 + m_target_encoding.GetByteCount(machineName);
+                len = len + 1 + dateString.Length;
+                len = len + 1 + timeString.Length;
+                // These two bytes are the two zero token-data bytes written after the time.
+                len = len + 2;
+                len = len + 1 + sessionNumber.Length;
+                // These two bytes are the CR LF that ends the record, so the length covers the whole
+                // record as written.
+                len = len + 2;
            
 
-            // The length is written as a 16-bit value, so the record size must stay below 32768
-            // bytes.
-            slidaWriter.Write((short)len);  // 2-Byte length of token
-            slidaWriter.Write('A');			// which token?
-            slidaWriter.Write((byte)0);    // Give token type 
+                // The length is written as a 16-bit value, so the record size must stay below 32768
+                // bytes.
+                slidaWriter.Write((short)len);  // 2-Byte length of token
+                slidaWriter.Write('A');			// which token?
+                slidaWriter.Write((byte)0);    // Give token type 
 
 
-            // Writing a char array emits only the encoded bytes, with no length prefix, so each
-            // field relies on its trailing zero as the separator.
-            slidaWriter.Write(data.Name.ToCharArray());
-            slidaWriter.Write((byte)0);    // Add a terminating NULL
+                // Writing a char array emits only the encoded bytes, with no length prefix, so each
+                // field relies on its trailing zero as the separator.
+                slidaWriter.Write(data.Name.ToCharArray());
+                slidaWriter.Write((byte)0);    // Add a terminating NULL
 
-            slidaWriter.Write(data.FirstName.ToCharArray());
-            slidaWriter.Write((byte)0);    // Add a terminating NULL 
+                slidaWriter.Write(data.FirstName.ToCharArray());
+                slidaWriter.Write((byte)0);    // Add a terminating NULL 
 
-            slidaWriter.Write(data.DateOfBirth.ToCharArray());
-            slidaWriter.Write((byte)0);    // Add a terminating NULL 
+                slidaWriter.Write(data.DateOfBirth.ToCharArray());
+                slidaWriter.Write((byte)0);    // Add a terminating NULL 
 
-            slidaWriter.Write(data.ExtCardIndex.ToCharArray());
-            slidaWriter.Write((byte)0);    // Add a terminating NULL 
+                slidaWriter.Write(data.ExtCardIndex.ToCharArray());
+                slidaWriter.Write((byte)0);    // Add a terminating NULL 
 
-            slidaWriter.Write(machineName.ToCharArray());
-            slidaWriter.Write((byte)0);    // Add a terminating NULL 
+                slidaWriter.Write(machineName.ToCharArray());
+                slidaWriter.Write((byte)0);    // Add a terminating NULL 
 
-            slidaWriter.Write(dateString.ToCharArray());
-            slidaWriter.Write((byte)0);    // Add a terminating NULL 
+                slidaWriter.Write(dateString.ToCharArray());
+                slidaWriter.Write((byte)0);    // Add a terminating NULL 
 
-            slidaWriter.Write(timeString.ToCharArray());
-            slidaWriter.Write((byte)0);    // Add a terminating NULL 
+                slidaWriter.Write(timeString.ToCharArray());
+                slidaWriter.Write((byte)0);    // Add a terminating NULL 
 
-            slidaWriter.Write((byte)0);    // Token-Daten
-            slidaWriter.Write((byte)0);    // Token-Daten
+                slidaWriter.Write((byte)0);    // Token-Daten
+                slidaWriter.Write((byte)0);    // Token-Daten
 
-            slidaWriter.Write(sessionNumber.ToCharArray());
-            slidaWriter.Write((byte)0);    // Add a terminating NULL 
+                slidaWriter.Write(sessionNumber.ToCharArray());
+                slidaWriter.Write((byte)0);    // Add a terminating NULL 
 
-            slidaWriter.Write((byte)13);
-            slidaWriter.Write((byte)10);
+                slidaWriter.Write((byte)13);
+                slidaWriter.Write((byte)10);
 
-            slidaWriter.Flush();
-            slidaWriter.Close();
-            slidaStream.Close();
+                slidaWriter.Flush();
+            }
+            finally
+            {
+                slidaWriter.Close();
+                slidaStream.Close();
+            }
 
             return true;
 
@@ -153,59 +159,65 @@ namespace PMSConnector.Server
 
             FileStream slidaStream = new FileStream(m_fileName, FileMode.Append, FileAccess.Write, FileShare.None);
             BinaryWriter slidaWriter = new BinaryWriter(slidaStream,m_target_encoding);
+            try
+            {
 
-            // Token-Data
-            // Name
-            // FirstName
-            // DateOfBirth
-            // ExtCardIndex
-            // Sex
-            // PermanentDentist
+                // Token-Data
+                // Name
+                // FirstName
+                // DateOfBirth
+                // ExtCardIndex
+                // Sex
+                // PermanentDentist
 
-            // Calculate length of byte length of each value plus length of 0-Byte
-            int len = 4;
-            len = len + 1 + m_target_encoding.GetByteCount(data.Name);
-            len = len + 1 + m_target_encoding.GetByteCount(data.FirstName);
-            len = len + 1 + data.DateOfBirth.Length;
-            len = len + 1 + data.ExtCardIndex.Length;
-            len = len + 1 + data.Sex.Length;
-            len = len + 1 + m_target_encoding.GetByteCount(data.PermanentDentist);
-            // These are the two closing zero bytes. The next two bytes are the CR LF.
-            len = len + 2;
-            len = len + 2;
+                // Calculate length of byte length of each value plus length of 0-Byte
+                int len = 4;
+                len = len + 1 + m_target_encoding.GetByteCount(data.Name);
+                len = len + 1 + m_target_encoding.GetByteCount(data.FirstName);
+                len = len + 1 + data.DateOfBirth.Length;
+                len = len + 1 + data.ExtCardIndex.Length;
+                len = len + 1 + data.Sex.Length;
+                len = len + 1 + m_target_encoding.GetByteCount(data.PermanentDentist);
+                // These are the two closing zero bytes. The next two bytes are the CR LF.
+                len = len + 2;
+                len = len + 2;
 
-            slidaWriter.Write((short)len);  // 2-Byte length of token
-            slidaWriter.Write('N');			// which token?
-            slidaWriter.Write((byte)0);    // Give token type 
+                slidaWriter.Write((short)len);  // 2-Byte length of token
+                slidaWriter.Write('N');			// which token?
+                slidaWriter.Write((byte)0);    // Give token type 
 
-            slidaWriter.Write(data.Name.ToCharArray());
-            slidaWriter.Write((byte)0);    // Add a terminating NULL
+                slidaWriter.Write(data.Name.ToCharArray());
+                slidaWriter.Write((byte)0);    // Add a terminating NULL
 
-            slidaWriter.Write(data.FirstName.ToCharArray());
-            slidaWriter.Write((byte)0);    // Add a terminating NULL 
+                slidaWriter.Write(data.FirstName.ToCharArray());
+                slidaWriter.Write((byte)0);    // Add a terminating NULL 
 
-            slidaWriter.Write(data.DateOfBirth.ToCharArray());
-            slidaWriter.Write((byte)0);    // Add a terminating NULL 
+                slidaWriter.Write(data.DateOfBirth.ToCharArray());
+                slidaWriter.Write((byte)0);    // Add a terminating NULL 
 
-            slidaWriter.Write(data.ExtCardIndex.ToCharArray());
-            slidaWriter.Write((byte)0);    // Add a terminating NULL 
+                slidaWriter.Write(data.ExtCardIndex.ToCharArray());
+                slidaWriter.Write((byte)0);    // Add a terminating NULL 
 
-            slidaWriter.Write(data.Sex.ToCharArray());
-            slidaWriter.Write((byte)0);    // Add a terminating NULL 
+                slidaWriter.Write(data.Sex.ToCharArray());
+                slidaWriter.Write((byte)0);    // Add a terminating NULL 
 
-            slidaWriter.Write(data.PermanentDentist.ToCharArray());
-            slidaWriter.Write((byte)0);    // Add a terminating NULL 
+                slidaWriter.Write(data.PermanentDentist.ToCharArray());
+                slidaWriter.Write((byte)0);    // Add a terminating NULL 
 
-            slidaWriter.Write((byte)0);    
-            slidaWriter.Write((byte)0);    // End of Token
+                slidaWriter.Write((byte)0);    
+                slidaWriter.Write((byte)0);    // End of Token
 
 
-            slidaWriter.Write((byte)13);
-            slidaWriter.Write((byte)10);
+                slidaWriter.Write((byte)13);
+                slidaWriter.Write((byte)10);
 
-            slidaWriter.Flush();
-            slidaWriter.Close();
-            slidaStream.Close();
+                slidaWriter.Flush();
+            }
+            finally
+            {
+                slidaWriter.Close();
+                slidaStream.Close();
+            }
 
             return true;
 
@@ -223,89 +235,95 @@ namespace PMSConnector.Server
             // Write Patientinformation to File
             FileStream slidaStream = new FileStream(m_fileName, FileMode.Append, FileAccess.Write, FileShare.None);
             BinaryWriter slidaWriter = new BinaryWriter(slidaStream,m_target_encoding);
+            try
+            {
 
-            // Token-Data
-            // ExternalPatNum
-            // Name
-            // FirstName
-            // DateOfBirth
-            // ExtCardIndex
-            // Sex
-            // Unused
-            // MachineName
-            // Date
-            // Time
+                // Token-Data
+                // ExternalPatNum
+                // Name
+                // FirstName
+                // DateOfBirth
+                // ExtCardIndex
+                // Sex
+                // Unused
+                // MachineName
+                // Date
+                // Time
             
-            // Calc length of byte length of each value plus length of 0-Byte
-            int len = 4;
-            // The tick count serves as the external patient number, so it changes on every call.
-            // It can be negative once the machine has run long enough.
-            int extPatNum = Environment.TickCount;
-            string extPatNumString = extPatNum.ToString();
-            string dateString = System.DateTime.Now.ToString("dd.MM.yyyy");
-            string timeString = System.DateTime.Now.ToString("HH:mm:ss");
-            string machineName = Environment.MachineName;
-            len = len + 1 + m_target_encoding.GetByteCount(extPatNumString);
-            len = len + 1 + m_target_encoding.GetByteCount(data.Name);
-            len = len + 1 + m_target_encoding.GetByteCount(data.FirstName);
-            len = len + 1 + data.DateOfBirth.Length;
-            len = len + 1 + data.ExtCardIndex.Length;
-            len = len + 1 + data.Sex.Length;
-            // These three single bytes are the empty insurance fields written after Sex.
-            len = len + 1;
-            len = len + 1;
-            len = len + 1;
-            len = len + 1 + m_target_encoding.GetByteCount(machineName);
-            len = len + 1 + dateString.Length;
-            len = len + 1 + timeString.Length;
-            // This covers the tariff byte and the end-of-token byte. The next 2 bytes are the CR
-            // LF.
-            len = len + 2;
-            len = len + 2;
+                // Calc length of byte length of each value plus length of 0-Byte
+                int len = 4;
+                // The tick count serves as the external patient number, so it changes on every call.
+                // It can be negative once the machine has run long enough.
+                int extPatNum = Environment.TickCount;
+                string extPatNumString = extPatNum.ToString();
+                string dateString = System.DateTime.Now.ToString("dd.MM.yyyy");
+                string timeString = System.DateTime.Now.ToString("HH:mm:ss");
+                string machineName = Environment.MachineName;
+                len = len + 1 + m_target_encoding.GetByteCount(extPatNumString);
+                len = len + 1 + m_target_encoding.GetByteCount(data.Name);
+                len = len + 1 + m_target_encoding.GetByteCount(data.FirstName);
+                len = len + 1 + data.DateOfBirth.Length;
+                len = len + 1 + data.ExtCardIndex.Length;
+                len = len + 1 + data.Sex.Length;
+                // These three single bytes are the empty insurance fields written after Sex.
+                len = len + 1;
+                len = len + 1;
+                len = len + 1;
+                len = len + 1 + m_target_encoding.GetByteCount(machineName);
+                len = len + 1 + dateString.Length;
+                len = len + 1 + timeString.Length;
+                // This covers the tariff byte and the end-of-token byte. The next 2 bytes are the CR
+                // LF.
+                len = len + 2;
+                len = len + 2;
 
-            slidaWriter.Write((short)len);  // 2-Byte length of token
-            slidaWriter.Write('X');			// which token?
-            slidaWriter.Write((byte)0);    // Give token type 
+                slidaWriter.Write((short)len);  // 2-Byte length of token
+                slidaWriter.Write('X');			// which token?
+                slidaWriter.Write((byte)0);    // Give token type 
 
-            slidaWriter.Write(extPatNumString.ToCharArray());
-            slidaWriter.Write((byte)0);    // Add a terminating NULL
+                slidaWriter.Write(extPatNumString.ToCharArray());
+                slidaWriter.Write((byte)0);    // Add a terminating NULL
 
-            slidaWriter.Write(data.Name.ToCharArray());
-            slidaWriter.Write((byte)0);    // Add a terminating NULL
+                slidaWriter.Write(data.Name.ToCharArray());
+                slidaWriter.Write((byte)0);    // Add a terminating NULL
 
-            slidaWriter.Write(data.FirstName.ToCharArray());
-            slidaWriter.Write((byte)0);    // Add a terminating NULL 
+                slidaWriter.Write(data.FirstName.ToCharArray());
+                slidaWriter.Write((byte)0);    // Add a terminating NULL 
 
-            slidaWriter.Write(data.DateOfBirth.ToCharArray());
-            slidaWriter.Write((byte)0);    // Add a terminating NULL 
+                slidaWriter.Write(data.DateOfBirth.ToCharArray());
+                slidaWriter.Write((byte)0);    // Add a terminating NULL 
 
-            slidaWriter.Write(data.ExtCardIndex.ToCharArray()); // Externe Nummer
-            slidaWriter.Write((byte)0);    // Add a terminating NULL 
+                slidaWriter.Write(data.ExtCardIndex.ToCharArray()); // Externe Nummer
+                slidaWriter.Write((byte)0);    // Add a terminating NULL 
 
-            slidaWriter.Write(data.Sex.ToCharArray());
-            slidaWriter.Write((byte)0);    // Add a terminating NULL 
+                slidaWriter.Write(data.Sex.ToCharArray());
+                slidaWriter.Write((byte)0);    // Add a terminating NULL 
 
-            slidaWriter.Write((byte)0);    // HealthInsuranceState
-            slidaWriter.Write((byte)0);    // HealthInsuraceSKasse
-            slidaWriter.Write((byte)0);    // HealthInsuraceGCPNO
-            slidaWriter.Write(machineName.ToCharArray());
-            slidaWriter.Write((byte)0);    // Add a terminating NULL 
+                slidaWriter.Write((byte)0);    // HealthInsuranceState
+                slidaWriter.Write((byte)0);    // HealthInsuraceSKasse
+                slidaWriter.Write((byte)0);    // HealthInsuraceGCPNO
+                slidaWriter.Write(machineName.ToCharArray());
+                slidaWriter.Write((byte)0);    // Add a terminating NULL 
 
-            slidaWriter.Write(dateString.ToCharArray());
-            slidaWriter.Write((byte)0);    // Add a terminating NULL 
+                slidaWriter.Write(dateString.ToCharArray());
+                slidaWriter.Write((byte)0);    // Add a terminating NULL 
 
-            slidaWriter.Write(timeString.ToCharArray());
-            slidaWriter.Write((byte)0);    // Add a terminating NULL 
+                slidaWriter.Write(timeString.ToCharArray());
+                slidaWriter.Write((byte)0);    // Add a terminating NULL 
 
-            slidaWriter.Write((byte)0);    // HealthInuraceTariff
-            slidaWriter.Write((byte)0);    // End of token
+                slidaWriter.Write((byte)0);    // HealthInuraceTariff
+                slidaWriter.Write((byte)0);    // End of token
 
-            slidaWriter.Write((byte)13);
-            slidaWriter.Write((byte)10);
+                slidaWriter.Write((byte)13);
+                slidaWriter.Write((byte)10);
 
-            slidaWriter.Flush();
-            slidaWriter.Close();
-            slidaStream.Close();
+                slidaWriter.Flush();
+            }
+            finally
+            {
+                slidaWriter.Close();
+                slidaStream.Close();
+            }
 
             return true;
 
