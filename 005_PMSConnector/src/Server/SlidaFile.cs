@@ -364,6 +364,7 @@ namespace PMSConnector.Server
                 FileStream backupStream = File.OpenRead(backupFile);
                 // The backup is read back while the original name is free for the rewritten file.
                 BinaryReader backupReader = new BinaryReader(backupStream);
+                FileStream newStream = null;
 
                 try
                 {
@@ -378,7 +379,7 @@ namespace PMSConnector.Server
                         backupReader.ReadBytes(len-2);
 
                         // Create new file for m_fileName
-                        FileStream newStream = new FileStream(m_fileName, System.IO.FileMode.Create);
+                        newStream = new FileStream(m_fileName, System.IO.FileMode.Create);
                         BinaryWriter newWriter = new BinaryWriter(newStream);
 
 
@@ -407,6 +408,14 @@ namespace PMSConnector.Server
                 catch (Exception e)
                 {
                     throw e;
+                }
+                finally
+                {
+                    // Closed here as well, so that a failed read or write leaves neither file open.
+                    if (newStream != null)
+                        newStream.Close();
+                    if (backupStream != null)
+                        backupStream.Close();
                 }
 
 
