@@ -483,15 +483,18 @@ namespace PMSConnector.Server
 
 
             // The open is retried every 100 ms with no upper limit, so the call blocks until the
-            // file can be opened.
+            // file can be opened, unless it is gone meanwhile or may not be opened at all.
             while (stream == null)
             {
                 try
                 {
                     stream = File.Open(strPath, System.IO.FileMode.Open);
                 }
-                catch
+                catch (Exception e)
                 {
+                    if (e is UnauthorizedAccessException || !File.Exists(strPath))
+                        return false;
+
                     // sleep 100ms
                     System.Threading.Thread.Sleep(100);
                 }
