@@ -89,7 +89,9 @@ namespace SyncServicesControl
 				}
 				catch (Exception e)
 				{
-					_Reporter.Exception("Could not import (next) data set. Skipping. ", e);
+					// the data sets stay for the next run: none of them is removed as if imported
+					_Reporter.Exception("Could not import (next) data set. ", e);
+					return -1;
 				}
 			}
 			//
