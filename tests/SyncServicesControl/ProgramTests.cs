@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Common.NET;
+using Microsoft.Win32;
 using SyncServicesControl;
 using Xunit;
 
@@ -97,6 +98,28 @@ namespace Tests.SyncServicesControl
                     if (Armed(form, "timerStart"))
                         Call(form, "timerStart_Tick", null, EventArgs.Empty);
                     return form.ExitCode;
+                }
+            }
+
+            /// <summary>The start timer's tick of a /singlerun start while the desktop is locked; returns the exit code and whether the window closed.</summary>
+            public string SingleRunLocked()
+            {
+                using (MainForm form = Loaded(true))
+                {
+                    object session = typeof(MainForm).GetField("CSDetectWindowsSessionState", Private).GetValue(form);
+                    session.GetType().GetMethod("OnSessionSwitch", Private).Invoke(session, new object[] { null, new SessionSwitchEventArgs(SessionSwitchReason.SessionLock) });
+                    Call(form, "timerStart_Tick", null, EventArgs.Empty);
+                    return form.ExitCode + " " + form.IsDisposed;
+                }
+            }
+
+            /// <summary>The headless single run (SingleRun); returns its result and whether the start timer is left armed.</summary>
+            public string HeadlessSingleRun()
+            {
+                using (MainForm form = new MainForm())
+                {
+                    Call(form, "ShowLicensedModules");
+                    return form.SingleRun() + " " + Armed(form, "timerStart");
                 }
             }
 
@@ -241,6 +264,21 @@ namespace Tests.SyncServicesControl
 
             Assert.Equal(0, started.Program.SingleRun());
             Assert.False(Directory.Exists(Path.Combine(SSGData, "single")));
+        }
+
+        [Fact]
+        public void TestSingleRunOnALockedDesktopEndsWithItsCode()
+        {
+            Assert.Equal("4 True", started.Program.SingleRunLocked());
+        }
+
+        [Fact]
+        public void TestHeadlessSingleRunImportsAndArmsNoSecondRun()
+        {
+            MakeSet(SSGData, "headless", "Doe,John,19800101,123,M");
+
+            Assert.Equal("0 False", started.Program.HeadlessSingleRun());
+            Assert.False(Directory.Exists(Path.Combine(SSGData, "headless")));
         }
 
         [Fact]

@@ -334,6 +334,8 @@ namespace SyncServicesControl
                 m_reporter.Error(Properties.Resources.ERR_WRONG_CONFIGURATION);
                 return (int)MainForm.ERROR_CODE.E_INVALID_SIDEXIS_CONFIGURATION;
             }
+            // This run is the single run: the start timer armed above must not start another.
+            this.timerStart.Enabled = false;
 
             // A locked desktop skips the whole run, with a distinct return code.
             if (!IsValidState())
@@ -811,11 +813,12 @@ namespace SyncServicesControl
             m_reporter.Information("Singlerun...");
             Application.DoEvents();
 
-            // With a locked desktop the method returns without calling Close, so the form stays
-            // open.
+            // With a locked desktop the run ends at once, with a distinct exit code.
             if (!IsValidState())
             {
                 m_reporter.Information("No operation due to locked desktop.");
+                m_nRet = (int)MainForm.ERROR_CODE.E_DESKTOP_LOCKED;
+                Close();
                 return;
             }
 
