@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using SyncServicesControl;
 using Xunit;
 
@@ -73,6 +74,12 @@ namespace Tests.SyncServicesControl
                 return import.ImportNextDataSet(import.GetNextDataSetName(), true);
             }
 
+            /// <summary>Sidexis4's ActivateWindow, as the flush of its mailslot calls it.</summary>
+            public bool ActivateSidexis4()
+            {
+                return new Sidexis4().ActivateWindow();
+            }
+
             public int ImportSidexis4()
             {
                 Sidexis4Import import = new Sidexis4Import();
@@ -127,15 +134,36 @@ namespace Tests.SyncServicesControl
             Assert.Contains("import: " + Path.Combine(set, "DICOMDIR") + " -NOCLOSE\n", ProgramTests.ImporterLog());
         }
 
+        /// <summary>The imaging application's stand-in, stubs/Sidexis4/bin/Sidexis4.</summary>
+        private static string Sidexis4StandIn()
+        {
+            string root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName;
+            while (!File.Exists(Path.Combine(root, "SidexisSyncServices.slnx")))
+                root = Path.GetDirectoryName(root);
+            return Path.Combine(root, "stubs", "Sidexis4", "bin", "Sidexis4");
+        }
+
+        [Fact]
+        public void TestSidexis4StartsFromAFolderWithASpace()
+        {
+            Jobs jobs = Start("DB", "SIDEXIS4", "Sidexis", Path.Combine("{dir}", "Program Files", "Sidexis4"));
+            string folder = Path.Combine(jobs.Dir, "Program Files");
+            Directory.CreateDirectory(folder);
+            File.Copy(Sidexis4StandIn(), Path.Combine(folder, "Sidexis4"));
+
+            Assert.True(jobs.ActivateSidexis4());
+            string log = Path.Combine(folder, "Sidexis4.log");
+            for (int i = 0; i < 50 && !File.Exists(log); i++)
+                Thread.Sleep(100);
+            Assert.True(File.Exists(log));
+        }
+
         [Theory]
         [InlineData("True")]
         [InlineData("False")]
         public void TestSidexis4ImportsAllSetsInOneCallThenBacksUpOrDeletes(string backup)
         {
-            string root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName;
-            while (!File.Exists(Path.Combine(root, "SidexisSyncServices.slnx")))
-                root = Path.GetDirectoryName(root);
-            string sidexis4 = Path.Combine(root, "stubs", "Sidexis4", "bin", "Sidexis4");
+            string sidexis4 = Sidexis4StandIn();
             Jobs jobs = Start("DB", "SIDEXIS4", "Sidexis", sidexis4, "Backup3DData", backup);
             jobs.MakeSet("setA", "Doe,John,19800101,123,M");
             jobs.MakeSet("setB", "Roe,Jane,19900202,456,F");

@@ -180,8 +180,8 @@ namespace SyncServicesControl
 
 				// start Sidexis4 process
 				Process pSidexis = new Process();
-				pSidexis.StartInfo.FileName = handlePath(strSI4Program);
-				pSidexis.StartInfo.WorkingDirectory = handlePath(Path.GetDirectoryName(strSI4Program));
+				pSidexis.StartInfo.FileName = strSI4Program;
+				pSidexis.StartInfo.WorkingDirectory = Path.GetDirectoryName(strSI4Program);
 				if (false == pSidexis.Start())
 				{
 					return false;

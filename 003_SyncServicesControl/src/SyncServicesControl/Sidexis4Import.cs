@@ -152,7 +152,7 @@ namespace SyncServicesControl
 				}
 
 				// start Sidexis4 process
-				m_SI4Process.StartInfo.FileName = handlePath(strSI4Program);
+				m_SI4Process.StartInfo.FileName = strSI4Program;
 				m_SI4Process.StartInfo.Arguments = command;
 
 				if (false == m_SI4Process.Start())
