@@ -252,6 +252,15 @@ namespace Tests.SyncServicesControl
         }
 
         [Fact]
+        public void TestArgumentValueWithADrivePathIsKept()
+        {
+            global::SyncServicesGateway.Arguments arg = new global::SyncServicesGateway.Arguments(new[] { "/singlerun", "-folder", @"C:\data" });
+
+            Assert.Equal("true", arg["singlerun"]);
+            Assert.Equal(@"C:\data", arg["folder"]);
+        }
+
+        [Fact]
         public void TestSingleRunWithoutLicenceExits3()
         {
             Assert.Equal(3, started.Program.SingleRunWithoutLicence());

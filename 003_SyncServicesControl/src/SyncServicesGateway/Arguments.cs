@@ -35,6 +35,10 @@ namespace SyncServicesGateway
 				// Look for new parameters (-,/ or --) and a
 				// possible enclosed value (=,:)
 				Parts = Splitter.Split(Txt, 3);
+				// A word that starts with no -, -- or / is a value,
+				// even when it holds = or : (C:\data)
+				if (Parts[0].Length != 0)
+					Parts = new string[] { Txt };
 				switch (Parts.Length)
 				{
 					// Found a value (for the last parameter 
