@@ -254,9 +254,9 @@ namespace SyncServicesControl
             StringBuilder sb      = new StringBuilder();
             string[]      astrPat;
 
-            // Shows at most the last nLastPatients entries, for example Count 10 and n 3 gives
+            // Shows at most the last nLastPatients entries, for example 10 patients and n 3 gives
             // indexes 7 to 9. Each entry needs at least four comma-separated fields.
-            for (int i = Math.Max(0, Count - nLastPatients); i < Count; i++)
+            for (int i = Math.Max(0, _SSGDataPatients.Count - nLastPatients); i < _SSGDataPatients.Count; i++)
             {
                 astrPat = _SSGDataPatients[i].Split(',');
                 sb.AppendLine(astrPat[0] + " " + astrPat[1] + " " + astrPat[2] + " " + astrPat[3]);
