@@ -84,7 +84,7 @@ namespace SyncServicesControl
 					if (false == WaitTillImportProcessIsFinished(7200000))
 					{
 						_Reporter.Information(Properties.Resources.WRN_IMPORT_FAILED + " (Timeout)");
-						return nRet;
+						return -1;
 					}
 				}
 				catch (Exception e)
@@ -158,7 +158,7 @@ namespace SyncServicesControl
 				if (false == m_SI4Process.Start())
 				{
 					_Reporter.Error("Could not start Sidexis4 import Process");
-					nRet = -3;
+					return -3;
 				}
 
 				nRet = 0; // K_OK
