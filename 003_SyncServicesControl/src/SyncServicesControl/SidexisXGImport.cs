@@ -63,11 +63,11 @@ namespace SyncServicesControl
             iRet = Import(_strNextDataSet, isDICOMDIRImport == true ? "-NOCLOSE": string.Empty);
             if (iRet == 0)      //success
             {
-                // Removed by value, so both lists are updated. A failed delete still leaves the
+                // Both lists lose the entry at the set's index. A failed delete still leaves the
                 // set out of the queue.
                 _SSGDataFolders.Remove(_strNextDataSet);
                 if (!isDICOMDIRImport)
-                    _SSGDataPatients.Remove(strCurrentPatient);
+                    _SSGDataPatients.RemoveAt(index);
 
                 try
                 {
