@@ -150,6 +150,7 @@ namespace SyncServicesControl
 			{
 				MessageBox.Show(Properties.Resources.IDS_ERR_SLIDACONFIG_MISSING);
 				rlog.Error("Could not determine SIDEXIS4 mailbox file");
+				return false;
 			}
 			else
 			{
