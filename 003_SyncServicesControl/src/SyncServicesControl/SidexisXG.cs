@@ -131,18 +131,18 @@ namespace SyncServicesControl
                     if (ini.IniReadValue("OfficeManagement", keyName).Length == 0)
                     {
                         // Delete it so that it is created with the name of our entry
-                        // But if this is the first entry found (with "OffManName"), then use this instead of deleting it
-                        if (cnt == 1)
+                        // But if this is the unnumbered entry ("OffManName"), then use this instead of deleting it
+                        if (keyName == "OffManName")
                         {
-                            // The first OffManName key is empty, so that unnumbered slot is
+                            // The OffManName key is empty, so that unnumbered slot is
                             // reused.
                             cnt = 0;
                             break;
                         }
-                        // A later empty slot is reused by stepping back so that the increment
-                        // below lands on it. For example, an empty key at position 3 gives cnt 2,
-                        // then OffManName3 and ToStation3.
-                        cnt--;
+                        // An empty numbered slot is reused by stepping back from its number so
+                        // that the increment below lands on it. For example, an empty
+                        // OffManName3 gives cnt 2, then OffManName3 and ToStation3.
+                        cnt = Convert.ToInt32(keyName.Replace("OffManName", "")) - 1;
                         break;
                     }
                 }
