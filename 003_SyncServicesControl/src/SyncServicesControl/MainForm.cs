@@ -570,6 +570,9 @@ namespace SyncServicesControl
                             }
                         }
                     }
+                    // Sets that have left the folder no longer count as announced, so that new
+                    // ones are announced again.
+                    m_nCount = Math.Min(m_nCount, m_import.Count);
                 }
                 CheckLastUserActivity();
                 // The timer restarts only here. An exception leaves it stopped and shuts the
