@@ -150,6 +150,7 @@ namespace SyncServicesControl
 			{
 				MessageBox.Show(Properties.Resources.IDS_ERR_SLIDACONFIG_MISSING);
 				rlog.Error("Could not determine SIDEXIS4 mailbox file");
+				return false;
 			}
 			else
 			{
@@ -180,8 +181,8 @@ namespace SyncServicesControl
 
 				// start Sidexis4 process
 				Process pSidexis = new Process();
-				pSidexis.StartInfo.FileName = handlePath(strSI4Program);
-				pSidexis.StartInfo.WorkingDirectory = handlePath(Path.GetDirectoryName(strSI4Program));
+				pSidexis.StartInfo.FileName = strSI4Program;
+				pSidexis.StartInfo.WorkingDirectory = Path.GetDirectoryName(strSI4Program);
 				if (false == pSidexis.Start())
 				{
 					return false;

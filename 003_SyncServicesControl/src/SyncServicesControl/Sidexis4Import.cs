@@ -84,12 +84,14 @@ namespace SyncServicesControl
 					if (false == WaitTillImportProcessIsFinished(7200000))
 					{
 						_Reporter.Information(Properties.Resources.WRN_IMPORT_FAILED + " (Timeout)");
-						return nRet;
+						return -1;
 					}
 				}
 				catch (Exception e)
 				{
-					_Reporter.Exception("Could not import (next) data set. Skipping. ", e);
+					// the data sets stay for the next run: none of them is removed as if imported
+					_Reporter.Exception("Could not import (next) data set. ", e);
+					return -1;
 				}
 			}
 			//
@@ -150,13 +152,13 @@ namespace SyncServicesControl
 				}
 
 				// start Sidexis4 process
-				m_SI4Process.StartInfo.FileName = handlePath(strSI4Program);
+				m_SI4Process.StartInfo.FileName = strSI4Program;
 				m_SI4Process.StartInfo.Arguments = command;
 
 				if (false == m_SI4Process.Start())
 				{
 					_Reporter.Error("Could not start Sidexis4 import Process");
-					nRet = -3;
+					return -3;
 				}
 
 				nRet = 0; // K_OK
