@@ -137,10 +137,7 @@ namespace Tests.SyncServicesControl
         /// <summary>The imaging application's stand-in, stubs/Sidexis4/bin/Sidexis4.</summary>
         private static string Sidexis4StandIn()
         {
-            string root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName;
-            while (!File.Exists(Path.Combine(root, "SidexisSyncServices.slnx")))
-                root = Path.GetDirectoryName(root);
-            return Path.Combine(root, "stubs", "Sidexis4", "bin", "Sidexis4");
+            return Path.Combine(ProgramRunner.RepositoryRoot, "stubs", "Sidexis4", "bin", "Sidexis4");
         }
 
         [Fact]
