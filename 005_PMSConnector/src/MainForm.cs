@@ -44,7 +44,7 @@ namespace PMSConnector
         /// True in server mode, false in edit mode, so that the start/stop button switches to the
         /// other mode.
         /// </summary>
-        private bool m_bOK = false;
+        private bool m_bIsRunning = false;
 
         private Settings m_Settings = null;
 
@@ -256,14 +256,14 @@ namespace PMSConnector
         /// </summary>
         private void onStartStop(object sender, EventArgs e)
         {
-            if (m_bOK)
+            if (m_bIsRunning)
             {
-                m_bOK = false;
+                m_bIsRunning = false;
                 doEditMode();
             }
             else
             {
-                m_bOK = true;
+                m_bIsRunning = true;
                 doServerMode();
             }
         }
@@ -272,7 +272,7 @@ namespace PMSConnector
         // from exam legacy file exchange to connector
         private void doServerMode()
         {
-            m_bOK = true;
+            m_bIsRunning = true;
             liveTimer.Start();
             btnStartStop.Image = Resources.media_playback_pause;
             labelStatus.Text = Resources.IDS_MSG_RUNNINGMODE;
@@ -283,7 +283,7 @@ namespace PMSConnector
         // this is just for setup and testing purposes
         private void doEditMode()
         {
-            m_bOK = false;
+            m_bIsRunning = false;
             liveTimer.Stop();
             btnStartStop.Image = Resources.media_playback_start;
             labelStatus.Text = Resources.IDS_MSG_EDITMODE;
@@ -509,7 +509,7 @@ namespace PMSConnector
             }
 
             // restart
-            liveTimer.Enabled = m_bOK && !IsDisposed;
+            liveTimer.Enabled = m_bIsRunning && !IsDisposed;
         }
 
         /// <summary>
