@@ -522,7 +522,7 @@ namespace PMSConnector
             {
                 bool IsXTokenEnabled = m_Settings.InsertXToken;
                 bool IsBlankCardIdEnabled = m_Settings.InsertSpaceBeforeCardId;
-                string strSimomFile = m_Settings.SiominFile;
+                string strSiominFile = m_Settings.SiominFile;
                 string strSidexisApplicationPath = m_Settings.SidexisApplicationPath;
                 string strBirthdateFormat = m_Settings.BirthdateFormat;
 
@@ -545,13 +545,13 @@ namespace PMSConnector
                 // process patient data
                 if (objPatientData != null)
                 {
-                    // update simom
+                    // update siomin
                     SLIDAFile slidaFile = new SLIDAFile();
-                    slidaFile.FileName = strSimomFile;
+                    slidaFile.FileName = strSiominFile;
 
                     // Entries are written only if the mailbox becomes accessible within 15000 ms.
                     // The imaging program is still switched to even when nothing was written.
-                    if (PMSConnector.Server.Util.IsTargetMailslotAccessible(strSimomFile,
+                    if (PMSConnector.Server.Util.IsTargetMailslotAccessible(strSiominFile,
                         15000))
                     {
                         // Written in the order N, A, then optional X.
