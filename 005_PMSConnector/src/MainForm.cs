@@ -102,8 +102,8 @@ namespace PMSConnector
             liveTimer.Interval = 1000;
             liveTimer.Enabled = false;
 
-            int iLastItemIndex;
-            CultureInfoDisplayItem[] languages = new LanguageCollector().GetLanguages(LanguageCollector.LanguageNameDisplay.LocalName, out iLastItemIndex);
+            int iCurrentLanguageIndex;
+            CultureInfoDisplayItem[] languages = new LanguageCollector().GetLanguages(LanguageCollector.LanguageNameDisplay.LocalName, out iCurrentLanguageIndex);
             // "English" is always at index 0, ahead of the collected languages. That is why a
             // found index is shifted by one: a collector index of 2 becomes combo index 3, and -1
             // (not found) falls back to 0, English.
@@ -112,12 +112,12 @@ namespace PMSConnector
             comboBoxLanguage.Items.AddRange(languages);
 
             // not found
-            if (iLastItemIndex == -1)
-                iLastItemIndex = 0;
+            if (iCurrentLanguageIndex == -1)
+                iCurrentLanguageIndex = 0;
             else
-                iLastItemIndex += 1;
+                iCurrentLanguageIndex += 1;
 
-            mi_Language = iLastItemIndex;
+            mi_Language = iCurrentLanguageIndex;
             comboBoxLanguage.SelectedIndex = mi_Language;
         }
 
