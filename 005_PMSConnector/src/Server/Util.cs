@@ -45,9 +45,6 @@ namespace PMSConnector.Server
             // open returns true.
             bool blnReturn = true;
 
-            DateTime dtStart;
-            dtStart = DateTime.Now;
-
             if (!System.IO.File.Exists(strFullFileName))
             {
                 // A missing file is reported as locked.
