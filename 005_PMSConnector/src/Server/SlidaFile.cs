@@ -385,7 +385,7 @@ namespace PMSConnector.Server
 
                         // Example: a 100-byte file whose first record has length 38 copies the
                         // remaining 62 bytes.
-                        long remainingBytes = fileBackup.Length - (long)len;
+                        long remainingBytes = fileBackup.Length - len;
                         newWriter.Write(backupReader.ReadBytes((int)remainingBytes));
 
 
