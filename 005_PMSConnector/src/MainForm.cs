@@ -44,7 +44,7 @@ namespace PMSConnector
         /// True in server mode, false in edit mode, so that the start/stop button switches to the
         /// other mode.
         /// </summary>
-        private bool m_bOK = false;
+        private bool m_bIsRunning = false;
 
         private Settings m_Settings = null;
 
@@ -102,8 +102,8 @@ namespace PMSConnector
             liveTimer.Interval = 1000;
             liveTimer.Enabled = false;
 
-            int iLastItemIndex;
-            CultureInfoDisplayItem[] languages = new LanguageCollector().GetLanguages(LanguageCollector.LanguageNameDisplay.LocalName, out iLastItemIndex);
+            int iCurrentLanguageIndex;
+            CultureInfoDisplayItem[] languages = new LanguageCollector().GetLanguages(LanguageCollector.LanguageNameDisplay.LocalName, out iCurrentLanguageIndex);
             // "English" is always at index 0, ahead of the collected languages. That is why a
             // found index is shifted by one: a collector index of 2 becomes combo index 3, and -1
             // (not found) falls back to 0, English.
@@ -112,12 +112,12 @@ namespace PMSConnector
             comboBoxLanguage.Items.AddRange(languages);
 
             // not found
-            if (iLastItemIndex == -1)
-                iLastItemIndex = 0;
+            if (iCurrentLanguageIndex == -1)
+                iCurrentLanguageIndex = 0;
             else
-                iLastItemIndex += 1;
+                iCurrentLanguageIndex += 1;
 
-            mi_Language = iLastItemIndex;
+            mi_Language = iCurrentLanguageIndex;
             comboBoxLanguage.SelectedIndex = mi_Language;
         }
 
@@ -256,14 +256,14 @@ namespace PMSConnector
         /// </summary>
         private void onStartStop(object sender, EventArgs e)
         {
-            if (m_bOK)
+            if (m_bIsRunning)
             {
-                m_bOK = false;
+                m_bIsRunning = false;
                 doEditMode();
             }
             else
             {
-                m_bOK = true;
+                m_bIsRunning = true;
                 doServerMode();
             }
         }
@@ -272,7 +272,7 @@ namespace PMSConnector
         // from exam legacy file exchange to connector
         private void doServerMode()
         {
-            m_bOK = true;
+            m_bIsRunning = true;
             liveTimer.Start();
             btnStartStop.Image = Resources.media_playback_pause;
             labelStatus.Text = Resources.IDS_MSG_RUNNINGMODE;
@@ -283,7 +283,7 @@ namespace PMSConnector
         // this is just for setup and testing purposes
         private void doEditMode()
         {
-            m_bOK = false;
+            m_bIsRunning = false;
             liveTimer.Stop();
             btnStartStop.Image = Resources.media_playback_start;
             labelStatus.Text = Resources.IDS_MSG_EDITMODE;
@@ -509,7 +509,7 @@ namespace PMSConnector
             }
 
             // restart
-            liveTimer.Enabled = m_bOK && !IsDisposed;
+            liveTimer.Enabled = m_bIsRunning && !IsDisposed;
         }
 
         /// <summary>
@@ -522,7 +522,7 @@ namespace PMSConnector
             {
                 bool IsXTokenEnabled = m_Settings.InsertXToken;
                 bool IsBlankCardIdEnabled = m_Settings.InsertSpaceBeforeCardId;
-                string strSimomFile = m_Settings.SiominFile;
+                string strSiominFile = m_Settings.SiominFile;
                 string strSidexisApplicationPath = m_Settings.SidexisApplicationPath;
                 string strBirthdateFormat = m_Settings.BirthdateFormat;
 
@@ -545,13 +545,13 @@ namespace PMSConnector
                 // process patient data
                 if (objPatientData != null)
                 {
-                    // update simom
+                    // update siomin
                     SLIDAFile slidaFile = new SLIDAFile();
-                    slidaFile.FileName = strSimomFile;
+                    slidaFile.FileName = strSiominFile;
 
                     // Entries are written only if the mailbox becomes accessible within 15000 ms.
                     // The imaging program is still switched to even when nothing was written.
-                    if (PMSConnector.Server.Util.IsTargetMailslotAccessible(strSimomFile,
+                    if (PMSConnector.Server.Util.IsTargetMailslotAccessible(strSiominFile,
                         15000))
                     {
                         // Written in the order N, A, then optional X.
