@@ -2,8 +2,9 @@
  * real one can't be had here. Built as a native program into SyncServicesControl's folder.
  *   -C [UNREGISTER]             the imaging application is idle: exit 0
  *   -I "<folder>/DICOMDIR" [-NOCLOSE]
- *                               appends the import to DDRMImporter.log beside itself and exits 0
- *                               when that DICOMDIR exists, else 1 */
+ *                               takes a second, as an import does, then appends the import to
+ *                               DDRMImporter.log beside itself and exits 0 when that DICOMDIR
+ *                               exists, else 1 */
 #include <stdio.h>
 #include <string.h>
 #include <unistd.h>
@@ -23,6 +24,7 @@ int main(int argc, char **argv)
 	for (char *p = dicomdir; *p; p++)
 		if (*p == '\\')
 			*p = '/';
+	sleep(1);
 	if (access(dicomdir, R_OK) != 0)
 		return 1;
 
