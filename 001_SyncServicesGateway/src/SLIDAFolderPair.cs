@@ -31,7 +31,7 @@ namespace SyncServicesGateway
         private bool m_bGotChanged;
         private long m_lMaxIdleTimeout;
         private Common.NET.Reporter m_slNet;
-        private SortedList<string, string> m_sortedTokenData;
+        private SortedList<string, string> m_cachedDentists;
         private Encoding m_encoding;
         #endregion
 
@@ -40,7 +40,7 @@ namespace SyncServicesGateway
         {
             this.m_Type = TYPE.SLIDA;
             this.m_slNet = Common.NET.Reporter.getInstance();
-            this.m_sortedTokenData = new SortedList<string, string>();
+            this.m_cachedDentists = new SortedList<string, string>();
             // Code pages 949, 932 and 950 are double-byte ANSI pages and are kept as they are.
             // Every other system falls back to the culture's OEM code page for decoding and
             // writing tokens.
@@ -114,9 +114,9 @@ namespace SyncServicesGateway
                 File.SetAttributes(this.m_strTargetMailslotName, FileAttributes.Normal);
                 if (FilterDoApply)
                 {
-                    // The card cache that Filter fills from N tokens is valid only for one pass
+                    // The dentist cache that Filter fills from N tokens is valid only for one pass
                     // over the mailslot.
-                    this.m_sortedTokenData.Clear();
+                    this.m_cachedDentists.Clear();
                     //only for diag
                     this.m_slNet.Diagnose("rule engine: ignore b-token: " + FilterIgnoreAToken.ToString());
                     this.m_slNet.Diagnose("rule engine: ignore -token: " + FilterIgnoreIToken.ToString());
@@ -153,8 +153,8 @@ namespace SyncServicesGateway
                 {
                     if (FilterDoApply)
                     {
-                        string strCommand = string.Empty;
-                        if (!Filter(ref strCommand))
+                        string strFileName = string.Empty;
+                        if (!Filter(ref strFileName))
                         {
                             this.m_slNet.Diagnose("rule engine: filter does not match. Data will not be transferred");
                             // For a filtered-out image token, the image file or folder it names is
@@ -162,7 +162,7 @@ namespace SyncServicesGateway
                             // source folder.
                             if (tokenType.CompareTo('M') == 0)
                             {
-                                deleteImageFile(strCommand);
+                                deleteImageFile(strFileName);
                             }
                             DeleteFirstToken();
                             continue;
@@ -203,7 +203,7 @@ namespace SyncServicesGateway
             }
             // Runs after the catch as well, so the cache and the progress display are reset on
             // both success and failure.
-            this.m_sortedTokenData.Clear();
+            this.m_cachedDentists.Clear();
             this.m_slNet.Information("Finished gateway: " + this.Name);
             if (this.m_frmProgress != null)
             {
@@ -306,16 +306,16 @@ namespace SyncServicesGateway
         /// <summary>
         /// check if token passes the filter
         /// </summary>
-        /// <param name="strCommand">target GUID</param>
+        /// <param name="strFileName">file name of an image token</param>
         /// <returns>true when the token is to be transferred</returns>
         /// <remarks>rule engine can change the target file</remarks>
-        private bool Filter(ref string strCommand)
+        private bool Filter(ref string strFileName)
         {
-            string strCardNoA = string.Empty;
-            string strCardNoI = string.Empty;
-            string strIteroID = string.Empty;
-            string strSerialNo = string.Empty;
-            string strOwnCardNo = string.Empty;
+            string strCardNo = string.Empty;
+            string strDentist = string.Empty;
+            string strLastName = string.Empty;
+            string strFirstName = string.Empty;
+            string strBirthday = string.Empty;
             // Filter always decodes with the OEM code page, while ContributeStandardToken uses
             // m_encoding. On double-byte systems the two can split fields differently.
             Encoding encoding = Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.OEMCodePage);
@@ -326,65 +326,65 @@ namespace SyncServicesGateway
             switch (tokenType)
             {
                 case 'A':
-                    strCardNoA = arrNumbers[4];
+                    strCardNo = arrNumbers[4];
                     break;
                 case 'I':
-                    strCardNoA = arrNumbers[4];
-                    strCardNoI = arrNumbers[9];
+                    strCardNo = arrNumbers[4];
+                    strDentist = arrNumbers[9];
                     break;
                 case 'M':
-                    strIteroID = arrNumbers[1];
-                    strSerialNo = arrNumbers[2];
-                    strOwnCardNo = arrNumbers[3];
-                    strCardNoA = arrNumbers[4];
-                    strCardNoI = arrNumbers[8];
-                    strCommand = arrNumbers[9];
-                    if (strCardNoI.Length == 0 && FilterCacheDentist)
+                    strLastName = arrNumbers[1];
+                    strFirstName = arrNumbers[2];
+                    strBirthday = arrNumbers[3];
+                    strCardNo = arrNumbers[4];
+                    strDentist = arrNumbers[8];
+                    strFileName = arrNumbers[9];
+                    if (strDentist.Length == 0 && FilterCacheDentist)
                     {
-                        string strKey = strIteroID + strSerialNo + strOwnCardNo + strCardNoA;
-                        if (m_sortedTokenData.ContainsKey(strKey))
+                        string strKey = strLastName + strFirstName + strBirthday + strCardNo;
+                        if (m_cachedDentists.ContainsKey(strKey))
                         {
-                            strCardNoI = m_sortedTokenData[strKey];
+                            strDentist = m_cachedDentists[strKey];
                         }
                     }
                     break;
                 case 'N':
-                    strIteroID = arrNumbers[1];
-                    strSerialNo = arrNumbers[2];
-                    strOwnCardNo = arrNumbers[3];
-                    strCardNoA = arrNumbers[4];
-                    strCardNoI = arrNumbers[6];
+                    strLastName = arrNumbers[1];
+                    strFirstName = arrNumbers[2];
+                    strBirthday = arrNumbers[3];
+                    strCardNo = arrNumbers[4];
+                    strDentist = arrNumbers[6];
                     // The first N token for a key wins. Later N tokens with the same key do not
-                    // overwrite the cached card number.
-                    if (strCardNoI.Length > 0 && FilterCacheDentist)
+                    // overwrite the cached dentist.
+                    if (strDentist.Length > 0 && FilterCacheDentist)
                     {
-                        string strKey = strIteroID + strSerialNo + strOwnCardNo + strCardNoA;
-                        if (!m_sortedTokenData.ContainsKey(strKey))
+                        string strKey = strLastName + strFirstName + strBirthday + strCardNo;
+                        if (!m_cachedDentists.ContainsKey(strKey))
                         {
-                            m_sortedTokenData.Add(strKey, strCardNoI);
+                            m_cachedDentists.Add(strKey, strDentist);
                         }
                     }
                     break;
                 case 'S':
-                    strCardNoA = arrNumbers[4];
+                    strCardNo = arrNumbers[4];
                     break;
                 case 'T':
-                    strCardNoA = arrNumbers[5];
-                    strCardNoI = arrNumbers[12];
+                    strCardNo = arrNumbers[5];
+                    strDentist = arrNumbers[12];
                     break;
                 case 'U':
-                    strCardNoA = arrNumbers[4];
-                    strCardNoI = arrNumbers[10];
+                    strCardNo = arrNumbers[4];
+                    strDentist = arrNumbers[10];
                     break;
                 case 'X':
-                    strCardNoA = arrNumbers[5];
+                    strCardNo = arrNumbers[5];
                     break;
                 default:
                     break;
             }
             m_slNet.Diagnose("rule engine: contribute token '"
                 + tokenType.ToString() + "' card no A: ["
-                + strCardNoI + "], [" + strCardNoA + "]");
+                + strDentist + "], [" + strCardNo + "]");
 
             //check if A token must be ignored
             if (this.FilterIgnoreAToken && tokenType == 'A')
@@ -400,79 +400,79 @@ namespace SyncServicesGateway
 
             //check if image data must be ignored
             if (Ignore2DImageData && tokenType == 'M')
-                if (checkImageFile(strCommand))
+                if (checkImageFile(strFileName))
                     return false;
 
             //if no filter at all, just pass through
             if (FilterDentist.Length == 0 && FilterCardNoLessThan.Length == 0 && FilterCardNoMatch.Length == 0 && FilterCardNoGreaterThan.Length == 0)
                 return true;
 
-            //cardno is not available and just b would be transferred
-            if (strCardNoI.Length == 0 && strCardNoA.Length == 0)
+            //neither a dentist nor a card number to test
+            if (strDentist.Length == 0 && strCardNo.Length == 0)
                 return false;
 
-            bool bWildcardCardNo = false;
-            bool bGotWildcardCardNo = false;
+            bool bDentistMatch = false;
+            bool bDentistTestDesired = false;
             if (FilterDentist.Length > 0)
             {
-                if (Util.MatchWildcardString(FilterDentist, strCardNoI) == true)
-                    bWildcardCardNo = true;
-                bGotWildcardCardNo = true;
+                if (Util.MatchWildcardString(FilterDentist, strDentist) == true)
+                    bDentistMatch = true;
+                bDentistTestDesired = true;
             }
-            //just b token?
-            if (strCardNoA.Length == 0)
-                return bWildcardCardNo;
+            //no card number: the dentist test decides
+            if (strCardNo.Length == 0)
+                return bDentistMatch;
 
-            bool bEqual = false;
-            bool bGotEqual = false;
+            bool bCardNoMatch = false;
+            bool bCardNoTestDesired = false;
             if (FilterCardNoMatch.Length > 0)
             {
-                if (FilterCardNoMatch.CompareTo(strCardNoA) == 0)
-                    bEqual = true;
-                bGotEqual = true;
+                if (FilterCardNoMatch.CompareTo(strCardNo) == 0)
+                    bCardNoMatch = true;
+                bCardNoTestDesired = true;
             }
 
-            Int64 nCardNoI = 0;
+            Int64 nCardNo = 0;
             Int64 nCardFilter = 0;
             try
             {
                 // A non-numeric card number or bound throws here, and the range checks that have
                 // not run yet are skipped. The exact-match result from above still counts.
-                nCardNoI = Convert.ToInt64(strCardNoA);
+                nCardNo = Convert.ToInt64(strCardNo);
                 if (FilterCardNoGreaterThan.Length > 0)
                 {
                     nCardFilter = Convert.ToInt64(FilterCardNoGreaterThan);
-                    if (nCardNoI > nCardFilter)
-                        bEqual = (bGotEqual ? bEqual : true);
-                    bGotEqual = true;
+                    if (nCardNo > nCardFilter)
+                        bCardNoMatch = (bCardNoTestDesired ? bCardNoMatch : true);
+                    bCardNoTestDesired = true;
                 }
                 if (FilterCardNoLessThan.Length > 0)
                 {
                     nCardFilter = Convert.ToInt64(FilterCardNoLessThan);
-                    if (nCardNoI < nCardFilter)
-                        bEqual = (bGotEqual ? bEqual : true);
-                    bGotEqual = true;
+                    if (nCardNo < nCardFilter)
+                        bCardNoMatch = (bCardNoTestDesired ? bCardNoMatch : true);
+                    bCardNoTestDesired = true;
                 }
             }
             catch (System.Exception)
             {
 
             }
-            if (bGotWildcardCardNo)
+            if (bDentistTestDesired)
             {
-                if (bGotEqual == false)
-                    return bWildcardCardNo;
+                if (bCardNoTestDesired == false)
+                    return bDentistMatch;
                 else
                 {
                     // FilterCondition1 0 means wildcard AND card conditions, 1 means OR. Any other
                     // value rejects the token.
                     if (FilterCondition1 == 0)
-                        return bWildcardCardNo && bEqual;
+                        return bDentistMatch && bCardNoMatch;
                     else
-                        return FilterCondition1 == 1 && (bWildcardCardNo || bEqual);
+                        return FilterCondition1 == 1 && (bDentistMatch || bCardNoMatch);
                 }
             }
-            return bEqual;
+            return bCardNoMatch;
         }
 
         /// <summary>
