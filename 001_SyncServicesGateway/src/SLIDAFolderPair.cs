@@ -707,41 +707,41 @@ namespace SyncServicesGateway
                 {
                     if (tokenType == 'M')
                     {
-                        string strIteroId = arrNumbers[1];
-                        string strSerialNo = arrNumbers[2];
-                        string strMyCardNo = arrNumbers[3];
-                        string strCardNoA = arrNumbers[4];
-                        string strCardNoB = arrNumbers[5];
-                        string strCommand = arrNumbers[6];
-                        string strImageOrder = arrNumbers[7];
-                        string strTarget = arrNumbers[8];
-                        string strGuid = arrNumbers[9];
-                        string strCode = arrNumbers[12];
+                        string strLastName = arrNumbers[1];
+                        string strFirstName = arrNumbers[2];
+                        string strBirthday = arrNumbers[3];
+                        string strCardNo = arrNumbers[4];
+                        string strRegionAndType = arrNumbers[5];
+                        string strCreationDate = arrNumbers[6];
+                        string strCreationTime = arrNumbers[7];
+                        string strDentist = arrNumbers[8];
+                        string strFileName = arrNumbers[9];
+                        string strImageId = arrNumbers[12];
 
                         // The prefix is applied only when filtering is on. Otherwise the rebuilt
                         // token keeps the original file name.
                         if (this.FilterDoApply && !string.IsNullOrEmpty(GatewayPrexix))
                         {
-                            strGuid = GatewayPrexix + "_" + strGuid;
+                            strFileName = GatewayPrexix + "_" + strFileName;
                         }
 
                         // The length counts the 2-byte length field, the type byte and the
                         // trailing 0 that is written before the CR LF. Each field adds its
                         // separator plus its characters, two more bytes cover the empty pair
-                        // before the code field, and CR LF adds 2. The fields count in bytes of
+                        // before the image id, and CR LF adds 2. The fields count in bytes of
                         // m_encoding, as they are written.
                         int iTokenLength = 4;
-                        iTokenLength += 1 + this.m_encoding.GetByteCount(strIteroId);//S/n. von somatom
-                        iTokenLength += 1 + this.m_encoding.GetByteCount(strSerialNo);//S/n. von Unit
-                        iTokenLength += 1 + this.m_encoding.GetByteCount(strMyCardNo);//Card-Nr Eigengerät
-                        iTokenLength += 1 + this.m_encoding.GetByteCount(strCardNoA); //Card-Nr Untersucher
-                        iTokenLength += 1 + this.m_encoding.GetByteCount(strCardNoB); //Card-Nr Patient
-                        iTokenLength += 1 + this.m_encoding.GetByteCount(strCommand);//Command
-                        iTokenLength += 1 + this.m_encoding.GetByteCount(strImageOrder);//Image order
-                        iTokenLength += 1 + this.m_encoding.GetByteCount(strTarget);//Target
-                        iTokenLength += 1 + this.m_encoding.GetByteCount(strGuid);//Data
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strLastName);
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strFirstName);
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strBirthday);
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strCardNo);
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strRegionAndType);
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strCreationDate);
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strCreationTime);
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strDentist);
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strFileName);
                         iTokenLength += 2;
-                        iTokenLength += 1 + this.m_encoding.GetByteCount(strCode);//Data
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strImageId);
                         iTokenLength += 2; //cr lf
 
                         // Written as Int16, while the reader expects UInt16, so a token above
@@ -749,28 +749,28 @@ namespace SyncServicesGateway
                         binWriter.Write((System.Int16)iTokenLength);
                         binWriter.Write(tokenType);
                         binWriter.Write((byte)0);
-                        binWriter.Write(strIteroId.ToCharArray());
+                        binWriter.Write(strLastName.ToCharArray());
                         binWriter.Write((byte)0);
-                        binWriter.Write(strSerialNo.ToCharArray());
+                        binWriter.Write(strFirstName.ToCharArray());
                         binWriter.Write((byte)0);
-                        binWriter.Write(strMyCardNo.ToCharArray());
+                        binWriter.Write(strBirthday.ToCharArray());
                         binWriter.Write((byte)0);
-                        binWriter.Write(strCardNoA.ToCharArray());
+                        binWriter.Write(strCardNo.ToCharArray());
                         binWriter.Write((byte)0);
-                        binWriter.Write(strCardNoB.ToCharArray());
+                        binWriter.Write(strRegionAndType.ToCharArray());
                         binWriter.Write((byte)0);
-                        binWriter.Write(strCommand.ToCharArray());
+                        binWriter.Write(strCreationDate.ToCharArray());
                         binWriter.Write((byte)0);
-                        binWriter.Write(strImageOrder.ToCharArray());
+                        binWriter.Write(strCreationTime.ToCharArray());
                         binWriter.Write((byte)0);
-                        binWriter.Write(strTarget.ToCharArray());
+                        binWriter.Write(strDentist.ToCharArray());
                         binWriter.Write((byte)0);
-                        binWriter.Write(strGuid.ToCharArray());
+                        binWriter.Write(strFileName.ToCharArray());
                         binWriter.Write((byte)0);
 
                         binWriter.Write((byte)0);
                         binWriter.Write((byte)0);
-                        binWriter.Write(strCode.ToCharArray());
+                        binWriter.Write(strImageId.ToCharArray());
                         binWriter.Write((byte)0);
 
                         binWriter.Write((byte)13);
