@@ -808,50 +808,47 @@ namespace SyncServicesGateway
             Encoding encoding = Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.OEMCodePage);
             string strTokenRawData = encoding.GetString(this.tokenData);
             string[] arrNumbers = strTokenRawData.Split(new char[] { '\0' });
-            string strCommand = arrNumbers[9];
+            string strFileName = arrNumbers[9];
             string strCompressId = arrNumbers[5];
             //add prefix if requested
-            string gwStrCommand = strCommand;
+            string strTargetFileName = strFileName;
             if (FilterDoApply && !string.IsNullOrEmpty(GatewayPrexix))
             {
-                gwStrCommand = GatewayPrexix + "_" + gwStrCommand;
+                strTargetFileName = GatewayPrexix + "_" + strTargetFileName;
             }
 
 
-            // "Source" and "target" here are named in the opposite sense: strSourceBitmap is the
-            // destination in the target folder, and strTargetBitmap is the file that is read in
-            // the source folder.
-            string strSourceBitmap = Path.Combine(this.m_strTargetFolderName, gwStrCommand);
-            string strTargetBitmap = Path.Combine(this.m_strSourceFolderName, strCommand);
+            string strTargetBitmap = Path.Combine(this.m_strTargetFolderName, strTargetFileName);
+            string strSourceBitmap = Path.Combine(this.m_strSourceFolderName, strFileName);
 
             try
             {
-                if (!IsPathInsideFolder(this.m_strSourceFolderName, strTargetBitmap)
-                    || !IsPathInsideFolder(this.m_strTargetFolderName, strSourceBitmap))
+                if (!IsPathInsideFolder(this.m_strSourceFolderName, strSourceBitmap)
+                    || !IsPathInsideFolder(this.m_strTargetFolderName, strTargetBitmap))
                 {
-                    m_slNet.Warning("Path is outside of gateway folders: " + strCommand);
+                    m_slNet.Warning("Path is outside of gateway folders: " + strFileName);
                     // Returning true on skips deletes the token. Only a busy folder or a failed
                     // copy return false, which keeps the token for retry.
                     return true;
                 }
                 //4.8.0.15: check if file exists, then it a folder could exist with same name
-                if (File.Exists(strTargetBitmap) == false)
+                if (File.Exists(strSourceBitmap) == false)
                 {
                     // Allows up to 2 s for a folder with that name to appear before the token is
                     // given up.
-                    if (!FolderExists(strTargetBitmap, 2000))
+                    if (!FolderExists(strSourceBitmap, 2000))
                     {
-                        m_slNet.Warning("File or folder not found: " + strCommand);
+                        m_slNet.Warning("File or folder not found: " + strFileName);
                         return true;
                     }
                 }
-                if ((File.GetAttributes(strTargetBitmap)
+                if ((File.GetAttributes(strSourceBitmap)
                         & FileAttributes.Directory) == FileAttributes.Directory)
                 {
 
                     if (!ApplyImageFilter(strCompressId))
                     {
-                        this.m_slNet.Warning("Does not match image data filter: " + strCommand);
+                        this.m_slNet.Warning("Does not match image data filter: " + strFileName);
                         return true;
                     }
 
@@ -862,10 +859,10 @@ namespace SyncServicesGateway
                     {
                         Directory.CreateDirectory(strSlidaTargetPath);
                     }
-                    string strSlidaFolder = Path.Combine(strSlidaTargetPath, gwStrCommand);
+                    string strSlidaFolder = Path.Combine(strSlidaTargetPath, strTargetFileName);
                     if (!IsPathInsideFolder(strSlidaTargetPath, strSlidaFolder))
                     {
-                        m_slNet.Warning("Path is outside of gateway folders: " + strCommand);
+                        m_slNet.Warning("Path is outside of gateway folders: " + strFileName);
                         return true;
                     }
                     if (!Directory.Exists(strSlidaFolder))
@@ -876,7 +873,7 @@ namespace SyncServicesGateway
                     //check if target folder has "task.dat" and delete it.
                     RemoveSlidaTaskFile(strSlidaFolder);
 
-                    string oldSlidaFolderPath = strTargetBitmap;
+                    string oldSlidaFolderPath = strSourceBitmap;
 
                     // Waits for 4 s without writes in the folder tree. After each change, the
                     // window restarts at 1 s, so an active writer keeps pushing the wait further.
@@ -886,7 +883,7 @@ namespace SyncServicesGateway
                         return false;
                     }
 
-                    m_slNet.Diagnose("Move all files and subfolders of folder " + strTargetBitmap + " to ");
+                    m_slNet.Diagnose("Move all files and subfolders of folder " + strSourceBitmap + " to ");
                     if (!CopyDirectories(new DirectoryInfo(oldSlidaFolderPath), new DirectoryInfo(strSlidaFolder)))
                     {
                         m_slNet.Diagnose("CopyDirectories was not successful.");
@@ -903,16 +900,16 @@ namespace SyncServicesGateway
                     strSlidaTaskDat.Append(",");
                     strSlidaTaskDat.Append(arrNumbers[7]);
                     strSlidaTaskDat.Append(",");
-                    strSlidaTaskDat.Append(gwStrCommand);
+                    strSlidaTaskDat.Append(strTargetFileName);
 
-                    string strSlidaUID = gwStrCommand + "#" + strSlidaTaskDat.ToString();
+                    string strSlidaUID = strTargetFileName + "#" + strSlidaTaskDat.ToString();
 
                     string strGatewayGUID = "GW";
 
                     WriteSlidaTaskFile(strSlidaFolder, Crypt.EncryptString(strSlidaUID, strGatewayGUID));
 
                     this.m_slNet.Information("Write task.dat file with the following line: " + strSlidaTaskDat.ToString());
-                    this.m_slNet.Information("Delete Folder: " + strCommand);
+                    this.m_slNet.Information("Delete Folder: " + strFileName);
                     // The source folder is removed only after the copy and the task file have both
                     // completed.
                     if (Directory.Exists(oldSlidaFolderPath))
@@ -924,23 +921,23 @@ namespace SyncServicesGateway
 
                 if(!ApplyImageFilter(strCompressId))
                 {
-                    this.m_slNet.Warning("IVZ version mismatch. Skip file: " + strCommand);
+                    this.m_slNet.Warning("IVZ version mismatch. Skip file: " + strFileName);
                     // A single file that fails the image filter is deleted, and its token is
                     // dropped without being sent.
-                    File.Delete(strTargetBitmap);
+                    File.Delete(strSourceBitmap);
                     return true;
                 }
 
                 //Copy the file to Sidexis slave
                 strStatus = this.m_lTransmittedLength.ToString() + " bytes of "
                             + this.m_lTotalLength.ToString() + " transferred.\r\n"
-                            + "Transmitting " + strCommand + "....";
+                            + "Transmitting " + strFileName + "....";
 
                 UpdateProgress(this.m_lTotalLength, this.m_lTransmittedLength, this.Name + "...", strStatus);
-                this.m_slNet.Information("Transmit " + strCommand + " to " + strSourceBitmap);
-                this.m_lTransmittedLength += CopyFile(strTargetBitmap, strSourceBitmap, this.m_lMaxBytesPerSecond);
+                this.m_slNet.Information("Transmit " + strFileName + " to " + strTargetBitmap);
+                this.m_lTransmittedLength += CopyFile(strSourceBitmap, strTargetBitmap, this.m_lMaxBytesPerSecond);
                 //delete bitmap
-                File.Delete(strTargetBitmap);
+                File.Delete(strSourceBitmap);
 
                 // The token is appended only after the file is in place, so the receiver never
                 // sees a token whose file is missing.
@@ -952,13 +949,13 @@ namespace SyncServicesGateway
                 // One retry after the configured pause. The token is forwarded even if the file is
                 // already gone.
                 Thread.Sleep(this.m_nRetransmitTimeout);
-                if (File.Exists(strTargetBitmap))
+                if (File.Exists(strSourceBitmap))
                 {
-                    this.m_slNet.Information("Retransmit: " + strCommand + " to: " + strSourceBitmap);
-                    CopyFile(strTargetBitmap, strSourceBitmap, this.m_lMaxBytesPerSecond);
+                    this.m_slNet.Information("Retransmit: " + strFileName + " to: " + strTargetBitmap);
+                    CopyFile(strSourceBitmap, strTargetBitmap, this.m_lMaxBytesPerSecond);
                     //delete bitmap
-                    this.m_slNet.Information("Delete: " + strTargetBitmap);
-                    File.Delete(strTargetBitmap);
+                    this.m_slNet.Information("Delete: " + strSourceBitmap);
+                    File.Delete(strSourceBitmap);
                 }
                 return ContributeStandardToken();
             }
