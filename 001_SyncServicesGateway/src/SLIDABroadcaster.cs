@@ -164,15 +164,15 @@ namespace SyncServicesGateway
                     //
                     if (this.FilterDoApply)
                     {
-                        string strIndication = string.Empty;
-                        if (!UpkeepFilterCondition(ref strIndication))
+                        string strFileName = string.Empty;
+                        if (!CheckFilterCondition(ref strFileName))
                         {
                             this._Trace.Diagnose("Rule engine: filter does not match. Data will not be transferred");
 
                             // A filtered-out 'M' token also has its referenced file or folder
                             // deleted from the source folder, so the data does not stay behind.
                             if (this._ChType.CompareTo('M') == 0)
-                                DeleteSlidaItem(strIndication);
+                                DeleteSlidaItem(strFileName);
 
                             RemoveFromSlidaQueue();
                             continue;
@@ -446,7 +446,7 @@ namespace SyncServicesGateway
         }
 
         /***************************************************************************
-         *  UpkeepFilterCondition()
+         *  CheckFilterCondition()
          *
          * Purpose: This function applies filter to a transaction.
          *
@@ -454,13 +454,13 @@ namespace SyncServicesGateway
          *
          * Side effects:   None.
          */
-        private bool UpkeepFilterCondition(ref string strIndication)
+        private bool CheckFilterCondition(ref string strFileName)
         {
-            string _sToken=string.Empty;
-            string _sPracnr=string.Empty;
+            string _sDentist=string.Empty;
+            string _sLastName=string.Empty;
             string _sCardNo=string.Empty;
-            string _sName1=string.Empty;
-            string _sName2 = string.Empty;
+            string _sFirstName=string.Empty;
+            string _sBirthday = string.Empty;
 
             string strTokenBody = System.Text.Encoding.GetEncoding(
                 System.Globalization.CultureInfo.CurrentCulture.TextInfo.OEMCodePage).GetString(_Data);
@@ -481,43 +481,43 @@ namespace SyncServicesGateway
                     break;
                 case 'I': // Selezionai image
                     _sCardNo = tokenItems[4];
-                    _sToken = tokenItems[9];
+                    _sDentist = tokenItems[9];
                     break;
                 case 'M': // SLIDA Mailslot
-                    _sPracnr = tokenItems[1];
-                    _sName1 = tokenItems[2];
-                    _sName2 = tokenItems[3];
+                    _sLastName = tokenItems[1];
+                    _sFirstName = tokenItems[2];
+                    _sBirthday = tokenItems[3];
                     _sCardNo = tokenItems[4];
 
-                    _sToken = tokenItems[8];
-                    strIndication = tokenItems[9];
+                    _sDentist = tokenItems[8];
+                    strFileName = tokenItems[9];
 
                     // An 'M' token without a dentist takes the dentist an earlier 'N' token
-                    // recorded for the same practice, names and card number. This works only when
+                    // recorded for the same names, birthday and card number. This works only when
                     // that 'N' token was read earlier in this run, since the cache is cleared at
                     // the start and end of Contribute.
-                    if ((_sToken.Length == 0) && (this.FilterCacheDentist))
+                    if ((_sDentist.Length == 0) && (this.FilterCacheDentist))
                     {
-                        string strId = _sPracnr + _sName1 + _sName2 + _sCardNo;
+                        string strId = _sLastName + _sFirstName + _sBirthday + _sCardNo;
 
                         if (this._CacheSortedList.ContainsKey(strId))
-                            _sToken = _CacheSortedList[strId]; 
+                            _sDentist = _CacheSortedList[strId]; 
                     }
                     break;
                 case 'N': // N-Token
-                    _sPracnr = tokenItems[1];
-                    _sName1 = tokenItems[2];
-                    _sName2 = tokenItems[3];
+                    _sLastName = tokenItems[1];
+                    _sFirstName = tokenItems[2];
+                    _sBirthday = tokenItems[3];
                     _sCardNo = tokenItems[4];
-                    _sToken = tokenItems[6];
-                    if ((_sToken.Length > 0) && (this.FilterCacheDentist))
+                    _sDentist = tokenItems[6];
+                    if ((_sDentist.Length > 0) && (this.FilterCacheDentist))
                     {
-                        string strId = _sPracnr + _sName1 + _sName2 + _sCardNo;
+                        string strId = _sLastName + _sFirstName + _sBirthday + _sCardNo;
 
                         // The first dentist seen for a key is kept; later 'N' tokens for the same
                         // key do not replace it.
                         if (!this._CacheSortedList.ContainsKey(strId))
-                            this._CacheSortedList.Add(strId, _sToken);
+                            this._CacheSortedList.Add(strId, _sDentist);
                     }
                     break;
                 case 'S': // S Token, selezioni 
@@ -525,11 +525,11 @@ namespace SyncServicesGateway
                     break;
                 case 'T': // T-Token End of transaction
                     _sCardNo = tokenItems[5];
-                    _sToken = tokenItems[12];
+                    _sDentist = tokenItems[12];
                     break;
                 case 'U': // U Token, terminated
                     _sCardNo = tokenItems[4];
-                    _sToken = tokenItems[10];
+                    _sDentist = tokenItems[10];
                     break;
                 case 'X': // X-Token End of transaction
                     _sCardNo = tokenItems[5];
@@ -537,7 +537,7 @@ namespace SyncServicesGateway
             }
             #endregion
 
-            _Trace.Diagnose("rule engine: check [" + this._ChType + ", " + _sToken + ", " + _sCardNo + "]");
+            _Trace.Diagnose("rule engine: check [" + this._ChType + ", " + _sDentist + ", " + _sCardNo + "]");
 
             #region ignore a,i,u tokenvalues
             //
@@ -558,9 +558,9 @@ namespace SyncServicesGateway
             if (this.FilterIgnoreUToken && (this._ChType == 'U'))
                 return false;
 
-            // With Ignore2DImageData set, an 'M' token is dropped when its indication names an
+            // With Ignore2DImageData set, an 'M' token is dropped when its file name points to an
             // existing file inside the source folder; a folder does not count.
-            if (this.Ignore2DImageData && this._ChType == 'M' && SLIDAFileExists(strIndication))
+            if (this.Ignore2DImageData && this._ChType == 'M' && SLIDAFileExists(strFileName))
                  return false;
             #endregion
 
@@ -575,7 +575,7 @@ namespace SyncServicesGateway
             //
             // everything empty, should never be.
             //
-            if ((_sCardNo.Length == 0) && (_sToken.Length == 0))
+            if ((_sCardNo.Length == 0) && (_sDentist.Length == 0))
                 return false;
             
             // --------------------------------------------------
@@ -586,7 +586,7 @@ namespace SyncServicesGateway
             bool bDentistTestDesired = false;
             if (this.FilterDentist.Length > 0)
             {
-                if (Util.MatchWildcardString(this.FilterDentist, _sToken)) 
+                if (Util.MatchWildcardString(this.FilterDentist, _sDentist)) 
                     bDentistMatch = true;
             
                     bDentistTestDesired = true;
