@@ -838,7 +838,7 @@ namespace SyncServicesGateway
 
             if ((!string.IsNullOrEmpty(this.GatewayPrexix)) && (this._ChType == 'M'))
             {
-                // Fields 1 to 9 are written in their original order, the indication
+                // Fields 1 to 9 are written in their original order, the file name
                 // (field 9) may receive the virtual gateway prefix.
                 var fields = new List<string>();
                 // Only fields 1 to 9 and the trailer at 12 are copied; fields 10 and 11 are
@@ -846,12 +846,12 @@ namespace SyncServicesGateway
                 for (int i = 1; i <= 8; i++)
                     fields.Add(tokenItems[i]);
 
-                var indication = tokenItems[9];
+                var fileName = tokenItems[9];
                 if (FilterDoApply && (!string.IsNullOrEmpty(this.GatewayPrexix)))
                 {
-                    indication = this.GatewayPrexix + "_" + indication;
+                    fileName = this.GatewayPrexix + "_" + fileName;
                 }
-                fields.Add(indication);
+                fields.Add(fileName);
 
                 var trailer = tokenItems[12];
 
@@ -934,34 +934,34 @@ namespace SyncServicesGateway
                     {
                         // Calculate actual token length!
                         //
-                        var strPracnr = tokenItems[1];
-                        var strName1 = tokenItems[2];
-                        var strName2 = tokenItems[3];
+                        var strLastName = tokenItems[1];
+                        var strFirstName = tokenItems[2];
+                        var strBirthday = tokenItems[3];
                         var strCardNo = tokenItems[4];
-                        var strGebdat = tokenItems[5];
-                        var strFilename = tokenItems[6];
-                        var strType = tokenItems[7];
-                        var strToken = tokenItems[8];
-                        var strIndication = tokenItems[9];
+                        var strRegionAndType = tokenItems[5];
+                        var strCreationDate = tokenItems[6];
+                        var strCreationTime = tokenItems[7];
+                        var strDentist = tokenItems[8];
+                        var strFileName = tokenItems[9];
                         var strTrailer = tokenItems[12];
 
                         if (FilterDoApply && (!string.IsNullOrEmpty(this.GatewayPrexix)))
                         {
-                            strIndication = this.GatewayPrexix + "_" + strIndication;
+                            strFileName = this.GatewayPrexix + "_" + strFileName;
                         }
 
                         // The same length rule as in AppendTokenToMailslot applies: the value must
                         // equal every byte written below, including the 2-byte length itself.
                         int iTElen = 4;                    // Length of CRLF and CRLF and Typechar.
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strPracnr);    // Length of Name + CharNull
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strName1);
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strName2);
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strGebdat);
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strFilename);
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strType);
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strToken);
+                        iTElen += 1 + _tmpEncoding.GetByteCount(strLastName);    // Length of Name + CharNull
+                        iTElen += 1 + _tmpEncoding.GetByteCount(strFirstName);
+                        iTElen += 1 + _tmpEncoding.GetByteCount(strBirthday);
+                        iTElen += 1 + _tmpEncoding.GetByteCount(strRegionAndType);
+                        iTElen += 1 + _tmpEncoding.GetByteCount(strCreationDate);
+                        iTElen += 1 + _tmpEncoding.GetByteCount(strCreationTime);
+                        iTElen += 1 + _tmpEncoding.GetByteCount(strDentist);
                         iTElen += 1 + _tmpEncoding.GetByteCount(strCardNo);
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strIndication);
+                        iTElen += 1 + _tmpEncoding.GetByteCount(strFileName);
                         iTElen += 2;
                         iTElen += 1 + _tmpEncoding.GetByteCount(strTrailer);
                         // The final 2 bytes stand for the CR LF written at the end, so the length
@@ -977,23 +977,23 @@ namespace SyncServicesGateway
                         bw.Write((Byte)0);
 
                         // Add the string + \0
-                        bw.Write(strPracnr.ToCharArray());
+                        bw.Write(strLastName.ToCharArray());
                         bw.Write((Byte)0);
-                        bw.Write(strName1.ToCharArray());
+                        bw.Write(strFirstName.ToCharArray());
                         bw.Write((Byte)0);
-                        bw.Write(strName2.ToCharArray());
+                        bw.Write(strBirthday.ToCharArray());
                         bw.Write((Byte)0);
                         bw.Write(strCardNo.ToCharArray());
                         bw.Write((Byte)0);
-                        bw.Write(strGebdat.ToCharArray());
+                        bw.Write(strRegionAndType.ToCharArray());
                         bw.Write((Byte)0);
-                        bw.Write(strFilename.ToCharArray());
+                        bw.Write(strCreationDate.ToCharArray());
                         bw.Write((Byte)0);
-                        bw.Write(strType.ToCharArray());
+                        bw.Write(strCreationTime.ToCharArray());
                         bw.Write((Byte)0);
-                        bw.Write(strToken.ToCharArray());
+                        bw.Write(strDentist.ToCharArray());
                         bw.Write((Byte)0);
-                        bw.Write(strIndication.ToCharArray());
+                        bw.Write(strFileName.ToCharArray());
                         bw.Write((Byte)0);
 
                         // Add 2 extra \0
