@@ -1047,7 +1047,7 @@ namespace SyncServicesGateway
             string[] data = System.Text.Encoding.GetEncoding(
                 System.Globalization.CultureInfo.CurrentCulture.TextInfo.OEMCodePage).GetString(_Data).Split('\x0');
 
-            string strRelativeSidexisSystemPath;
+            string strStatus;
 
             // For 'M' tokens, field 9 names the file or folder relative to the source mailslot
             // folder, and field 5 is what the license check inspects.
@@ -1161,10 +1161,10 @@ namespace SyncServicesGateway
 
                     // Copy the specified file to the target directory.
 
-                    // $790 Perform a copy with the facility to limit the bandwith of the process.
-                    strRelativeSidexisSystemPath = _TransferredBytes.ToString() + " bytes of " + _TotalSLIDABytes.ToString()
+                    // Perform a copy with the facility to limit the bandwith of the process.
+                    strStatus = _TransferredBytes.ToString() + " bytes of " + _TotalSLIDABytes.ToString()
                         + " transferred.\r\nTransmitting " + destTokenID + "...";
-                    UpdateProgress(_TotalSLIDABytes, _TransferredBytes, this.Name + "...", strRelativeSidexisSystemPath);
+                    UpdateProgress(_TotalSLIDABytes, _TransferredBytes, this.Name + "...", strStatus);
                     _Trace.Information("Transmit: " + destTokenID + " to: " + targetFileNameWithPath);
 
                     // The copy result in bytes feeds the progress counter.
@@ -1269,40 +1269,40 @@ namespace SyncServicesGateway
                     _Trace.Diagnose("Copy files #" + slidaFiles.Count() + " bytes:" + folderSize + " from " + sdi.FullName);
                 }
 
-                foreach (FileInfo slidaFilenfo in slidaFiles)
+                foreach (FileInfo slidaFileInfo in slidaFiles)
                 {
-                    String destMailslotPath = Path.Combine(ddi.FullName, slidaFilenfo.Name);
+                    String destPath = Path.Combine(ddi.FullName, slidaFileInfo.Name);
 
                     try
                     {
                         // A file already at the destination path is deleted first.
-                        if (File.Exists(destMailslotPath))
-                            File.Delete(destMailslotPath);
+                        if (File.Exists(destPath))
+                            File.Delete(destPath);
 
                         // Reset readonly attribute as it may slow down the process.
-                        if ((slidaFilenfo.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
+                        if ((slidaFileInfo.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
                         {
                             _Trace.Information("Reset readonly attribute.");
-                            slidaFilenfo.Attributes &= ~FileAttributes.ReadOnly;
+                            slidaFileInfo.Attributes &= ~FileAttributes.ReadOnly;
                         }
                         // Copy the file at the destination path.
                         var transmitResult = this._TransferredBytes.ToString() + " bytes of " + this._TotalSLIDABytes.ToString()
-                            + " transferred.\r\nTransmitting " + slidaFilenfo.Name + "...";
+                            + " transferred.\r\nTransmitting " + slidaFileInfo.Name + "...";
 
                         UpdateProgress(this._TotalSLIDABytes, this._TransferredBytes, this.Name + "...", transmitResult);
 
                         //
-                        // $790 Perform a copy with the facility to limit the bandwith of the process
+                        // Perform a copy with the facility to limit the bandwith of the process
                         //
-                        var nExtraBytes = CopyFile(
-                            slidaFilenfo.FullName,
-                            destMailslotPath,
+                        var nCopiedBytes = CopyFile(
+                            slidaFileInfo.FullName,
+                            destPath,
                             this.m_lMaxBytesPerSecond
                         );
-                        _TransferredBytes += nExtraBytes;
+                        _TransferredBytes += nCopiedBytes;
 
-                        if (nExtraBytes==0)
-                           _Trace.Diagnose("0 byte file detected:"+slidaFilenfo.FullName);
+                        if (nCopiedBytes==0)
+                           _Trace.Diagnose("0 byte file detected:"+slidaFileInfo.FullName);
                     }
                     catch (Exception excF)
                     {
@@ -1311,8 +1311,8 @@ namespace SyncServicesGateway
                         // A failed copy is retried once after m_nRetransmitTimeout. A second
                         // failure propagates to the outer catch, and the result becomes false.
                         Thread.Sleep(this.m_nRetransmitTimeout);
-                        _Trace.Information("Retransmit file: " + slidaFilenfo.FullName + " to: " + ddi.FullName);
-                        CopyFile(slidaFilenfo.FullName, destMailslotPath, this.m_lMaxBytesPerSecond);
+                        _Trace.Information("Retransmit file: " + slidaFileInfo.FullName + " to: " + ddi.FullName);
+                        CopyFile(slidaFileInfo.FullName, destPath, this.m_lMaxBytesPerSecond);
                     }
                 }
 
@@ -1320,14 +1320,14 @@ namespace SyncServicesGateway
                 //
                 foreach (DirectoryInfo childslidaFolderInfo in sdi.GetDirectories())
                 {
-                    String destMailslotPath = Path.Combine(ddi.FullName, childslidaFolderInfo.Name);
+                    String destPath = Path.Combine(ddi.FullName, childslidaFolderInfo.Name);
 
-                    if (!Directory.Exists(destMailslotPath))
-                        Directory.CreateDirectory(destMailslotPath);
+                    if (!Directory.Exists(destPath))
+                        Directory.CreateDirectory(destPath);
 
-                    _Trace.Diagnose("Transmit folder: " + childslidaFolderInfo.FullName + " to: " + destMailslotPath);
+                    _Trace.Diagnose("Transmit folder: " + childslidaFolderInfo.FullName + " to: " + destPath);
                     // A failure below this level fails the parent.
-                    if (!ContributeSlidaDirectory(childslidaFolderInfo, new DirectoryInfo(destMailslotPath)))
+                    if (!ContributeSlidaDirectory(childslidaFolderInfo, new DirectoryInfo(destPath)))
                         return false;
                 }
             }
