@@ -25,7 +25,7 @@ namespace SyncServicesGateway
         private Common.NET.Reporter _Trace;
         private SortedList<string, string> _CacheSortedList;
         private List<string> _MailItems;
-        private System.Text.Encoding _tmpEncoding;
+        private System.Text.Encoding _TokenEncoding;
         private List<string> _FolderItems;
         #endregion
 
@@ -48,11 +48,11 @@ namespace SyncServicesGateway
                 (codePage == 932) ||  // japanese
                 (codePage == 950))    // chinese
             {
-                _tmpEncoding = System.Text.Encoding.GetEncoding(codePage);
+                _TokenEncoding = System.Text.Encoding.GetEncoding(codePage);
             }
             else
             {
-                _tmpEncoding = System.Text.Encoding.GetEncoding(System.Globalization.CultureInfo.CurrentCulture.TextInfo.OEMCodePage);
+                _TokenEncoding = System.Text.Encoding.GetEncoding(System.Globalization.CultureInfo.CurrentCulture.TextInfo.OEMCodePage);
             }
         }
         #endregion
@@ -818,7 +818,7 @@ namespace SyncServicesGateway
          */
         private bool AppendTokenToMailslot(string mailslotFilePath)
         {
-            string strTokenBody = _tmpEncoding.GetString(_Data);
+            string strTokenBody = _TokenEncoding.GetString(_Data);
             var tokenItems = strTokenBody.Split('\x0');
 
             strTokenBody = strTokenBody.Replace("\0", " ");
@@ -834,7 +834,7 @@ namespace SyncServicesGateway
             }
 
             FileStream os = new FileStream(mailslotFilePath, FileMode.Append);
-            BinaryWriter bw = new BinaryWriter(os, _tmpEncoding);
+            BinaryWriter bw = new BinaryWriter(os, _TokenEncoding);
 
             if ((!string.IsNullOrEmpty(this.GatewayPrexix)) && (this._ChType == 'M'))
             {
@@ -859,9 +859,9 @@ namespace SyncServicesGateway
                 //
                 int tokenLength = 4;
                 foreach (var field in fields)
-                    tokenLength += 1 + _tmpEncoding.GetByteCount(field);
+                    tokenLength += 1 + _TokenEncoding.GetByteCount(field);
                 tokenLength += 2;
-                tokenLength += 1 + _tmpEncoding.GetByteCount(trailer);
+                tokenLength += 1 + _TokenEncoding.GetByteCount(trailer);
                 tokenLength += 2;
 
                 bw.Write((short)tokenLength);
@@ -913,7 +913,7 @@ namespace SyncServicesGateway
         private bool OnBroadcastRegularToken(List<Gateway> targetGateways)
         {
             bool bSent = true;
-            string strTokenBody = _tmpEncoding.GetString(_Data);
+            string strTokenBody = _TokenEncoding.GetString(_Data);
             var tokenItems = strTokenBody.Split('\x0');
 
             strTokenBody = strTokenBody.Replace("\0", " ");
@@ -927,7 +927,7 @@ namespace SyncServicesGateway
                 if (PrepareTargetMailSlot(tg.SourceFolder, 15000))
                 {
                     FileStream os = new FileStream(tg.SourceFolder, FileMode.Append);
-                    BinaryWriter bw = new BinaryWriter(os, _tmpEncoding);
+                    BinaryWriter bw = new BinaryWriter(os, _TokenEncoding);
 
                     #region add virtual gateway prefix for M-token
                     if ((!string.IsNullOrEmpty(this.GatewayPrexix)) && (this._ChType == 'M'))
@@ -953,17 +953,17 @@ namespace SyncServicesGateway
                         // The same length rule as in AppendTokenToMailslot applies: the value must
                         // equal every byte written below, including the 2-byte length itself.
                         int iTElen = 4;                    // Length of CRLF and CRLF and Typechar.
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strLastName);    // Length of Name + CharNull
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strFirstName);
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strBirthday);
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strRegionAndType);
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strCreationDate);
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strCreationTime);
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strDentist);
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strCardNo);
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strFileName);
+                        iTElen += 1 + _TokenEncoding.GetByteCount(strLastName);    // Length of Name + CharNull
+                        iTElen += 1 + _TokenEncoding.GetByteCount(strFirstName);
+                        iTElen += 1 + _TokenEncoding.GetByteCount(strBirthday);
+                        iTElen += 1 + _TokenEncoding.GetByteCount(strRegionAndType);
+                        iTElen += 1 + _TokenEncoding.GetByteCount(strCreationDate);
+                        iTElen += 1 + _TokenEncoding.GetByteCount(strCreationTime);
+                        iTElen += 1 + _TokenEncoding.GetByteCount(strDentist);
+                        iTElen += 1 + _TokenEncoding.GetByteCount(strCardNo);
+                        iTElen += 1 + _TokenEncoding.GetByteCount(strFileName);
                         iTElen += 2;
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strTrailer);
+                        iTElen += 1 + _TokenEncoding.GetByteCount(strTrailer);
                         // The final 2 bytes stand for the CR LF written at the end, so the length
                         // covers the whole record.
                         iTElen += 2;  // add 2 bytes as thats what the NtHdrTo_uiLength will subtract!
