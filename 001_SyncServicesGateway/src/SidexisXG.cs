@@ -158,8 +158,6 @@ namespace SyncServicesGateway
                 // file-suffix flags.
                 sifiledb_ini.IniWriteValue("Location", "Net", "1");
 
-                Common.NET.IniFile sidexis_ini = new Common.NET.IniFile(Path.Combine(this.sidexisIniPath, "sidexis.ini"));
-
             }
             catch(Exception ex)
             {
