@@ -264,9 +264,7 @@ namespace SyncServicesGateway
             {
                 // only on success do also updat the reading time
                 //
-                var nowtime = DateTime.Now;
-                string dtstring = nowtime.ToString("yyyyMMddHHmmss");
-                this.DatabaseReaderLastReadTime = dtstring;
+                this.DatabaseReaderLastReadTime = DateTime.Now.ToString("yyyyMMddHHmmss");
 
                 // write settings back
                 gatewayEngine.Save();

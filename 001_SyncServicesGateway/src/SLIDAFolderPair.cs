@@ -245,9 +245,7 @@ namespace SyncServicesGateway
                 // The read time is stored as yyyyMMddHHmmss, for example 20240131154500, and is
                 // saved only after a successful copy. A failed read is therefore retried from the
                 // previous timestamp.
-                DateTime dtNow = DateTime.Now;
-                string strIncludeNewerThan = dtNow.ToString("yyyyMMddHHmmss");
-                DatabaseReaderLastReadTime = strIncludeNewerThan;
+                DatabaseReaderLastReadTime = DateTime.Now.ToString("yyyyMMddHHmmss");
                 gatewayEngine.Save();
             }
             dbReader.Exit();
