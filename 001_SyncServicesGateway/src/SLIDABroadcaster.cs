@@ -25,7 +25,7 @@ namespace SyncServicesGateway
         private Common.NET.Reporter _Trace;
         private SortedList<string, string> _CacheSortedList;
         private List<string> _MailItems;
-        private System.Text.Encoding _tmpEncoding;
+        private System.Text.Encoding _TokenEncoding;
         private List<string> _FolderItems;
         #endregion
 
@@ -48,11 +48,11 @@ namespace SyncServicesGateway
                 (codePage == 932) ||  // japanese
                 (codePage == 950))    // chinese
             {
-                _tmpEncoding = System.Text.Encoding.GetEncoding(codePage);
+                _TokenEncoding = System.Text.Encoding.GetEncoding(codePage);
             }
             else
             {
-                _tmpEncoding = System.Text.Encoding.GetEncoding(System.Globalization.CultureInfo.CurrentCulture.TextInfo.OEMCodePage);
+                _TokenEncoding = System.Text.Encoding.GetEncoding(System.Globalization.CultureInfo.CurrentCulture.TextInfo.OEMCodePage);
             }
         }
         #endregion
@@ -164,15 +164,15 @@ namespace SyncServicesGateway
                     //
                     if (this.FilterDoApply)
                     {
-                        string strIndication = string.Empty;
-                        if (!UpkeepFilterCondition(ref strIndication))
+                        string strFileName = string.Empty;
+                        if (!CheckFilterCondition(ref strFileName))
                         {
                             this._Trace.Diagnose("Rule engine: filter does not match. Data will not be transferred");
 
                             // A filtered-out 'M' token also has its referenced file or folder
                             // deleted from the source folder, so the data does not stay behind.
                             if (this._ChType.CompareTo('M') == 0)
-                                DeleteSlidaItem(strIndication);
+                                DeleteSlidaItem(strFileName);
 
                             RemoveFromSlidaQueue();
                             continue;
@@ -264,9 +264,7 @@ namespace SyncServicesGateway
             {
                 // only on success do also updat the reading time
                 //
-                var nowtime = DateTime.Now;
-                string dtstring = nowtime.ToString("yyyyMMddHHmmss");
-                this.DatabaseReaderLastReadTime = dtstring;
+                this.DatabaseReaderLastReadTime = DateTime.Now.ToString("yyyyMMddHHmmss");
 
                 // write settings back
                 gatewayEngine.Save();
@@ -446,7 +444,7 @@ namespace SyncServicesGateway
         }
 
         /***************************************************************************
-         *  UpkeepFilterCondition()
+         *  CheckFilterCondition()
          *
          * Purpose: This function applies filter to a transaction.
          *
@@ -454,13 +452,13 @@ namespace SyncServicesGateway
          *
          * Side effects:   None.
          */
-        private bool UpkeepFilterCondition(ref string strIndication)
+        private bool CheckFilterCondition(ref string strFileName)
         {
-            string _sToken=string.Empty;
-            string _sPracnr=string.Empty;
+            string _sDentist=string.Empty;
+            string _sLastName=string.Empty;
             string _sCardNo=string.Empty;
-            string _sName1=string.Empty;
-            string _sName2 = string.Empty;
+            string _sFirstName=string.Empty;
+            string _sBirthday = string.Empty;
 
             string strTokenBody = System.Text.Encoding.GetEncoding(
                 System.Globalization.CultureInfo.CurrentCulture.TextInfo.OEMCodePage).GetString(_Data);
@@ -481,43 +479,43 @@ namespace SyncServicesGateway
                     break;
                 case 'I': // Selezionai image
                     _sCardNo = tokenItems[4];
-                    _sToken = tokenItems[9];
+                    _sDentist = tokenItems[9];
                     break;
                 case 'M': // SLIDA Mailslot
-                    _sPracnr = tokenItems[1];
-                    _sName1 = tokenItems[2];
-                    _sName2 = tokenItems[3];
+                    _sLastName = tokenItems[1];
+                    _sFirstName = tokenItems[2];
+                    _sBirthday = tokenItems[3];
                     _sCardNo = tokenItems[4];
 
-                    _sToken = tokenItems[8];
-                    strIndication = tokenItems[9];
+                    _sDentist = tokenItems[8];
+                    strFileName = tokenItems[9];
 
                     // An 'M' token without a dentist takes the dentist an earlier 'N' token
-                    // recorded for the same practice, names and card number. This works only when
+                    // recorded for the same names, birthday and card number. This works only when
                     // that 'N' token was read earlier in this run, since the cache is cleared at
                     // the start and end of Contribute.
-                    if ((_sToken.Length == 0) && (this.FilterCacheDentist))
+                    if ((_sDentist.Length == 0) && (this.FilterCacheDentist))
                     {
-                        string strId = _sPracnr + _sName1 + _sName2 + _sCardNo;
+                        string strId = _sLastName + _sFirstName + _sBirthday + _sCardNo;
 
                         if (this._CacheSortedList.ContainsKey(strId))
-                            _sToken = _CacheSortedList[strId]; 
+                            _sDentist = _CacheSortedList[strId]; 
                     }
                     break;
                 case 'N': // N-Token
-                    _sPracnr = tokenItems[1];
-                    _sName1 = tokenItems[2];
-                    _sName2 = tokenItems[3];
+                    _sLastName = tokenItems[1];
+                    _sFirstName = tokenItems[2];
+                    _sBirthday = tokenItems[3];
                     _sCardNo = tokenItems[4];
-                    _sToken = tokenItems[6];
-                    if ((_sToken.Length > 0) && (this.FilterCacheDentist))
+                    _sDentist = tokenItems[6];
+                    if ((_sDentist.Length > 0) && (this.FilterCacheDentist))
                     {
-                        string strId = _sPracnr + _sName1 + _sName2 + _sCardNo;
+                        string strId = _sLastName + _sFirstName + _sBirthday + _sCardNo;
 
                         // The first dentist seen for a key is kept; later 'N' tokens for the same
                         // key do not replace it.
                         if (!this._CacheSortedList.ContainsKey(strId))
-                            this._CacheSortedList.Add(strId, _sToken);
+                            this._CacheSortedList.Add(strId, _sDentist);
                     }
                     break;
                 case 'S': // S Token, selezioni 
@@ -525,11 +523,11 @@ namespace SyncServicesGateway
                     break;
                 case 'T': // T-Token End of transaction
                     _sCardNo = tokenItems[5];
-                    _sToken = tokenItems[12];
+                    _sDentist = tokenItems[12];
                     break;
                 case 'U': // U Token, terminated
                     _sCardNo = tokenItems[4];
-                    _sToken = tokenItems[10];
+                    _sDentist = tokenItems[10];
                     break;
                 case 'X': // X-Token End of transaction
                     _sCardNo = tokenItems[5];
@@ -537,7 +535,7 @@ namespace SyncServicesGateway
             }
             #endregion
 
-            _Trace.Diagnose("rule engine: check [" + this._ChType + ", " + _sToken + ", " + _sCardNo + "]");
+            _Trace.Diagnose("rule engine: check [" + this._ChType + ", " + _sDentist + ", " + _sCardNo + "]");
 
             #region ignore a,i,u tokenvalues
             //
@@ -558,9 +556,9 @@ namespace SyncServicesGateway
             if (this.FilterIgnoreUToken && (this._ChType == 'U'))
                 return false;
 
-            // With Ignore2DImageData set, an 'M' token is dropped when its indication names an
+            // With Ignore2DImageData set, an 'M' token is dropped when its file name points to an
             // existing file inside the source folder; a folder does not count.
-            if (this.Ignore2DImageData && this._ChType == 'M' && SLIDAFileExists(strIndication))
+            if (this.Ignore2DImageData && this._ChType == 'M' && SLIDAFileExists(strFileName))
                  return false;
             #endregion
 
@@ -575,7 +573,7 @@ namespace SyncServicesGateway
             //
             // everything empty, should never be.
             //
-            if ((_sCardNo.Length == 0) && (_sToken.Length == 0))
+            if ((_sCardNo.Length == 0) && (_sDentist.Length == 0))
                 return false;
             
             // --------------------------------------------------
@@ -586,7 +584,7 @@ namespace SyncServicesGateway
             bool bDentistTestDesired = false;
             if (this.FilterDentist.Length > 0)
             {
-                if (Util.MatchWildcardString(this.FilterDentist, _sToken)) 
+                if (Util.MatchWildcardString(this.FilterDentist, _sDentist)) 
                     bDentistMatch = true;
             
                     bDentistTestDesired = true;
@@ -818,7 +816,7 @@ namespace SyncServicesGateway
          */
         private bool AppendTokenToMailslot(string mailslotFilePath)
         {
-            string strTokenBody = _tmpEncoding.GetString(_Data);
+            string strTokenBody = _TokenEncoding.GetString(_Data);
             var tokenItems = strTokenBody.Split('\x0');
 
             strTokenBody = strTokenBody.Replace("\0", " ");
@@ -834,11 +832,11 @@ namespace SyncServicesGateway
             }
 
             FileStream os = new FileStream(mailslotFilePath, FileMode.Append);
-            BinaryWriter bw = new BinaryWriter(os, _tmpEncoding);
+            BinaryWriter bw = new BinaryWriter(os, _TokenEncoding);
 
             if ((!string.IsNullOrEmpty(this.GatewayPrexix)) && (this._ChType == 'M'))
             {
-                // Fields 1 to 9 are written in their original order, the indication
+                // Fields 1 to 9 are written in their original order, the file name
                 // (field 9) may receive the virtual gateway prefix.
                 var fields = new List<string>();
                 // Only fields 1 to 9 and the trailer at 12 are copied; fields 10 and 11 are
@@ -846,12 +844,12 @@ namespace SyncServicesGateway
                 for (int i = 1; i <= 8; i++)
                     fields.Add(tokenItems[i]);
 
-                var indication = tokenItems[9];
+                var fileName = tokenItems[9];
                 if (FilterDoApply && (!string.IsNullOrEmpty(this.GatewayPrexix)))
                 {
-                    indication = this.GatewayPrexix + "_" + indication;
+                    fileName = this.GatewayPrexix + "_" + fileName;
                 }
-                fields.Add(indication);
+                fields.Add(fileName);
 
                 var trailer = tokenItems[12];
 
@@ -859,9 +857,9 @@ namespace SyncServicesGateway
                 //
                 int tokenLength = 4;
                 foreach (var field in fields)
-                    tokenLength += 1 + _tmpEncoding.GetByteCount(field);
+                    tokenLength += 1 + _TokenEncoding.GetByteCount(field);
                 tokenLength += 2;
-                tokenLength += 1 + _tmpEncoding.GetByteCount(trailer);
+                tokenLength += 1 + _TokenEncoding.GetByteCount(trailer);
                 tokenLength += 2;
 
                 bw.Write((short)tokenLength);
@@ -913,7 +911,7 @@ namespace SyncServicesGateway
         private bool OnBroadcastRegularToken(List<Gateway> targetGateways)
         {
             bool bSent = true;
-            string strTokenBody = _tmpEncoding.GetString(_Data);
+            string strTokenBody = _TokenEncoding.GetString(_Data);
             var tokenItems = strTokenBody.Split('\x0');
 
             strTokenBody = strTokenBody.Replace("\0", " ");
@@ -927,43 +925,43 @@ namespace SyncServicesGateway
                 if (PrepareTargetMailSlot(tg.SourceFolder, 15000))
                 {
                     FileStream os = new FileStream(tg.SourceFolder, FileMode.Append);
-                    BinaryWriter bw = new BinaryWriter(os, _tmpEncoding);
+                    BinaryWriter bw = new BinaryWriter(os, _TokenEncoding);
 
                     #region add virtual gateway prefix for M-token
                     if ((!string.IsNullOrEmpty(this.GatewayPrexix)) && (this._ChType == 'M'))
                     {
                         // Calculate actual token length!
                         //
-                        var strPracnr = tokenItems[1];
-                        var strName1 = tokenItems[2];
-                        var strName2 = tokenItems[3];
+                        var strLastName = tokenItems[1];
+                        var strFirstName = tokenItems[2];
+                        var strBirthday = tokenItems[3];
                         var strCardNo = tokenItems[4];
-                        var strGebdat = tokenItems[5];
-                        var strFilename = tokenItems[6];
-                        var strType = tokenItems[7];
-                        var strToken = tokenItems[8];
-                        var strIndication = tokenItems[9];
+                        var strRegionAndType = tokenItems[5];
+                        var strCreationDate = tokenItems[6];
+                        var strCreationTime = tokenItems[7];
+                        var strDentist = tokenItems[8];
+                        var strFileName = tokenItems[9];
                         var strTrailer = tokenItems[12];
 
                         if (FilterDoApply && (!string.IsNullOrEmpty(this.GatewayPrexix)))
                         {
-                            strIndication = this.GatewayPrexix + "_" + strIndication;
+                            strFileName = this.GatewayPrexix + "_" + strFileName;
                         }
 
                         // The same length rule as in AppendTokenToMailslot applies: the value must
                         // equal every byte written below, including the 2-byte length itself.
                         int iTElen = 4;                    // Length of CRLF and CRLF and Typechar.
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strPracnr);    // Length of Name + CharNull
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strName1);
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strName2);
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strGebdat);
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strFilename);
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strType);
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strToken);
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strCardNo);
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strIndication);
+                        iTElen += 1 + _TokenEncoding.GetByteCount(strLastName);    // Length of Name + CharNull
+                        iTElen += 1 + _TokenEncoding.GetByteCount(strFirstName);
+                        iTElen += 1 + _TokenEncoding.GetByteCount(strBirthday);
+                        iTElen += 1 + _TokenEncoding.GetByteCount(strRegionAndType);
+                        iTElen += 1 + _TokenEncoding.GetByteCount(strCreationDate);
+                        iTElen += 1 + _TokenEncoding.GetByteCount(strCreationTime);
+                        iTElen += 1 + _TokenEncoding.GetByteCount(strDentist);
+                        iTElen += 1 + _TokenEncoding.GetByteCount(strCardNo);
+                        iTElen += 1 + _TokenEncoding.GetByteCount(strFileName);
                         iTElen += 2;
-                        iTElen += 1 + _tmpEncoding.GetByteCount(strTrailer);
+                        iTElen += 1 + _TokenEncoding.GetByteCount(strTrailer);
                         // The final 2 bytes stand for the CR LF written at the end, so the length
                         // covers the whole record.
                         iTElen += 2;  // add 2 bytes as thats what the NtHdrTo_uiLength will subtract!
@@ -977,23 +975,23 @@ namespace SyncServicesGateway
                         bw.Write((Byte)0);
 
                         // Add the string + \0
-                        bw.Write(strPracnr.ToCharArray());
+                        bw.Write(strLastName.ToCharArray());
                         bw.Write((Byte)0);
-                        bw.Write(strName1.ToCharArray());
+                        bw.Write(strFirstName.ToCharArray());
                         bw.Write((Byte)0);
-                        bw.Write(strName2.ToCharArray());
+                        bw.Write(strBirthday.ToCharArray());
                         bw.Write((Byte)0);
                         bw.Write(strCardNo.ToCharArray());
                         bw.Write((Byte)0);
-                        bw.Write(strGebdat.ToCharArray());
+                        bw.Write(strRegionAndType.ToCharArray());
                         bw.Write((Byte)0);
-                        bw.Write(strFilename.ToCharArray());
+                        bw.Write(strCreationDate.ToCharArray());
                         bw.Write((Byte)0);
-                        bw.Write(strType.ToCharArray());
+                        bw.Write(strCreationTime.ToCharArray());
                         bw.Write((Byte)0);
-                        bw.Write(strToken.ToCharArray());
+                        bw.Write(strDentist.ToCharArray());
                         bw.Write((Byte)0);
-                        bw.Write(strIndication.ToCharArray());
+                        bw.Write(strFileName.ToCharArray());
                         bw.Write((Byte)0);
 
                         // Add 2 extra \0
@@ -1047,7 +1045,7 @@ namespace SyncServicesGateway
             string[] data = System.Text.Encoding.GetEncoding(
                 System.Globalization.CultureInfo.CurrentCulture.TextInfo.OEMCodePage).GetString(_Data).Split('\x0');
 
-            string strRelativeSidexisSystemPath;
+            string strStatus;
 
             // For 'M' tokens, field 9 names the file or folder relative to the source mailslot
             // folder, and field 5 is what the license check inspects.
@@ -1161,10 +1159,10 @@ namespace SyncServicesGateway
 
                     // Copy the specified file to the target directory.
 
-                    // $790 Perform a copy with the facility to limit the bandwith of the process.
-                    strRelativeSidexisSystemPath = _TransferredBytes.ToString() + " bytes of " + _TotalSLIDABytes.ToString()
+                    // Perform a copy with the facility to limit the bandwith of the process.
+                    strStatus = _TransferredBytes.ToString() + " bytes of " + _TotalSLIDABytes.ToString()
                         + " transferred.\r\nTransmitting " + destTokenID + "...";
-                    UpdateProgress(_TotalSLIDABytes, _TransferredBytes, this.Name + "...", strRelativeSidexisSystemPath);
+                    UpdateProgress(_TotalSLIDABytes, _TransferredBytes, this.Name + "...", strStatus);
                     _Trace.Information("Transmit: " + destTokenID + " to: " + targetFileNameWithPath);
 
                     // The copy result in bytes feeds the progress counter.
@@ -1269,40 +1267,40 @@ namespace SyncServicesGateway
                     _Trace.Diagnose("Copy files #" + slidaFiles.Count() + " bytes:" + folderSize + " from " + sdi.FullName);
                 }
 
-                foreach (FileInfo slidaFilenfo in slidaFiles)
+                foreach (FileInfo slidaFileInfo in slidaFiles)
                 {
-                    String destMailslotPath = Path.Combine(ddi.FullName, slidaFilenfo.Name);
+                    String destPath = Path.Combine(ddi.FullName, slidaFileInfo.Name);
 
                     try
                     {
                         // A file already at the destination path is deleted first.
-                        if (File.Exists(destMailslotPath))
-                            File.Delete(destMailslotPath);
+                        if (File.Exists(destPath))
+                            File.Delete(destPath);
 
                         // Reset readonly attribute as it may slow down the process.
-                        if ((slidaFilenfo.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
+                        if ((slidaFileInfo.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
                         {
                             _Trace.Information("Reset readonly attribute.");
-                            slidaFilenfo.Attributes &= ~FileAttributes.ReadOnly;
+                            slidaFileInfo.Attributes &= ~FileAttributes.ReadOnly;
                         }
                         // Copy the file at the destination path.
                         var transmitResult = this._TransferredBytes.ToString() + " bytes of " + this._TotalSLIDABytes.ToString()
-                            + " transferred.\r\nTransmitting " + slidaFilenfo.Name + "...";
+                            + " transferred.\r\nTransmitting " + slidaFileInfo.Name + "...";
 
                         UpdateProgress(this._TotalSLIDABytes, this._TransferredBytes, this.Name + "...", transmitResult);
 
                         //
-                        // $790 Perform a copy with the facility to limit the bandwith of the process
+                        // Perform a copy with the facility to limit the bandwith of the process
                         //
-                        var nExtraBytes = CopyFile(
-                            slidaFilenfo.FullName,
-                            destMailslotPath,
+                        var nCopiedBytes = CopyFile(
+                            slidaFileInfo.FullName,
+                            destPath,
                             this.m_lMaxBytesPerSecond
                         );
-                        _TransferredBytes += nExtraBytes;
+                        _TransferredBytes += nCopiedBytes;
 
-                        if (nExtraBytes==0)
-                           _Trace.Diagnose("0 byte file detected:"+slidaFilenfo.FullName);
+                        if (nCopiedBytes==0)
+                           _Trace.Diagnose("0 byte file detected:"+slidaFileInfo.FullName);
                     }
                     catch (Exception excF)
                     {
@@ -1311,8 +1309,8 @@ namespace SyncServicesGateway
                         // A failed copy is retried once after m_nRetransmitTimeout. A second
                         // failure propagates to the outer catch, and the result becomes false.
                         Thread.Sleep(this.m_nRetransmitTimeout);
-                        _Trace.Information("Retransmit file: " + slidaFilenfo.FullName + " to: " + ddi.FullName);
-                        CopyFile(slidaFilenfo.FullName, destMailslotPath, this.m_lMaxBytesPerSecond);
+                        _Trace.Information("Retransmit file: " + slidaFileInfo.FullName + " to: " + ddi.FullName);
+                        CopyFile(slidaFileInfo.FullName, destPath, this.m_lMaxBytesPerSecond);
                     }
                 }
 
@@ -1320,14 +1318,14 @@ namespace SyncServicesGateway
                 //
                 foreach (DirectoryInfo childslidaFolderInfo in sdi.GetDirectories())
                 {
-                    String destMailslotPath = Path.Combine(ddi.FullName, childslidaFolderInfo.Name);
+                    String destPath = Path.Combine(ddi.FullName, childslidaFolderInfo.Name);
 
-                    if (!Directory.Exists(destMailslotPath))
-                        Directory.CreateDirectory(destMailslotPath);
+                    if (!Directory.Exists(destPath))
+                        Directory.CreateDirectory(destPath);
 
-                    _Trace.Diagnose("Transmit folder: " + childslidaFolderInfo.FullName + " to: " + destMailslotPath);
+                    _Trace.Diagnose("Transmit folder: " + childslidaFolderInfo.FullName + " to: " + destPath);
                     // A failure below this level fails the parent.
-                    if (!ContributeSlidaDirectory(childslidaFolderInfo, new DirectoryInfo(destMailslotPath)))
+                    if (!ContributeSlidaDirectory(childslidaFolderInfo, new DirectoryInfo(destPath)))
                         return false;
                 }
             }

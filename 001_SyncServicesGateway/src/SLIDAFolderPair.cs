@@ -31,7 +31,7 @@ namespace SyncServicesGateway
         private bool m_bGotChanged;
         private long m_lMaxIdleTimeout;
         private Common.NET.Reporter m_slNet;
-        private SortedList<string, string> m_sortedTokenData;
+        private SortedList<string, string> m_cachedDentists;
         private Encoding m_encoding;
         #endregion
 
@@ -40,7 +40,7 @@ namespace SyncServicesGateway
         {
             this.m_Type = TYPE.SLIDA;
             this.m_slNet = Common.NET.Reporter.getInstance();
-            this.m_sortedTokenData = new SortedList<string, string>();
+            this.m_cachedDentists = new SortedList<string, string>();
             // Code pages 949, 932 and 950 are double-byte ANSI pages and are kept as they are.
             // Every other system falls back to the culture's OEM code page for decoding and
             // writing tokens.
@@ -114,9 +114,9 @@ namespace SyncServicesGateway
                 File.SetAttributes(this.m_strTargetMailslotName, FileAttributes.Normal);
                 if (FilterDoApply)
                 {
-                    // The card cache that Filter fills from N tokens is valid only for one pass
+                    // The dentist cache that Filter fills from N tokens is valid only for one pass
                     // over the mailslot.
-                    this.m_sortedTokenData.Clear();
+                    this.m_cachedDentists.Clear();
                     //only for diag
                     this.m_slNet.Diagnose("rule engine: ignore b-token: " + FilterIgnoreAToken.ToString());
                     this.m_slNet.Diagnose("rule engine: ignore -token: " + FilterIgnoreIToken.ToString());
@@ -153,8 +153,8 @@ namespace SyncServicesGateway
                 {
                     if (FilterDoApply)
                     {
-                        string strCommand = string.Empty;
-                        if (!Filter(ref strCommand))
+                        string strFileName = string.Empty;
+                        if (!Filter(ref strFileName))
                         {
                             this.m_slNet.Diagnose("rule engine: filter does not match. Data will not be transferred");
                             // For a filtered-out image token, the image file or folder it names is
@@ -162,7 +162,7 @@ namespace SyncServicesGateway
                             // source folder.
                             if (tokenType.CompareTo('M') == 0)
                             {
-                                deleteImageFile(strCommand);
+                                deleteImageFile(strFileName);
                             }
                             DeleteFirstToken();
                             continue;
@@ -203,7 +203,7 @@ namespace SyncServicesGateway
             }
             // Runs after the catch as well, so the cache and the progress display are reset on
             // both success and failure.
-            this.m_sortedTokenData.Clear();
+            this.m_cachedDentists.Clear();
             this.m_slNet.Information("Finished gateway: " + this.Name);
             if (this.m_frmProgress != null)
             {
@@ -245,9 +245,7 @@ namespace SyncServicesGateway
                 // The read time is stored as yyyyMMddHHmmss, for example 20240131154500, and is
                 // saved only after a successful copy. A failed read is therefore retried from the
                 // previous timestamp.
-                DateTime dtNow = DateTime.Now;
-                string strIncludeNewerThan = dtNow.ToString("yyyyMMddHHmmss");
-                DatabaseReaderLastReadTime = strIncludeNewerThan;
+                DatabaseReaderLastReadTime = DateTime.Now.ToString("yyyyMMddHHmmss");
                 gatewayEngine.Save();
             }
             dbReader.Exit();
@@ -306,16 +304,16 @@ namespace SyncServicesGateway
         /// <summary>
         /// check if token passes the filter
         /// </summary>
-        /// <param name="strCommand">target GUID</param>
+        /// <param name="strFileName">file name of an image token</param>
         /// <returns>true when the token is to be transferred</returns>
         /// <remarks>rule engine can change the target file</remarks>
-        private bool Filter(ref string strCommand)
+        private bool Filter(ref string strFileName)
         {
-            string strCardNoA = string.Empty;
-            string strCardNoI = string.Empty;
-            string strIteroID = string.Empty;
-            string strSerialNo = string.Empty;
-            string strOwnCardNo = string.Empty;
+            string strCardNo = string.Empty;
+            string strDentist = string.Empty;
+            string strLastName = string.Empty;
+            string strFirstName = string.Empty;
+            string strBirthday = string.Empty;
             // Filter always decodes with the OEM code page, while ContributeStandardToken uses
             // m_encoding. On double-byte systems the two can split fields differently.
             Encoding encoding = Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.OEMCodePage);
@@ -326,65 +324,65 @@ namespace SyncServicesGateway
             switch (tokenType)
             {
                 case 'A':
-                    strCardNoA = arrNumbers[4];
+                    strCardNo = arrNumbers[4];
                     break;
                 case 'I':
-                    strCardNoA = arrNumbers[4];
-                    strCardNoI = arrNumbers[9];
+                    strCardNo = arrNumbers[4];
+                    strDentist = arrNumbers[9];
                     break;
                 case 'M':
-                    strIteroID = arrNumbers[1];
-                    strSerialNo = arrNumbers[2];
-                    strOwnCardNo = arrNumbers[3];
-                    strCardNoA = arrNumbers[4];
-                    strCardNoI = arrNumbers[8];
-                    strCommand = arrNumbers[9];
-                    if (strCardNoI.Length == 0 && FilterCacheDentist)
+                    strLastName = arrNumbers[1];
+                    strFirstName = arrNumbers[2];
+                    strBirthday = arrNumbers[3];
+                    strCardNo = arrNumbers[4];
+                    strDentist = arrNumbers[8];
+                    strFileName = arrNumbers[9];
+                    if (strDentist.Length == 0 && FilterCacheDentist)
                     {
-                        string strKey = strIteroID + strSerialNo + strOwnCardNo + strCardNoA;
-                        if (m_sortedTokenData.ContainsKey(strKey))
+                        string strKey = strLastName + strFirstName + strBirthday + strCardNo;
+                        if (m_cachedDentists.ContainsKey(strKey))
                         {
-                            strCardNoI = m_sortedTokenData[strKey];
+                            strDentist = m_cachedDentists[strKey];
                         }
                     }
                     break;
                 case 'N':
-                    strIteroID = arrNumbers[1];
-                    strSerialNo = arrNumbers[2];
-                    strOwnCardNo = arrNumbers[3];
-                    strCardNoA = arrNumbers[4];
-                    strCardNoI = arrNumbers[6];
+                    strLastName = arrNumbers[1];
+                    strFirstName = arrNumbers[2];
+                    strBirthday = arrNumbers[3];
+                    strCardNo = arrNumbers[4];
+                    strDentist = arrNumbers[6];
                     // The first N token for a key wins. Later N tokens with the same key do not
-                    // overwrite the cached card number.
-                    if (strCardNoI.Length > 0 && FilterCacheDentist)
+                    // overwrite the cached dentist.
+                    if (strDentist.Length > 0 && FilterCacheDentist)
                     {
-                        string strKey = strIteroID + strSerialNo + strOwnCardNo + strCardNoA;
-                        if (!m_sortedTokenData.ContainsKey(strKey))
+                        string strKey = strLastName + strFirstName + strBirthday + strCardNo;
+                        if (!m_cachedDentists.ContainsKey(strKey))
                         {
-                            m_sortedTokenData.Add(strKey, strCardNoI);
+                            m_cachedDentists.Add(strKey, strDentist);
                         }
                     }
                     break;
                 case 'S':
-                    strCardNoA = arrNumbers[4];
+                    strCardNo = arrNumbers[4];
                     break;
                 case 'T':
-                    strCardNoA = arrNumbers[5];
-                    strCardNoI = arrNumbers[12];
+                    strCardNo = arrNumbers[5];
+                    strDentist = arrNumbers[12];
                     break;
                 case 'U':
-                    strCardNoA = arrNumbers[4];
-                    strCardNoI = arrNumbers[10];
+                    strCardNo = arrNumbers[4];
+                    strDentist = arrNumbers[10];
                     break;
                 case 'X':
-                    strCardNoA = arrNumbers[5];
+                    strCardNo = arrNumbers[5];
                     break;
                 default:
                     break;
             }
             m_slNet.Diagnose("rule engine: contribute token '"
                 + tokenType.ToString() + "' card no A: ["
-                + strCardNoI + "], [" + strCardNoA + "]");
+                + strDentist + "], [" + strCardNo + "]");
 
             //check if A token must be ignored
             if (this.FilterIgnoreAToken && tokenType == 'A')
@@ -400,79 +398,79 @@ namespace SyncServicesGateway
 
             //check if image data must be ignored
             if (Ignore2DImageData && tokenType == 'M')
-                if (checkImageFile(strCommand))
+                if (checkImageFile(strFileName))
                     return false;
 
             //if no filter at all, just pass through
             if (FilterDentist.Length == 0 && FilterCardNoLessThan.Length == 0 && FilterCardNoMatch.Length == 0 && FilterCardNoGreaterThan.Length == 0)
                 return true;
 
-            //cardno is not available and just b would be transferred
-            if (strCardNoI.Length == 0 && strCardNoA.Length == 0)
+            //neither a dentist nor a card number to test
+            if (strDentist.Length == 0 && strCardNo.Length == 0)
                 return false;
 
-            bool bWildcardCardNo = false;
-            bool bGotWildcardCardNo = false;
+            bool bDentistMatch = false;
+            bool bDentistTestDesired = false;
             if (FilterDentist.Length > 0)
             {
-                if (Util.MatchWildcardString(FilterDentist, strCardNoI) == true)
-                    bWildcardCardNo = true;
-                bGotWildcardCardNo = true;
+                if (Util.MatchWildcardString(FilterDentist, strDentist) == true)
+                    bDentistMatch = true;
+                bDentistTestDesired = true;
             }
-            //just b token?
-            if (strCardNoA.Length == 0)
-                return bWildcardCardNo;
+            //no card number: the dentist test decides
+            if (strCardNo.Length == 0)
+                return bDentistMatch;
 
-            bool bEqual = false;
-            bool bGotEqual = false;
+            bool bCardNoMatch = false;
+            bool bCardNoTestDesired = false;
             if (FilterCardNoMatch.Length > 0)
             {
-                if (FilterCardNoMatch.CompareTo(strCardNoA) == 0)
-                    bEqual = true;
-                bGotEqual = true;
+                if (FilterCardNoMatch.CompareTo(strCardNo) == 0)
+                    bCardNoMatch = true;
+                bCardNoTestDesired = true;
             }
 
-            Int64 nCardNoI = 0;
+            Int64 nCardNo = 0;
             Int64 nCardFilter = 0;
             try
             {
                 // A non-numeric card number or bound throws here, and the range checks that have
                 // not run yet are skipped. The exact-match result from above still counts.
-                nCardNoI = Convert.ToInt64(strCardNoA);
+                nCardNo = Convert.ToInt64(strCardNo);
                 if (FilterCardNoGreaterThan.Length > 0)
                 {
                     nCardFilter = Convert.ToInt64(FilterCardNoGreaterThan);
-                    if (nCardNoI > nCardFilter)
-                        bEqual = (bGotEqual ? bEqual : true);
-                    bGotEqual = true;
+                    if (nCardNo > nCardFilter)
+                        bCardNoMatch = (bCardNoTestDesired ? bCardNoMatch : true);
+                    bCardNoTestDesired = true;
                 }
                 if (FilterCardNoLessThan.Length > 0)
                 {
                     nCardFilter = Convert.ToInt64(FilterCardNoLessThan);
-                    if (nCardNoI < nCardFilter)
-                        bEqual = (bGotEqual ? bEqual : true);
-                    bGotEqual = true;
+                    if (nCardNo < nCardFilter)
+                        bCardNoMatch = (bCardNoTestDesired ? bCardNoMatch : true);
+                    bCardNoTestDesired = true;
                 }
             }
             catch (System.Exception)
             {
 
             }
-            if (bGotWildcardCardNo)
+            if (bDentistTestDesired)
             {
-                if (bGotEqual == false)
-                    return bWildcardCardNo;
+                if (bCardNoTestDesired == false)
+                    return bDentistMatch;
                 else
                 {
                     // FilterCondition1 0 means wildcard AND card conditions, 1 means OR. Any other
                     // value rejects the token.
                     if (FilterCondition1 == 0)
-                        return bWildcardCardNo && bEqual;
+                        return bDentistMatch && bCardNoMatch;
                     else
-                        return FilterCondition1 == 1 && (bWildcardCardNo || bEqual);
+                        return FilterCondition1 == 1 && (bDentistMatch || bCardNoMatch);
                 }
             }
-            return bEqual;
+            return bCardNoMatch;
         }
 
         /// <summary>
@@ -707,41 +705,41 @@ namespace SyncServicesGateway
                 {
                     if (tokenType == 'M')
                     {
-                        string strIteroId = arrNumbers[1];
-                        string strSerialNo = arrNumbers[2];
-                        string strMyCardNo = arrNumbers[3];
-                        string strCardNoA = arrNumbers[4];
-                        string strCardNoB = arrNumbers[5];
-                        string strCommand = arrNumbers[6];
-                        string strImageOrder = arrNumbers[7];
-                        string strTarget = arrNumbers[8];
-                        string strGuid = arrNumbers[9];
-                        string strCode = arrNumbers[12];
+                        string strLastName = arrNumbers[1];
+                        string strFirstName = arrNumbers[2];
+                        string strBirthday = arrNumbers[3];
+                        string strCardNo = arrNumbers[4];
+                        string strRegionAndType = arrNumbers[5];
+                        string strCreationDate = arrNumbers[6];
+                        string strCreationTime = arrNumbers[7];
+                        string strDentist = arrNumbers[8];
+                        string strFileName = arrNumbers[9];
+                        string strImageId = arrNumbers[12];
 
                         // The prefix is applied only when filtering is on. Otherwise the rebuilt
                         // token keeps the original file name.
                         if (this.FilterDoApply && !string.IsNullOrEmpty(GatewayPrexix))
                         {
-                            strGuid = GatewayPrexix + "_" + strGuid;
+                            strFileName = GatewayPrexix + "_" + strFileName;
                         }
 
                         // The length counts the 2-byte length field, the type byte and the
                         // trailing 0 that is written before the CR LF. Each field adds its
                         // separator plus its characters, two more bytes cover the empty pair
-                        // before the code field, and CR LF adds 2. The fields count in bytes of
+                        // before the image id, and CR LF adds 2. The fields count in bytes of
                         // m_encoding, as they are written.
                         int iTokenLength = 4;
-                        iTokenLength += 1 + this.m_encoding.GetByteCount(strIteroId);//S/n. von somatom
-                        iTokenLength += 1 + this.m_encoding.GetByteCount(strSerialNo);//S/n. von Unit
-                        iTokenLength += 1 + this.m_encoding.GetByteCount(strMyCardNo);//Card-Nr Eigengerät
-                        iTokenLength += 1 + this.m_encoding.GetByteCount(strCardNoA); //Card-Nr Untersucher
-                        iTokenLength += 1 + this.m_encoding.GetByteCount(strCardNoB); //Card-Nr Patient
-                        iTokenLength += 1 + this.m_encoding.GetByteCount(strCommand);//Command
-                        iTokenLength += 1 + this.m_encoding.GetByteCount(strImageOrder);//Image order
-                        iTokenLength += 1 + this.m_encoding.GetByteCount(strTarget);//Target
-                        iTokenLength += 1 + this.m_encoding.GetByteCount(strGuid);//Data
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strLastName);
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strFirstName);
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strBirthday);
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strCardNo);
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strRegionAndType);
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strCreationDate);
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strCreationTime);
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strDentist);
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strFileName);
                         iTokenLength += 2;
-                        iTokenLength += 1 + this.m_encoding.GetByteCount(strCode);//Data
+                        iTokenLength += 1 + this.m_encoding.GetByteCount(strImageId);
                         iTokenLength += 2; //cr lf
 
                         // Written as Int16, while the reader expects UInt16, so a token above
@@ -749,28 +747,28 @@ namespace SyncServicesGateway
                         binWriter.Write((System.Int16)iTokenLength);
                         binWriter.Write(tokenType);
                         binWriter.Write((byte)0);
-                        binWriter.Write(strIteroId.ToCharArray());
+                        binWriter.Write(strLastName.ToCharArray());
                         binWriter.Write((byte)0);
-                        binWriter.Write(strSerialNo.ToCharArray());
+                        binWriter.Write(strFirstName.ToCharArray());
                         binWriter.Write((byte)0);
-                        binWriter.Write(strMyCardNo.ToCharArray());
+                        binWriter.Write(strBirthday.ToCharArray());
                         binWriter.Write((byte)0);
-                        binWriter.Write(strCardNoA.ToCharArray());
+                        binWriter.Write(strCardNo.ToCharArray());
                         binWriter.Write((byte)0);
-                        binWriter.Write(strCardNoB.ToCharArray());
+                        binWriter.Write(strRegionAndType.ToCharArray());
                         binWriter.Write((byte)0);
-                        binWriter.Write(strCommand.ToCharArray());
+                        binWriter.Write(strCreationDate.ToCharArray());
                         binWriter.Write((byte)0);
-                        binWriter.Write(strImageOrder.ToCharArray());
+                        binWriter.Write(strCreationTime.ToCharArray());
                         binWriter.Write((byte)0);
-                        binWriter.Write(strTarget.ToCharArray());
+                        binWriter.Write(strDentist.ToCharArray());
                         binWriter.Write((byte)0);
-                        binWriter.Write(strGuid.ToCharArray());
+                        binWriter.Write(strFileName.ToCharArray());
                         binWriter.Write((byte)0);
 
                         binWriter.Write((byte)0);
                         binWriter.Write((byte)0);
-                        binWriter.Write(strCode.ToCharArray());
+                        binWriter.Write(strImageId.ToCharArray());
                         binWriter.Write((byte)0);
 
                         binWriter.Write((byte)13);
@@ -808,50 +806,47 @@ namespace SyncServicesGateway
             Encoding encoding = Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.OEMCodePage);
             string strTokenRawData = encoding.GetString(this.tokenData);
             string[] arrNumbers = strTokenRawData.Split(new char[] { '\0' });
-            string strCommand = arrNumbers[9];
+            string strFileName = arrNumbers[9];
             string strCompressId = arrNumbers[5];
             //add prefix if requested
-            string gwStrCommand = strCommand;
+            string strTargetFileName = strFileName;
             if (FilterDoApply && !string.IsNullOrEmpty(GatewayPrexix))
             {
-                gwStrCommand = GatewayPrexix + "_" + gwStrCommand;
+                strTargetFileName = GatewayPrexix + "_" + strTargetFileName;
             }
 
 
-            // "Source" and "target" here are named in the opposite sense: strSourceBitmap is the
-            // destination in the target folder, and strTargetBitmap is the file that is read in
-            // the source folder.
-            string strSourceBitmap = Path.Combine(this.m_strTargetFolderName, gwStrCommand);
-            string strTargetBitmap = Path.Combine(this.m_strSourceFolderName, strCommand);
+            string strTargetBitmap = Path.Combine(this.m_strTargetFolderName, strTargetFileName);
+            string strSourceBitmap = Path.Combine(this.m_strSourceFolderName, strFileName);
 
             try
             {
-                if (!IsPathInsideFolder(this.m_strSourceFolderName, strTargetBitmap)
-                    || !IsPathInsideFolder(this.m_strTargetFolderName, strSourceBitmap))
+                if (!IsPathInsideFolder(this.m_strSourceFolderName, strSourceBitmap)
+                    || !IsPathInsideFolder(this.m_strTargetFolderName, strTargetBitmap))
                 {
-                    m_slNet.Warning("Path is outside of gateway folders: " + strCommand);
+                    m_slNet.Warning("Path is outside of gateway folders: " + strFileName);
                     // Returning true on skips deletes the token. Only a busy folder or a failed
                     // copy return false, which keeps the token for retry.
                     return true;
                 }
                 //4.8.0.15: check if file exists, then it a folder could exist with same name
-                if (File.Exists(strTargetBitmap) == false)
+                if (File.Exists(strSourceBitmap) == false)
                 {
                     // Allows up to 2 s for a folder with that name to appear before the token is
                     // given up.
-                    if (!FolderExists(strTargetBitmap, 2000))
+                    if (!FolderExists(strSourceBitmap, 2000))
                     {
-                        m_slNet.Warning("File or folder not found: " + strCommand);
+                        m_slNet.Warning("File or folder not found: " + strFileName);
                         return true;
                     }
                 }
-                if ((File.GetAttributes(strTargetBitmap)
+                if ((File.GetAttributes(strSourceBitmap)
                         & FileAttributes.Directory) == FileAttributes.Directory)
                 {
 
                     if (!ApplyImageFilter(strCompressId))
                     {
-                        this.m_slNet.Warning("Does not match image data filter: " + strCommand);
+                        this.m_slNet.Warning("Does not match image data filter: " + strFileName);
                         return true;
                     }
 
@@ -862,10 +857,10 @@ namespace SyncServicesGateway
                     {
                         Directory.CreateDirectory(strSlidaTargetPath);
                     }
-                    string strSlidaFolder = Path.Combine(strSlidaTargetPath, gwStrCommand);
+                    string strSlidaFolder = Path.Combine(strSlidaTargetPath, strTargetFileName);
                     if (!IsPathInsideFolder(strSlidaTargetPath, strSlidaFolder))
                     {
-                        m_slNet.Warning("Path is outside of gateway folders: " + strCommand);
+                        m_slNet.Warning("Path is outside of gateway folders: " + strFileName);
                         return true;
                     }
                     if (!Directory.Exists(strSlidaFolder))
@@ -876,7 +871,7 @@ namespace SyncServicesGateway
                     //check if target folder has "task.dat" and delete it.
                     RemoveSlidaTaskFile(strSlidaFolder);
 
-                    string oldSlidaFolderPath = strTargetBitmap;
+                    string oldSlidaFolderPath = strSourceBitmap;
 
                     // Waits for 4 s without writes in the folder tree. After each change, the
                     // window restarts at 1 s, so an active writer keeps pushing the wait further.
@@ -886,7 +881,7 @@ namespace SyncServicesGateway
                         return false;
                     }
 
-                    m_slNet.Diagnose("Move all files and subfolders of folder " + strTargetBitmap + " to ");
+                    m_slNet.Diagnose("Move all files and subfolders of folder " + strSourceBitmap + " to ");
                     if (!CopyDirectories(new DirectoryInfo(oldSlidaFolderPath), new DirectoryInfo(strSlidaFolder)))
                     {
                         m_slNet.Diagnose("CopyDirectories was not successful.");
@@ -903,16 +898,16 @@ namespace SyncServicesGateway
                     strSlidaTaskDat.Append(",");
                     strSlidaTaskDat.Append(arrNumbers[7]);
                     strSlidaTaskDat.Append(",");
-                    strSlidaTaskDat.Append(gwStrCommand);
+                    strSlidaTaskDat.Append(strTargetFileName);
 
-                    string strSlidaUID = gwStrCommand + "#" + strSlidaTaskDat.ToString();
+                    string strSlidaUID = strTargetFileName + "#" + strSlidaTaskDat.ToString();
 
                     string strGatewayGUID = "GW";
 
                     WriteSlidaTaskFile(strSlidaFolder, Crypt.EncryptString(strSlidaUID, strGatewayGUID));
 
                     this.m_slNet.Information("Write task.dat file with the following line: " + strSlidaTaskDat.ToString());
-                    this.m_slNet.Information("Delete Folder: " + strCommand);
+                    this.m_slNet.Information("Delete Folder: " + strFileName);
                     // The source folder is removed only after the copy and the task file have both
                     // completed.
                     if (Directory.Exists(oldSlidaFolderPath))
@@ -924,23 +919,23 @@ namespace SyncServicesGateway
 
                 if(!ApplyImageFilter(strCompressId))
                 {
-                    this.m_slNet.Warning("IVZ version mismatch. Skip file: " + strCommand);
+                    this.m_slNet.Warning("IVZ version mismatch. Skip file: " + strFileName);
                     // A single file that fails the image filter is deleted, and its token is
                     // dropped without being sent.
-                    File.Delete(strTargetBitmap);
+                    File.Delete(strSourceBitmap);
                     return true;
                 }
 
                 //Copy the file to Sidexis slave
                 strStatus = this.m_lTransmittedLength.ToString() + " bytes of "
                             + this.m_lTotalLength.ToString() + " transferred.\r\n"
-                            + "Transmitting " + strCommand + "....";
+                            + "Transmitting " + strFileName + "....";
 
                 UpdateProgress(this.m_lTotalLength, this.m_lTransmittedLength, this.Name + "...", strStatus);
-                this.m_slNet.Information("Transmit " + strCommand + " to " + strSourceBitmap);
-                this.m_lTransmittedLength += CopyFile(strTargetBitmap, strSourceBitmap, this.m_lMaxBytesPerSecond);
+                this.m_slNet.Information("Transmit " + strFileName + " to " + strTargetBitmap);
+                this.m_lTransmittedLength += CopyFile(strSourceBitmap, strTargetBitmap, this.m_lMaxBytesPerSecond);
                 //delete bitmap
-                File.Delete(strTargetBitmap);
+                File.Delete(strSourceBitmap);
 
                 // The token is appended only after the file is in place, so the receiver never
                 // sees a token whose file is missing.
@@ -952,13 +947,13 @@ namespace SyncServicesGateway
                 // One retry after the configured pause. The token is forwarded even if the file is
                 // already gone.
                 Thread.Sleep(this.m_nRetransmitTimeout);
-                if (File.Exists(strTargetBitmap))
+                if (File.Exists(strSourceBitmap))
                 {
-                    this.m_slNet.Information("Retransmit: " + strCommand + " to: " + strSourceBitmap);
-                    CopyFile(strTargetBitmap, strSourceBitmap, this.m_lMaxBytesPerSecond);
+                    this.m_slNet.Information("Retransmit: " + strFileName + " to: " + strTargetBitmap);
+                    CopyFile(strSourceBitmap, strTargetBitmap, this.m_lMaxBytesPerSecond);
                     //delete bitmap
-                    this.m_slNet.Information("Delete: " + strTargetBitmap);
-                    File.Delete(strTargetBitmap);
+                    this.m_slNet.Information("Delete: " + strSourceBitmap);
+                    File.Delete(strSourceBitmap);
                 }
                 return ContributeStandardToken();
             }
