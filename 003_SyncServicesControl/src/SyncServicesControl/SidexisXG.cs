@@ -117,7 +117,7 @@ namespace SyncServicesControl
 
                 List<string> officemanagementEntries = ini.IniGetKeys("OfficeManagement");
 
-                string stationNum = "";
+                string offManNameKey = "";
                 if (officemanagementEntries.Count == 0)
                 {
                     _Reporter.Warning("No OfficeManagement configuration found! Will be added now...");
@@ -150,17 +150,17 @@ namespace SyncServicesControl
                 // If it is the first entry found (ending with OffManName) then just get the name, else add the number to the key name
                 if (cnt == 0)
                 {
-                    stationNum = "OffManName";
+                    offManNameKey = "OffManName";
                     // in case the name doesn't exist, it will be created in the correct slot
                     cnt = 1;
                 }
                 else
                 {
                     cnt++;      //because to start by counting from 1
-                    stationNum = "OffManName" + cnt.ToString();
+                    offManNameKey = "OffManName" + cnt.ToString();
                 }
 
-                ini.IniWriteValue("OfficeManagement", stationNum, strName);
+                ini.IniWriteValue("OfficeManagement", offManNameKey, strName);
                 ini.IniWriteValue("OfficeManagement", "OffManConnected", "1");
 
                 // The ToStation number must match the OffManName slot. The unnumbered key pairs
@@ -230,21 +230,21 @@ namespace SyncServicesControl
                 // OffManName maps to ToStation1, and OffManNameN maps to ToStationN.
                 // Convert.ToInt32 throws for a suffix that is not a number, which lands in the
                 // catch below.
-                string httpsAdd = keyName.Replace("OffManName", "");
-                if (httpsAdd.CompareTo("") == 0)
+                string stationNumber = keyName.Replace("OffManName", "");
+                if (stationNumber.CompareTo("") == 0)
                 {
-                    httpsAdd = "1";
+                    stationNumber = "1";
                 }
                 else
                 {
-                    int i = Convert.ToInt32(httpsAdd);
-                    httpsAdd = i.ToString();
+                    int i = Convert.ToInt32(stationNumber);
+                    stationNumber = i.ToString();
                 }
 
                 ini.IniWriteValue("Officemanagement", keyName, "");
 
                 // A null key and a null value remove the whole section.
-                ini.IniWriteValue("ToStation" + httpsAdd, null, null);
+                ini.IniWriteValue("ToStation" + stationNumber, null, null);
                 ini.IniWriteValue(strName, null, null);
             }
             catch (Exception ex)
