@@ -433,13 +433,13 @@ namespace SyncServicesControl
 
 		#region helpers
 
-		private void SetForegroundWindow(string programName)
+		private void SetForegroundWindow(string keys)
 		{
 			Process p = Process.GetProcessesByName("Sidexis4").FirstOrDefault();
 			if (p != null)
 			{
 				SetForegroundWindow(p.MainWindowHandle);
-				System.Windows.Forms.SendKeys.SendWait(programName);
+				System.Windows.Forms.SendKeys.SendWait(keys);
 			}
 		}
 
