@@ -35,7 +35,7 @@ namespace SyncServicesControl
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Exclamation);
                 }
-                Environment.Exit(2);
+                Environment.Exit((int)MainForm.ERROR_CODE.E_PROCESS_ALREADY_RUNNING);
                 return;
             }
 
