@@ -30,7 +30,7 @@ namespace SyncServicesGateway
         private DateTime m_ttTimeLastChanged;
         private bool m_bGotChanged;
         private long m_lMaxIdleTimeout;
-        private Common.NET.Reporter m_slNet;
+        private Common.NET.Reporter m_reporter;
         private SortedList<string, string> m_cachedDentists;
         private Encoding m_encoding;
         #endregion
@@ -39,7 +39,7 @@ namespace SyncServicesGateway
         public SLIDAFolderPair()
         {
             this.m_Type = TYPE.SLIDA;
-            this.m_slNet = Common.NET.Reporter.getInstance();
+            this.m_reporter = Common.NET.Reporter.getInstance();
             this.m_cachedDentists = new SortedList<string, string>();
             // Code pages 949, 932 and 950 are double-byte ANSI pages and are kept as they are.
             // Every other system falls back to the culture's OEM code page for decoding and
@@ -64,7 +64,7 @@ namespace SyncServicesGateway
             try
             {
                 if (showLog)
-                    this.m_slNet.Diagnose(SyncServicesGateway.Properties.Resources.IDS_DIAG_STARTGW);
+                    this.m_reporter.Diagnose(SyncServicesGateway.Properties.Resources.IDS_DIAG_STARTGW);
                 if (this.m_frmProgress != null)
                 {
                     this.m_frmProgress.ActivateProgress();
@@ -82,7 +82,7 @@ namespace SyncServicesGateway
                 if (!inFI4Size.Exists || inFI4Size.Length == 0)
                 {
                     if (showLog)
-                        this.m_slNet.Information(SyncServicesGateway.Properties.Resources.IDS_DIAG_WARNING_MAILSLOT_EMPTY);
+                        this.m_reporter.Information(SyncServicesGateway.Properties.Resources.IDS_DIAG_WARNING_MAILSLOT_EMPTY);
                     if (this.m_frmProgress != null)
                     {
                         this.m_frmProgress.DeactivateProgress();
@@ -102,7 +102,7 @@ namespace SyncServicesGateway
                 }
                 if (!this.CheckIfInputMailslotAccessIsPossible(this.m_strSourceMailslotName, 5))
                 {
-                    this.m_slNet.Diagnose(SyncServicesGateway.Properties.Resources.IDS_ERR_INPUT_MAILSLOT_LOCKED);
+                    this.m_reporter.Diagnose(SyncServicesGateway.Properties.Resources.IDS_ERR_INPUT_MAILSLOT_LOCKED);
                     if (this.m_frmProgress != null)
                     {
                         this.m_frmProgress.DeactivateProgress();
@@ -118,20 +118,20 @@ namespace SyncServicesGateway
                     // over the mailslot.
                     this.m_cachedDentists.Clear();
                     //only for diag
-                    this.m_slNet.Diagnose("rule engine: ignore b-token: " + FilterIgnoreAToken.ToString());
-                    this.m_slNet.Diagnose("rule engine: ignore -token: " + FilterIgnoreIToken.ToString());
-                    this.m_slNet.Diagnose("rule engine: ignore u-token: " + FilterIgnoreUToken.ToString());
-                    this.m_slNet.Diagnose("rule engine: cache dentist  : " + FilterCacheDentist.ToString());
-                    this.m_slNet.Diagnose("rule engine: filter doctor  : " + FilterDentist);
-                    this.m_slNet.Diagnose("rule engine: inequality     : " + FilterCondition1.ToString());
-                    this.m_slNet.Diagnose("rule engine: CardNo greater : " + FilterCardNoGreaterThan);
-                    this.m_slNet.Diagnose("rule engine: CardNo equals  : " + FilterCardNoMatch);
-                    this.m_slNet.Diagnose("rule engine: CardNo lesser  : " + FilterCardNoLessThan);
-                    this.m_slNet.Diagnose("rule engine: Prefix in IDs  : " + GatewayPrexix);
-                    this.m_slNet.Diagnose("rule engine: Ignore 2DImages: " + Ignore2DImageData.ToString());
+                    this.m_reporter.Diagnose("rule engine: ignore b-token: " + FilterIgnoreAToken.ToString());
+                    this.m_reporter.Diagnose("rule engine: ignore -token: " + FilterIgnoreIToken.ToString());
+                    this.m_reporter.Diagnose("rule engine: ignore u-token: " + FilterIgnoreUToken.ToString());
+                    this.m_reporter.Diagnose("rule engine: cache dentist  : " + FilterCacheDentist.ToString());
+                    this.m_reporter.Diagnose("rule engine: filter doctor  : " + FilterDentist);
+                    this.m_reporter.Diagnose("rule engine: inequality     : " + FilterCondition1.ToString());
+                    this.m_reporter.Diagnose("rule engine: CardNo greater : " + FilterCardNoGreaterThan);
+                    this.m_reporter.Diagnose("rule engine: CardNo equals  : " + FilterCardNoMatch);
+                    this.m_reporter.Diagnose("rule engine: CardNo lesser  : " + FilterCardNoLessThan);
+                    this.m_reporter.Diagnose("rule engine: Prefix in IDs  : " + GatewayPrexix);
+                    this.m_reporter.Diagnose("rule engine: Ignore 2DImages: " + Ignore2DImageData.ToString());
                     //only for diag end
                 }
-                this.m_slNet.Information("Starting gateway: " + this.Name + " (" + this.Type.ToString() + ") [" + this.BytesPerSecond + "]");
+                this.m_reporter.Information("Starting gateway: " + this.Name + " (" + this.Type.ToString() + ") [" + this.BytesPerSecond + "]");
                 
 
                 //save path names
@@ -156,7 +156,7 @@ namespace SyncServicesGateway
                         string strFileName = string.Empty;
                         if (!Filter(ref strFileName))
                         {
-                            this.m_slNet.Diagnose("rule engine: filter does not match. Data will not be transferred");
+                            this.m_reporter.Diagnose("rule engine: filter does not match. Data will not be transferred");
                             // For a filtered-out image token, the image file or folder it names is
                             // removed together with the token, so no orphans are left in the
                             // source folder.
@@ -171,7 +171,7 @@ namespace SyncServicesGateway
                     // A send failure ends the run. The token stays at the head for the next run.
                     if (!this.CheckIfOutputMailslotAccessIsPossible(this.m_strTargetMailslotName, 15000)) //waits 15 sec or exits
                     {
-                        this.m_slNet.Information("Could not access target mailslot. Retransmission will be triggered by the next run....");
+                        this.m_reporter.Information("Could not access target mailslot. Retransmission will be triggered by the next run....");
                         break;
                     }
                     else
@@ -199,12 +199,12 @@ namespace SyncServicesGateway
                 {
                     this.m_frmProgress.DeactivateProgress();
                 }
-                this.m_slNet.Exception(exc);
+                this.m_reporter.Exception(exc);
             }
             // Runs after the catch as well, so the cache and the progress display are reset on
             // both success and failure.
             this.m_cachedDentists.Clear();
-            this.m_slNet.Information("Finished gateway: " + this.Name);
+            this.m_reporter.Information("Finished gateway: " + this.Name);
             if (this.m_frmProgress != null)
             {
                 this.m_frmProgress.DeactivateProgress();
@@ -218,7 +218,7 @@ namespace SyncServicesGateway
             // SidexisDatabaseReaderBase.
             if (false == dbReader.Init(this.SourceFolder, false, null))
             {
-                m_slNet.Warning(SyncServicesGateway.Properties.Resources.IDS_ERR_NGDBMAN);
+                m_reporter.Warning(SyncServicesGateway.Properties.Resources.IDS_ERR_NGDBMAN);
                 return;
             }
             dbReader.SaveImageData = IncludeDatabase2DImageData;
@@ -273,12 +273,12 @@ namespace SyncServicesGateway
             }
             if (fiMailslot.IsReadOnly == true)
             {
-                this.m_slNet.Diagnose(strMailslotName + " is readonly.");
+                this.m_reporter.Diagnose(strMailslotName + " is readonly.");
                 return false;
             }
             if (Util.FileIsLocked(strMailslotName, nMaxWait_ms))
             {
-                this.m_slNet.Diagnose(strMailslotName + " is locked.");
+                this.m_reporter.Diagnose(strMailslotName + " is locked.");
                 return false;
             }
 
@@ -380,7 +380,7 @@ namespace SyncServicesGateway
                 default:
                     break;
             }
-            m_slNet.Diagnose("rule engine: contribute token '"
+            m_reporter.Diagnose("rule engine: contribute token '"
                 + tokenType.ToString() + "' card no A: ["
                 + strDentist + "], [" + strCardNo + "]");
 
@@ -486,7 +486,7 @@ namespace SyncServicesGateway
                 // such as one containing "..", is not touched.
                 if (!IsPathInsideFolder(this.m_strSourceFolderName, strPath))
                 {
-                    this.m_slNet.Warning("Path is outside of source folder: " + strFilename);
+                    this.m_reporter.Warning("Path is outside of source folder: " + strFilename);
                     return;
                 }
                 if (File.Exists(strPath) == false)
@@ -514,7 +514,7 @@ namespace SyncServicesGateway
             }
             catch (System.Exception exc)
             {
-                this.m_slNet.Exception(exc);
+                this.m_reporter.Exception(exc);
                 return;
             }
         }
@@ -529,7 +529,7 @@ namespace SyncServicesGateway
             {
                 if (!IsPathInsideFolder(this.m_strSourceFolderName, strPath))
                 {
-                    this.m_slNet.Warning("Path is outside of source folder: " + strFilename);
+                    this.m_reporter.Warning("Path is outside of source folder: " + strFilename);
                     return false;
                 }
                 if (File.Exists(strPath) == false)
@@ -549,7 +549,7 @@ namespace SyncServicesGateway
             }
             catch (System.Exception exc)
             {
-                this.m_slNet.Exception(exc);
+                this.m_reporter.Exception(exc);
                 return false;
             }
         }
@@ -576,7 +576,7 @@ namespace SyncServicesGateway
             }
             catch (System.Exception exc)
             {
-                this.m_slNet.Exception(exc);
+                this.m_reporter.Exception(exc);
                 return;
             }
         }
@@ -610,7 +610,7 @@ namespace SyncServicesGateway
                 }
                 catch (EndOfStreamException exc)
                 {
-                    this.m_slNet.Error(SyncServicesGateway.Properties.Resources.IMS_ERR_GETNEXTTOKEN + ": " + exc.Message);
+                    this.m_reporter.Error(SyncServicesGateway.Properties.Resources.IMS_ERR_GETNEXTTOKEN + ": " + exc.Message);
                 }
                 finally
                 {
@@ -662,7 +662,7 @@ namespace SyncServicesGateway
                 // you're done
                 catch (EndOfStreamException exc)
                 {
-                    this.m_slNet.Exception(exc);
+                    this.m_reporter.Exception(exc);
                 }
                 finally
                 {
@@ -691,7 +691,7 @@ namespace SyncServicesGateway
             // forwarded bytes are not changed.
             strTokenRawData = strTokenRawData.Replace((char)255, ' ');
             strTokenRawData = strTokenRawData.Replace(((char)25).ToString(), string.Empty);
-            this.m_slNet.Information("rule engine: contribute token '"
+            this.m_reporter.Information("rule engine: contribute token '"
                 + tokenType.ToString() + "' = " + strTokenRawData);
 
             //************ send to next gateway
@@ -792,7 +792,7 @@ namespace SyncServicesGateway
                 outFS.Close();
                 return true;
             }
-            this.m_slNet.Error("Could not append target mailslot " + this.m_strTargetMailslotName);
+            this.m_reporter.Error("Could not append target mailslot " + this.m_strTargetMailslotName);
             return false;
         }
 
@@ -824,7 +824,7 @@ namespace SyncServicesGateway
                 if (!IsPathInsideFolder(this.m_strSourceFolderName, strSourceBitmap)
                     || !IsPathInsideFolder(this.m_strTargetFolderName, strTargetBitmap))
                 {
-                    m_slNet.Warning("Path is outside of gateway folders: " + strFileName);
+                    m_reporter.Warning("Path is outside of gateway folders: " + strFileName);
                     // Returning true on skips deletes the token. Only a busy folder or a failed
                     // copy return false, which keeps the token for retry.
                     return true;
@@ -836,7 +836,7 @@ namespace SyncServicesGateway
                     // given up.
                     if (!FolderExists(strSourceBitmap, 2000))
                     {
-                        m_slNet.Warning("File or folder not found: " + strFileName);
+                        m_reporter.Warning("File or folder not found: " + strFileName);
                         return true;
                     }
                 }
@@ -846,7 +846,7 @@ namespace SyncServicesGateway
 
                     if (!ApplyImageFilter(strCompressId))
                     {
-                        this.m_slNet.Warning("Does not match image data filter: " + strFileName);
+                        this.m_reporter.Warning("Does not match image data filter: " + strFileName);
                         return true;
                     }
 
@@ -860,7 +860,7 @@ namespace SyncServicesGateway
                     string strSlidaFolder = Path.Combine(strSlidaTargetPath, strTargetFileName);
                     if (!IsPathInsideFolder(strSlidaTargetPath, strSlidaFolder))
                     {
-                        m_slNet.Warning("Path is outside of gateway folders: " + strFileName);
+                        m_reporter.Warning("Path is outside of gateway folders: " + strFileName);
                         return true;
                     }
                     if (!Directory.Exists(strSlidaFolder))
@@ -877,14 +877,14 @@ namespace SyncServicesGateway
                     // window restarts at 1 s, so an active writer keeps pushing the wait further.
                     if (!IsFolderIdle(oldSlidaFolderPath, 4000))
                     {
-                        m_slNet.Warning("Folder is busy (has changing content): " + oldSlidaFolderPath);
+                        m_reporter.Warning("Folder is busy (has changing content): " + oldSlidaFolderPath);
                         return false;
                     }
 
-                    m_slNet.Diagnose("Move all files and subfolders of folder " + strSourceBitmap + " to ");
+                    m_reporter.Diagnose("Move all files and subfolders of folder " + strSourceBitmap + " to ");
                     if (!CopyDirectories(new DirectoryInfo(oldSlidaFolderPath), new DirectoryInfo(strSlidaFolder)))
                     {
-                        m_slNet.Diagnose("CopyDirectories was not successful.");
+                        m_reporter.Diagnose("CopyDirectories was not successful.");
                         return false;
                     }
 
@@ -906,8 +906,8 @@ namespace SyncServicesGateway
 
                     WriteSlidaTaskFile(strSlidaFolder, Crypt.EncryptString(strSlidaUID, strGatewayGUID));
 
-                    this.m_slNet.Information("Write task.dat file with the following line: " + strSlidaTaskDat.ToString());
-                    this.m_slNet.Information("Delete Folder: " + strFileName);
+                    this.m_reporter.Information("Write task.dat file with the following line: " + strSlidaTaskDat.ToString());
+                    this.m_reporter.Information("Delete Folder: " + strFileName);
                     // The source folder is removed only after the copy and the task file have both
                     // completed.
                     if (Directory.Exists(oldSlidaFolderPath))
@@ -919,7 +919,7 @@ namespace SyncServicesGateway
 
                 if(!ApplyImageFilter(strCompressId))
                 {
-                    this.m_slNet.Warning("IVZ version mismatch. Skip file: " + strFileName);
+                    this.m_reporter.Warning("IVZ version mismatch. Skip file: " + strFileName);
                     // A single file that fails the image filter is deleted, and its token is
                     // dropped without being sent.
                     File.Delete(strSourceBitmap);
@@ -932,7 +932,7 @@ namespace SyncServicesGateway
                             + "Transmitting " + strFileName + "....";
 
                 UpdateProgress(this.m_lTotalLength, this.m_lTransmittedLength, this.Name + "...", strStatus);
-                this.m_slNet.Information("Transmit " + strFileName + " to " + strTargetBitmap);
+                this.m_reporter.Information("Transmit " + strFileName + " to " + strTargetBitmap);
                 this.m_lTransmittedLength += CopyFile(strSourceBitmap, strTargetBitmap, this.m_lMaxBytesPerSecond);
                 //delete bitmap
                 File.Delete(strSourceBitmap);
@@ -943,16 +943,16 @@ namespace SyncServicesGateway
             }
             catch (System.Exception exc)
             {
-                this.m_slNet.Exception(exc);
+                this.m_reporter.Exception(exc);
                 // One retry after the configured pause. The token is forwarded even if the file is
                 // already gone.
                 Thread.Sleep(this.m_nRetransmitTimeout);
                 if (File.Exists(strSourceBitmap))
                 {
-                    this.m_slNet.Information("Retransmit: " + strFileName + " to: " + strTargetBitmap);
+                    this.m_reporter.Information("Retransmit: " + strFileName + " to: " + strTargetBitmap);
                     CopyFile(strSourceBitmap, strTargetBitmap, this.m_lMaxBytesPerSecond);
                     //delete bitmap
-                    this.m_slNet.Information("Delete: " + strSourceBitmap);
+                    this.m_reporter.Information("Delete: " + strSourceBitmap);
                     File.Delete(strSourceBitmap);
                 }
                 return ContributeStandardToken();
@@ -1043,7 +1043,7 @@ namespace SyncServicesGateway
             {
                 if (strImageFilter.Contains("3DXV9.")) //image details: .DIVA_VERSION<0x0d0a>0x0d0a>wcSoftwareversion 6.1.0.6.7.5.1.3.</TAG>.TAG>b2627-3DXV9.XV3D9.3.1..ZBL
                 {
-                    this.m_slNet.Warning("Exclude 3D image (filter only allows orignial images): " + ImageFilter);
+                    this.m_reporter.Warning("Exclude 3D image (filter only allows orignial images): " + ImageFilter);
                     return false;
                 }
                 return true;
@@ -1054,7 +1054,7 @@ namespace SyncServicesGateway
             if (strImageFilter.Contains(ImageFilter.ToUpper()))
                 return true;
 
-            this.m_slNet.Warning("Include 3D image " + strImageFilter + " did not match filter " + ImageFilter);
+            this.m_reporter.Warning("Include 3D image " + strImageFilter + " did not match filter " + ImageFilter);
             return false;
         }
 
@@ -1071,7 +1071,7 @@ namespace SyncServicesGateway
                 if (fileInfos.Any())
                 {
                     long nFolderSize = Gateway.CalculateDirectorySize(source, true);
-                    this.m_slNet.Diagnose("Number of files in the current folder:" + fileInfos.Count() + ", Total foldersize:  " + nFolderSize + " bytes. [" + source.FullName);
+                    this.m_reporter.Diagnose("Number of files in the current folder:" + fileInfos.Count() + ", Total foldersize:  " + nFolderSize + " bytes. [" + source.FullName);
                 }
 
                 foreach (FileInfo fileInfo in fileInfos)
@@ -1086,7 +1086,7 @@ namespace SyncServicesGateway
 
                         if ((fileInfo.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
                         {
-                            this.m_slNet.Information("Reset readonly attribute.");
+                            this.m_reporter.Information("Reset readonly attribute.");
                             fileInfo.Attributes = fileInfo.Attributes & ~FileAttributes.ReadOnly;
                         }
 
@@ -1098,18 +1098,18 @@ namespace SyncServicesGateway
                         long lFiledataSize = CopyFile(fileInfo.FullName, strTargetFilename, this.m_lMaxBytesPerSecond);
                         this.m_lTransmittedLength += lFiledataSize;
                         if (lFiledataSize == 0)
-                            this.m_slNet.Diagnose("Error copying file (0 bytes copied): " + fileInfo.FullName);
+                            this.m_reporter.Diagnose("Error copying file (0 bytes copied): " + fileInfo.FullName);
 
                         // The source file is deleted even when 0 bytes were copied.
                         File.Delete(fileInfo.FullName);
                     }
                     catch (System.Exception exc)
                     {
-                        this.m_slNet.Exception(exc);
+                        this.m_reporter.Exception(exc);
                         Thread.Sleep(this.m_nRetransmitTimeout);
-                        this.m_slNet.Information("Retransmit: " + fileInfo.FullName + " to: " + target.FullName);
+                        this.m_reporter.Information("Retransmit: " + fileInfo.FullName + " to: " + target.FullName);
                         CopyFile(fileInfo.FullName, strTargetFilename, this.m_lMaxBytesPerSecond);
-                        this.m_slNet.Information("Delete: " + fileInfo.FullName);
+                        this.m_reporter.Information("Delete: " + fileInfo.FullName);
                         File.Delete(fileInfo.FullName);
 
                     }
@@ -1123,13 +1123,13 @@ namespace SyncServicesGateway
                         Directory.CreateDirectory(strTargetDirectoryName);
                     }
 
-                    this.m_slNet.Diagnose("Copy " + nextSourceDir.FullName + " to " + strTargetDirectoryName);
+                    this.m_reporter.Diagnose("Copy " + nextSourceDir.FullName + " to " + strTargetDirectoryName);
                     // A subfolder is removed only after its own copy succeeded; a failed one fails
                     // the parent. Directory.Delete without recursion throws when files are still
                     // in it, and that ends the copy of the whole parent folder.
                     if(CopyDirectories(nextSourceDir, new DirectoryInfo(strTargetDirectoryName)))
                     {
-                        this.m_slNet.Information("Delete folder: " + nextSourceDir.FullName);
+                        this.m_reporter.Information("Delete folder: " + nextSourceDir.FullName);
                         if (Directory.Exists(nextSourceDir.FullName))
                         {
                             Directory.Delete(nextSourceDir.FullName);
@@ -1137,14 +1137,14 @@ namespace SyncServicesGateway
                     }
                     else
                     {
-                        this.m_slNet.Diagnose("CopyDirectories was not successful in source folder:" + nextSourceDir.FullName);
+                        this.m_reporter.Diagnose("CopyDirectories was not successful in source folder:" + nextSourceDir.FullName);
                         return false;
                     }
                 }
             }
             catch (System.Exception exc)
             {
-                this.m_slNet.Exception("Could not copy directories ", exc );
+                this.m_reporter.Exception("Could not copy directories ", exc );
                 return false;
             }
             return true;

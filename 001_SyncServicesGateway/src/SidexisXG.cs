@@ -17,7 +17,7 @@ namespace SyncServicesGateway
     {
         private String sidexisPath;
         private String sidexisIniPath;
-        private Common.NET.Reporter sys;
+        private Common.NET.Reporter reporter;
 
         private String receiver;
 
@@ -35,7 +35,7 @@ namespace SyncServicesGateway
         /// </summary>
         public SidexisXG()
         {
-            this.sys = Common.NET.Reporter.getInstance();
+            this.reporter = Common.NET.Reporter.getInstance();
             this.sidexisPath = System.Configuration.ConfigurationManager.AppSettings.Get("Sidexis");
             this.sidexisIniPath = Path.GetDirectoryName(this.sidexisPath);
             this.receiver = "";
@@ -53,13 +53,13 @@ namespace SyncServicesGateway
                 this.receiver = sifiledb_ini.IniReadValue("FromStation0", "File");
                 if (this.receiver.Length == 0)
                 {
-                    this.sys.Error("Invalid Sidexis configuration. Missing FrromStation0.");
+                    this.reporter.Error("Invalid Sidexis configuration. Missing FrromStation0.");
                 }
-                this.sys.Diagnose("SIDEXIS: " + this.sidexisIniPath + " FromStation0: " + this.receiver);
+                this.reporter.Diagnose("SIDEXIS: " + this.sidexisIniPath + " FromStation0: " + this.receiver);
             }
             catch(Exception ex)
             {
-                this.sys.Exception("Cannot init SIDEXIS XG control proxy.", ex);
+                this.reporter.Exception("Cannot init SIDEXIS XG control proxy.", ex);
             }
         }
 
@@ -71,13 +71,13 @@ namespace SyncServicesGateway
         {
             try
             {
-                this.sys.Diagnose("Adding Sidexis partner: " + strName + " Slot: " + strMailslot);
+                this.reporter.Diagnose("Adding Sidexis partner: " + strName + " Slot: " + strMailslot);
 
                 Common.NET.IniFile sifiledb_ini = new Common.NET.IniFile(Path.Combine(this.sidexisIniPath, "sifiledb.ini"));
                 List<String> keys = sifiledb_ini.IniGetKeys("OfficeManagement");
                 if (0 == keys.Count)
                 {
-                    this.sys.Warning("No OfficeManagement configuration found! Will be added now...");
+                    this.reporter.Warning("No OfficeManagement configuration found! Will be added now...");
                 }
 
                 String strKey;
@@ -133,7 +133,7 @@ namespace SyncServicesGateway
                     nextNum++;
                     strKey = "OffManName" + nextNum.ToString();
                 }
-                this.sys.Diagnose(String.Format("New partner: ToStation{0}, {1}={2}", nextNum, strKey, strName));
+                this.reporter.Diagnose(String.Format("New partner: ToStation{0}, {1}={2}", nextNum, strKey, strName));
 
                 /// Write needed ini values
                 sifiledb_ini.IniWriteValue("OfficeManagement", strKey, strName);
@@ -161,7 +161,7 @@ namespace SyncServicesGateway
             }
             catch(Exception ex)
             {
-                this.sys.Exception("Cannot add communication partner.", ex);
+                this.reporter.Exception("Cannot add communication partner.", ex);
             }
         }
 
@@ -175,7 +175,7 @@ namespace SyncServicesGateway
 
             try
             {
-                this.sys.Diagnose("Removing Sidexis partner: " + strName);
+                this.reporter.Diagnose("Removing Sidexis partner: " + strName);
 
                 Common.NET.IniFile sifiledb_ini = new Common.NET.IniFile(Path.Combine(this.sidexisIniPath, "sifiledb.ini"));
 
@@ -183,7 +183,7 @@ namespace SyncServicesGateway
 
                 if (0 == entries.Count)
                 {
-                    this.sys.Warning("No OfficeManagement configuration found!");
+                    this.reporter.Warning("No OfficeManagement configuration found!");
                     return;
                 }
 
@@ -220,7 +220,7 @@ namespace SyncServicesGateway
             }
             catch (Exception ex)
             {
-                this.sys.Exception("Cannot remove communication partner.", ex);
+                this.reporter.Exception("Cannot remove communication partner.", ex);
             }
         }
     }

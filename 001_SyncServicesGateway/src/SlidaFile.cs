@@ -29,7 +29,7 @@ namespace SyncServicesGateway
             }
         }
         private string sourcePath;
-        private Reporter sys;
+        private Reporter reporter;
         /// <summary>
         /// Used both for the BinaryWriter and for the byte counts of the name fields, so the length
         /// prefix and the written bytes come from the same encoding.
@@ -39,9 +39,9 @@ namespace SyncServicesGateway
 
         public SLIDAFile()
         {
-            this.sys = Common.NET.Reporter.getInstance();
+            this.reporter = Common.NET.Reporter.getInstance();
             int codepage = System.Text.Encoding.Default.CodePage;
-            sys.Diagnose("Codepage: " + codepage.ToString());
+            reporter.Diagnose("Codepage: " + codepage.ToString());
 
             // These three system code pages are used as they are; every other system falls back to
             // the OEM code page of the current culture.
@@ -95,7 +95,7 @@ namespace SyncServicesGateway
             }
             else
             {
-                this.sys.Diagnose("Typeless images are not supported.");
+                this.reporter.Diagnose("Typeless images are not supported.");
                 return false;
             }
 
@@ -107,7 +107,7 @@ namespace SyncServicesGateway
 
             if (sort.CompareTo("XV") == 0)
             {
-                this.sys.Diagnose("Volumes not supported in database reader: Patient " + name + " ," + firstname + ", " + birthday + " , Creation date: " + creation_day + " " + creation_sec);
+                this.reporter.Diagnose("Volumes not supported in database reader: Patient " + name + " ," + firstname + ", " + birthday + " , Creation date: " + creation_day + " " + creation_sec);
 
                 return false;
             }

@@ -14,7 +14,7 @@ namespace SyncServicesGateway
     public class StandardFolderPair : Gateway
     {
         #region members
-        private Common.NET.Reporter m_slNet;
+        private Common.NET.Reporter m_reporter;
         private long m_lTotalLength;
         private long m_lTransmittedLength;
         #endregion
@@ -23,7 +23,7 @@ namespace SyncServicesGateway
         public StandardFolderPair()
         {
             this.m_Type = TYPE.STANDARD;
-            this.m_slNet = Common.NET.Reporter.getInstance();
+            this.m_reporter = Common.NET.Reporter.getInstance();
         }
         #endregion
 
@@ -45,13 +45,13 @@ namespace SyncServicesGateway
                 {
                     return;
                 }
-                this.m_slNet.Information("Starting gateway: " + this.Name + " (" + this.Type.ToString() + ") [" + this.BytesPerSecond + "]");
+                this.m_reporter.Information("Starting gateway: " + this.Name + " (" + this.Type.ToString() + ") [" + this.BytesPerSecond + "]");
                 if (this.m_frmProgress != null)
                 {
                     this.m_frmProgress.ActivateProgress();
                 }
                 this.CopyDirectories(diSource, diTarget);
-                this.m_slNet.Information("Finished gateway: " + this.Name);
+                this.m_reporter.Information("Finished gateway: " + this.Name);
                 if (this.m_frmProgress != null)
                 {
                     this.m_frmProgress.DeactivateProgress();
@@ -59,7 +59,7 @@ namespace SyncServicesGateway
             }
             catch (Exception exc)
             {
-                this.m_slNet.Exception(exc);
+                this.m_reporter.Exception(exc);
             }
         }
 
@@ -80,13 +80,13 @@ namespace SyncServicesGateway
         {
             try
             {
-                this.m_slNet.Information("Total foldersize: " + this.m_lTotalLength.ToString() + " bytes.");
+                this.m_reporter.Information("Total foldersize: " + this.m_lTotalLength.ToString() + " bytes.");
                 foreach (FileInfo fileInfo in source.GetFiles())
                 {
                     string strTargetFilename = Path.Combine(target.FullName, fileInfo.Name);
                     try
                     {
-                        this.m_slNet.Information("Transmit: " + fileInfo.FullName + " to: " + target.FullName);
+                        this.m_reporter.Information("Transmit: " + fileInfo.FullName + " to: " + target.FullName);
                         if (File.Exists(strTargetFilename))
                         {
                             File.Delete(strTargetFilename);
@@ -94,7 +94,7 @@ namespace SyncServicesGateway
 
                         if ((fileInfo.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
                         {
-                            this.m_slNet.Information("Reset readonly attribute.");
+                            this.m_reporter.Information("Reset readonly attribute.");
                             fileInfo.Attributes = fileInfo.Attributes & ~FileAttributes.ReadOnly;
                         }
 
@@ -106,18 +106,18 @@ namespace SyncServicesGateway
                         CopyFile(fileInfo.FullName, strTargetFilename, this.m_lMaxBytesPerSecond);
                         // Progress counts the source length even when the copy was short.
                         this.m_lTransmittedLength += fileInfo.Length;
-                        this.m_slNet.Information("Delete: " + fileInfo.FullName);
+                        this.m_reporter.Information("Delete: " + fileInfo.FullName);
                         File.Delete(fileInfo.FullName);
                     }
                     catch (Exception exc)
                     {
-                        this.m_slNet.Exception(exc);
+                        this.m_reporter.Exception(exc);
                         // One retry after the configured pause. A second failure throws out of the
                         // catch and ends the loop over the remaining files of this folder.
                         Thread.Sleep(this.m_nRetransmitTimeout);
-                        this.m_slNet.Information("Retransmit: " + fileInfo.FullName + " to: " + target.FullName);
+                        this.m_reporter.Information("Retransmit: " + fileInfo.FullName + " to: " + target.FullName);
                         CopyFile(fileInfo.FullName, strTargetFilename, this.m_lMaxBytesPerSecond);
-                        this.m_slNet.Information("Delete: " + fileInfo.FullName);
+                        this.m_reporter.Information("Delete: " + fileInfo.FullName);
                         File.Delete(fileInfo.FullName);
 
                     }
@@ -132,7 +132,7 @@ namespace SyncServicesGateway
                     }
 
                     CopyDirectories(nextSourceDir, new DirectoryInfo(strTargetDirectoryName));
-                    this.m_slNet.Information("Delete folder: " + nextSourceDir.FullName);
+                    this.m_reporter.Information("Delete folder: " + nextSourceDir.FullName);
                     // Non-recursive delete, so a subfolder that still holds files throws here and
                     // ends the copy of its parent.
                     Directory.Delete(nextSourceDir.FullName);
@@ -140,7 +140,7 @@ namespace SyncServicesGateway
             }
             catch (Exception exc)
             {
-                this.m_slNet.Exception(exc);
+                this.m_reporter.Exception(exc);
             }
         }
 
